@@ -1,0 +1,15 @@
+namespace Algorithms
+{
+    /// <summary>
+    /// Values start at 1, so a default-valued field matches no member.
+    /// </summary>
+    public enum HeuristicFormula
+    {
+        Manhattan = 1,
+        MaxDXDY = 2,
+        DiagonalShortCut = 3,
+        Euclidean = 4,
+        EuclideanNoSQR = 5,
+        Custom1 = 6
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty placeholder component.
+/// </summary>
+public class SwitchInput : MonoBehaviour{
+}

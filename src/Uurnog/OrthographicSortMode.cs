@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Uurnog
+{
+	public class OrthographicSortMode : MonoBehaviour
+	{
+		/// <summary>
+		/// Sorts transparent objects by view-axis depth, not distance from the camera.
+		/// </summary>
+		private void Awake()
+		{
+			Camera component = base.GetComponent<Camera>();
+			component.transparencySortMode = TransparencySortMode.Orthographic;
+		}
+	}
+}
