@@ -12,14 +12,14 @@ namespace BridaNex
 		public AnimationCurve velocityCurve;
 		public AnimationCurve forceCurve;
 
-		public float Evaluate(float myValue, float myVelocity, float targetValue, float targetVelocity)
+		public float Evaluate(float myValue, float myVelocity, float targetValue, float targetVelocity = 0f)
 		{
 			float deltaValue = targetValue - myValue;
 
 			return EvaluateDelta(deltaValue, myVelocity, targetVelocity);
 		}
 
-		public float EvaluateAngular(float myValue, float myVelocity, float targetValue, float targetVelocity)
+		public float EvaluateAngular(float myValue, float myVelocity, float targetValue, float targetVelocity = 0f)
 		{
 			// DeltaAngle gives the shortest signed gap, so 350 to 10 is +20 rather than -340.
 			float deltaValue = Mathf.DeltaAngle(myValue, targetValue);

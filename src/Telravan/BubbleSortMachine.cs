@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using NiMachine;
-using DravaVia.Machine.Shortcuts;
 using Toolbox;
 
 namespace Telravan

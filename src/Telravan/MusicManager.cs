@@ -107,13 +107,13 @@ namespace Telravan
         }
 
         /// <summary>
-        /// The editor offset applies only in Editor initialization mode; other modes get the plain
+        /// The editor offset applies only in Developer initialization mode; other modes get the plain
         /// local time.
         /// </summary>
         public DateTime GetDateTimeAdjusted()
         {
             DateTime dateTime = DateTime.Now;
-            if (initializationManager.initializationMode == InitializationManager.Mode.Editor)
+            if (initializationManager.initializationMode == InitializationManager.InitializationMode.Developer)
             {
                 dateTime += editorTimeOffset;
             }

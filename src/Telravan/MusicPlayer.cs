@@ -168,7 +168,7 @@ namespace Telravan
             isPlaying = false;
             for (int i = 0; i < toneManager.voices.Length; i++)
             {
-                toneManager.voices[i].LimitDecay(true, stopDecayTime);
+                ((ToneVoice)toneManager.voices[i]).LimitDecay(true, stopDecayTime);
             }
 
             for (int i = 0; i < instruments.Length; i++)
@@ -222,7 +222,7 @@ namespace Telravan
 
             // Indices into layout.nodes are the node numbers the Dijkstra result uses.
             int startIndex = layout.nodes.FindIndex(p => p == pattern);
-            NodeBase[] potentialTargets = layout.nodes.Where(n => n is Pattern && n.name == targetName).ToArray();
+            NodeBase[] potentialTargets = layout.nodes.Where(n => n is Pattern && ((Pattern)n).name == targetName).ToArray();
             if (potentialTargets.Length != 1)
             {
                 Debug.LogError("Pattern search failed! No or too many patterns named " + targetName + " exists.");

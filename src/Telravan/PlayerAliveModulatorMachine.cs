@@ -1,7 +1,5 @@
 using UnityEngine;
-using NiMachine;
 using DravaVia;
-using DravaVia.Machine.Shortcuts;
 using Toolbox;
 using Uurnog;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using NiMachine;
-using DravaVia.Machine.Shortcuts;
 using Toolbox;
 
 namespace Telravan

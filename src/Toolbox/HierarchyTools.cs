@@ -6,7 +6,7 @@ namespace Toolbox
 	/// <summary>
 	/// Tools for working with and searching the Unity hierarchy.
 	/// </summary>
-	public class HierarchyTools
+	public static class HierarchyTools
 	{
 		/// <summary>
 		/// Works the identically to Transform.GetComponentInParent except it also checks inactive objects.
@@ -14,7 +14,7 @@ namespace Toolbox
 		/// <returns>The component.</returns>
 		/// <param name="transform">The transform.</param>
 		/// <param name="includeSelf">If set to <c>true</c> include self (the same as the built-in Unity method).</param>
-		public static T GetComponentInParentIncludingInactive<T>(Transform transform, bool includeSelf = true) where T : Component
+		public static T GetComponentInParentIncludingInactive<T>(this Transform transform, bool includeSelf = true) where T : Component
 		{
 			// GetComponent is used on each transform, so components on inactive objects are found
 			// too. includeSelf skips only the starting transform, and the walk returns null after

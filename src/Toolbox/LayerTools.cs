@@ -5,7 +5,7 @@ namespace Toolbox
     /// <summary>
     /// Tools for manipulating Unity layers.
     /// </summary>
-    public class LayerTools
+    public static class LayerTools
     {
         /// <summary>
         /// Determines whether the specified layer is in a layer mask.
@@ -13,7 +13,7 @@ namespace Toolbox
         /// <returns><c>true</c> if the specified layer is in a mask; otherwise, <c>false</c>.</returns>
         /// <param name="layer">Layer.</param>
         /// <param name="layerMask">Layer mask.</param>
-        public static bool IsLayerInMask(int layer, LayerMask layerMask)
+        public static bool IsLayerInMask(this int layer, LayerMask layerMask)
         {
             // Layer 3 tests bit 8. C# masks the shift count to 5 bits, so layer 32 would test bit
             // 0.

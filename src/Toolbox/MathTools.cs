@@ -5,7 +5,7 @@ namespace Toolbox
     /// <summary>
     /// Math tools, beyond Unity's Mathf library.
     /// </summary>
-    public class MathTools
+    public static class MathTools
     {
         /// <summary>
         /// Gets a floating point balance value from a and b.
@@ -135,7 +135,7 @@ namespace Toolbox
         /// <param name="inB">Input source range end.</param>
         /// <param name="outA">Output destination range start.</param>
         /// <param name="outB">Output destination range end.</param>
-        public static float Remap(float value, float inA, float inB, float outA, float outB)
+        public static float Remap(this float value, float inA, float inB, float outA, float outB)
         {
             // Remap(5, 0, 10, 100, 200) gives 150, and values outside the input range extrapolate.
             // When inA equals inB this divides by zero, giving infinity or NaN.
@@ -151,7 +151,7 @@ namespace Toolbox
         /// <param name="inB">Input source range end.</param>
         /// <param name="outA">Output destination range start.</param>
         /// <param name="outB">Output destination range end.</param>
-        public static double Remap(double value, double inA, double inB, double outA, double outB)
+        public static double Remap(this double value, double inA, double inB, double outA, double outB)
         {
             return (value - inA) * (outB - outA) / (inB - inA) + outA;
         }
@@ -162,7 +162,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="m">Range 0-m.</param>
-        public static int Repeat(int x, int m)
+        public static int Repeat(this int x, int m)
         {
             // C# % keeps the dividend's sign, so -30 % 360 is -30; adding m and taking % again
             // yields 330. For ints, an m of 0 throws DivideByZeroException.
@@ -175,7 +175,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="m">Range 0-m.</param>
-        public static float Repeat(float x, float m)
+        public static float Repeat(this float x, float m)
         {
             // Float % also keeps the dividend's sign, and an m of 0 gives NaN instead of throwing.
             return (x < 0 ? ((x % m) + m) % m : x % m);
@@ -187,7 +187,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="m">Range 0-m.</param>
-        public static double Repeat(double x, double m)
+        public static double Repeat(this double x, double m)
         {
             return (x < 0 ? ((x % m) + m) % m : x % m);
         }
@@ -198,7 +198,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static int Repeat(int x, int from, int to)
+        public static int Repeat(this int x, int from, int to)
         {
             // Shifts the range to start at 0, wraps, then shifts back: Repeat(190, -180, 180)
             // gives -170.
@@ -211,7 +211,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static float Repeat(float x, float from, float to)
+        public static float Repeat(this float x, float from, float to)
         {
             return Repeat(x - from, to - from) + from;
         }
@@ -222,7 +222,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static double Repeat(double x, double from, double to)
+        public static double Repeat(this double x, double from, double to)
         {
             return Repeat(x - from, to - from) + from;
         }

@@ -7,7 +7,7 @@ namespace Toolbox
 	/// <summary>
 	/// Replicate of Mesh functions with added functionality.
 	/// </summary>
-	public class MeshTools
+	public static class MeshTools
 	{
 		/// <summary>
 		/// Per-submesh index list plus the number of indices that make up one primitive, so removal
@@ -37,7 +37,7 @@ namespace Toolbox
 		/// <summary>
 		/// Copy a mesh and all its vertex data to another mesh.
 		/// </summary>
-		public static void CopyMeshData(Mesh source, Mesh destination, bool copyName = true)
+		public static void CopyMeshData(this Mesh source, Mesh destination, bool copyName = true)
 		{
 			// Clear first so the old index buffers never point past the new vertex array when the
 			// vertices are replaced.

@@ -5,12 +5,12 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Toolbox {
-    public class StringTools {
+    public static class StringTools {
         /// <summary>
         /// Only the first character changes, using the current culture's upper-casing. Null and
         /// empty input are returned as they are.
         /// </summary>
-        public static string CapitalizeFirstLetter(string str) {
+        public static string CapitalizeFirstLetter(this string str) {
             if(string.IsNullOrEmpty(str)) 
                 return str;
             char[] a = str.ToCharArray();
@@ -81,7 +81,7 @@ namespace Toolbox {
         /// The second pass splits where a lowercase letter meets any other character, so "myValue"
         /// becomes "my Value".
         /// </summary>
-        public static string SplitCamelCase(string str) {
+        public static string SplitCamelCase(this string str) {
             return Regex.Replace( 
                 Regex.Replace( 
                     str, 

@@ -3,7 +3,6 @@ using Random = UnityEngine.Random;
 
 using UnityEngine;
 
-using NiEnum;
 
 namespace Uurnog {
     /// <summary>

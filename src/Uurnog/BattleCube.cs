@@ -196,7 +196,7 @@ namespace Uurnog
                 if (this.lastChargeFlag != chargeFlag)
                 {
                     // Plays a bleep on each flash edge, pitched by the same charge fraction.
-                    this.bleepManager.AllocateAndPlay(this.chargeSFX, this.transform, pitch01: this.shootPitch.Evaluate(chargeT), duration: -1);
+                    this.bleepManager.AllocateAndPlay(this.chargeSFX, this.transform, pitch: this.shootPitch.Evaluate(chargeT), dspTime: -1);
                 }
 
                 this.lastChargeFlag = chargeFlag;
@@ -362,7 +362,7 @@ namespace Uurnog
             // The explosion and particle change play only when the mode actually changes.
             if (previousMode != newMode)
             {
-                Explosion.Create(human as Player == null ? this.otherHumanHackExplosion : this.playerHackExplosion, this.zone, this.transform.position, parent: this.transform);
+                Explosion.Create(human as Player == null ? this.otherHumanHackExplosion : this.playerHackExplosion, this.zone, this.transform.position, Color.white, this.transform);
                 this.RefreshParticleSystemStatuses();
             }
         }

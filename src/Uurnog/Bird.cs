@@ -256,7 +256,7 @@ namespace Uurnog
 
             rigidbody2D.velocity += (Vector2)rigidbody2D.transform.up * finalForce;
 
-            this.bleepManager.AllocateAndPlay(this.flapSFX, this.transform, duration: -1);
+            this.bleepManager.AllocateAndPlay(this.flapSFX, this.transform, dspTime: -1);
             // The cursor moves forward in proportion to the boost actually given, so a capped flap
             // costs less.
             this.configuration.floatC = Mathf.Min(this.configuration.floatC + this.variation.useCursorShift * forceScalarMultiplier, this.useCursorMaxT);
@@ -357,7 +357,7 @@ namespace Uurnog
                 // Impulse scaled by mass, so flapForces acts as a velocity change; successive
                 // flaps in one flight follow the curve by index.
                 this.rigidbody2D.AddForce((Vector2)this.transform.up * this.variation.flapForces.Evaluate(this.flapIndex) * this.rigidbody2D.mass, ForceMode2D.Impulse);
-                this.bleepManager.AllocateAndPlay(this.flapSFX, this.transform, duration: -1);
+                this.bleepManager.AllocateAndPlay(this.flapSFX, this.transform, dspTime: -1);
                 this.flapIndex ++;
                 this.flapCountdown = this.variation.flapInterval;
             }

@@ -394,7 +394,7 @@ namespace Uurnog
             {
                 // New objects are selected right away and added to the indicator list by hand,
                 // because RefreshIndicators runs only on a zone change.
-                indicators.Add(selectedIndicator = Spawner.Create(spawnManager.GetDefaultConfiguration(), true, modeManager.currentZone, cursor, 1).indicator);
+                indicators.Add(selectedIndicator = Spawner.Create(spawnManager.GetDefaultConfiguration(false), true, modeManager.currentZone, cursor, 1).indicator);
             }
 
             // Create new tilemap.
@@ -510,7 +510,7 @@ namespace Uurnog
                 {
                     operationCursor.SetMesh(operationCursor.tilemapCursor);
                     EnterExclusiveMode((TilemapBuilder)selectedIndicator.target);
-                    modalUtilityManager.tilemapPainter.Activate((TilemapBuilder)selectedIndicator.target, TilemapPainter.Mode.Shape);
+                    modalUtilityManager.tilemapPainter.Activate((TilemapBuilder)selectedIndicator.target, 0);
                 }
                 // Enter zone.
                 if (selection == typeof(Zone))
@@ -531,7 +531,7 @@ namespace Uurnog
                 {
                     operationCursor.SetMesh(operationCursor.tilemapCursor);
                     EnterExclusiveMode((TilemapBuilder)selectedIndicator.target);
-                    modalUtilityManager.tilemapPainter.Activate((TilemapBuilder)selectedIndicator.target, TilemapPainter.Mode.Fill);
+                    modalUtilityManager.tilemapPainter.Activate((TilemapBuilder)selectedIndicator.target, 1);
                 }
             }
         }

@@ -116,7 +116,7 @@ namespace Uurnog
             if (this.game != null)
             {
                 // player died or left, kill animation
-                if (this.player == null || this.player.GetState() != PlayerState.Normal || this.player.zone != this.zone)
+                if (this.player == null || this.player.GetState() != Player.StateEnum.Normal || this.player.zone != this.zone)
                 {
                     DestroyGame();
                 }

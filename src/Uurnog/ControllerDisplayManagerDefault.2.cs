@@ -114,7 +114,7 @@ namespace Uurnog
             // mode change, and the flag stays set until then.
             if (showPlayerDisplaysNow 
                 && !modeManager.playMenuRoot.IsActive() 
-                && modeManager.GetMode() == GameMode.Play
+                && modeManager.GetMode() == ModeManager.Mode.Play
                 && !modeManager.IsChangingModeOrExiting())                
             {
                 if (showPlayerDisplaysNow)

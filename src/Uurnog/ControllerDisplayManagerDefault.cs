@@ -143,7 +143,7 @@ namespace Uurnog
 
                 // These are separate ifs, so a mode outside the three listed leaves the previous
                 // mesh and text unchanged.
-                if (activeMode == ControllerMode.None)
+                if (activeMode == ControllerMode.Disabled)
                 {
                     inputDeviceMeshFilter.sharedMesh = controllerDisplayManager.unassignedSprite;
                     inputDeviceText.text = "{localized:General/Unassigned}";

@@ -3,6 +3,7 @@ namespace Uurnog
     using DravaVia;
     using System.Collections.Generic;
     using System.Linq;
+    using UnityEngine;
 
     /* Manages the playing of a cutscene. */
     public class CutsceneManager : OctopusManagerBase

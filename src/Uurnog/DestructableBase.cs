@@ -77,7 +77,7 @@ namespace Uurnog
 		/// Damage from another zone, or aimed at either immune object, is ignored. damageType
 		/// indexes damageModules directly, so it must be a defined DamageType value.
 		/// </summary>
-		public void ApplyDamage(Zone damageZone, DamageType damageType, Vector2 pushPoint, float pushForce, DestructableBase immuneDestructable0, DestructableBase immuneDestructable1)
+		public void ApplyDamage(Zone damageZone, DamageType damageType, Vector2 pushPoint, float pushForce = 0f, DestructableBase immuneDestructable0 = null, DestructableBase immuneDestructable1 = null)
 		{
 			if (damageZone != zone)
 				return;
@@ -225,7 +225,7 @@ namespace Uurnog
 					Player player = destructableBase.GetComponent<Player>();
 					// Assumes stackPlayer is only set on settings of an object that has a Player
 					// component.
-					if (player.GetState() == Player.State.Waiting)
+					if (player.GetState() == Player.StateEnum.Normal)
 					{
 						ModeManager modeManager = Octopus.GetManager<ModeManager>();
 						Zone zone = modeManager.startZone;

@@ -23,7 +23,7 @@ namespace Uurnog
 
             get{
                 if(_gradientFade == null){
-                    _gradientFade = new GradientFade(curve, gradients[0], blendMode, onBlackPixels: 0, disableOnStart: true);
+                    _gradientFade = new GradientFade(curve, gradients[0], blendMode, layer: 0, addToFront: true);
 
                     _gradientFade.onReachStart = null;
                     _gradientFade.onReachEnd = null;

@@ -48,7 +48,7 @@ namespace Uurnog {
 		/// refreshed every 4th frame.
 		/// </summary>
 		private void Update () {
-			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Game) {
+			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Play) {
 				return;
 			}
 			
@@ -107,7 +107,7 @@ namespace Uurnog {
 		}
 		private float EvaluateMax () {
 			// Outside gameplay the last sampled maximum is stale, so 0 is reported instead.
-			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Game) {
+			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Play) {
 				return 0.0f;
 			}
 			

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NiStackSystem;
 using DravaVia;
 using Toolbox;
 using System.Collections.Generic;

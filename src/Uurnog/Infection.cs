@@ -1,7 +1,5 @@
 using UnityEngine;
 using DravaVia;
-using NiModulationSystem;
-using NiStackSystem;
 
 namespace Uurnog
 {

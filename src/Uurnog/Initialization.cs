@@ -1,8 +1,6 @@
-using ArborWB;
 using Newtonsoft.Json.Linq;
 using DravaVia;
 using Rewired;
-using Toolbox.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using DravaVia;
 using System.IO;
-using XmlUtils;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.GZip;
 using System.Linq;
@@ -426,6 +425,130 @@ namespace Uurnog
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Coroutine that builds the level from save data, the inverse of TryGenerateDataFromScene.
+        /// It reports progress from loadingMidValue up to 100 and ends by opening the music layout.
+        /// </summary>
+        public IEnumerator CreateLevelFromData(SaveData saveData)
+        {
+            Debug.Log("Creating level from save data.", this);
+
+            using (new Timekeeper("Create level from save data"))
+            {
+                LevelData levelData = saveData.levelData;
+                // Tilemap products are read in zone-then-builder order, the order they were saved
+                // in.
+                int tilemapIndex = 0;
+
+                for (int i = 0; i < levelData.saveZones.Length; i++)
+                {
+                    SaveZone saveZone = levelData.saveZones[i];
+
+                    // Positions were stored doubled, so they are halved as floats to keep half
+                    // units.
+                    Zone zone = Zone.Create(saveZone.name, (Vector2)saveZone.position2 / 2f);
+                    zone.pattern = saveZone.pattern;
+                    zone.musicTags = saveZone.musicTags;
+                    zone.cutscenePattern = saveZone.cutscenePattern;
+                    zone.cutsceneMusicTags = saveZone.cutsceneMusicTags;
+                    zone.isSaveRoom = saveZone.isSaveRoom;
+                    zone.isCursed = saveZone.isCursed;
+                    zone.backgroundColor = saveZone.backgroundColor;
+                    zone.bloomSettings = saveZone.bloomSettings;
+                    zone.cameraShake = saveZone.cameraShake;
+
+                    if (zone.name == levelData.startZone)
+                    {
+                        modeManager.startZone = zone;
+                    }
+                    if (zone.name == levelData.prologueZone)
+                    {
+                        modeManager.prologueZone = zone;
+                    }
+
+                    for (int s = 0; s < saveZone.saveSpawners.Length; s++)
+                    {
+                        SaveSpawner saveSpawner = saveZone.saveSpawners[s];
+                        Spawner.Create(Configuration.StringToConfiguration(saveSpawner.configurationString), false, zone, (Vector2)saveSpawner.position2 / 2f, saveSpawner.spawnChance);
+
+                        if (modeManager.PauseCoroutine())
+                        {
+                            yield return null;
+                        }
+                    }
+
+                    for (int t = 0; t < saveZone.saveTilemaps.Length; t++)
+                    {
+                        SaveTilemap saveTilemap = saveZone.saveTilemaps[t];
+                        TilemapBuilder tilemapBuilder = TilemapBuilder.Create(tilemapManager.GetTilemapInfoByPrefabID(saveTilemap.id).prefab, zone, (Vector2)saveTilemap.position2 / 2f, false);
+                        TilemapGenerator tilemapGenerator = tilemapBuilder.GetComponent<TilemapGenerator>();
+                        Tilemap[] tileMaps = tilemapBuilder.GetComponents<Tilemap>();
+
+                        tilemapBuilder.sortLayer = saveTilemap.sortLayer;
+                        tilemapBuilder.ApplySortLayer();
+                        tilemapGenerator.gridOffset = saveTilemap.gridOffset2 / 2;
+                        tilemapGenerator.gridSize = saveTilemap.gridSize;
+
+                        for (int j = 0; j < tileMaps.Length; j++)
+                        {
+                            tileMaps[j].tiles = saveTilemap.tileData[j].Select(c => c == '#').ToArray();
+                        }
+
+                        // The saved list holds one entry per float or color parameter, in the
+                        // order they are read here.
+                        int saveParameterIndex = 0;
+                        for (int paramIndex = 0; paramIndex < tilemapBuilder.exposedParameters.Length; paramIndex++)
+                        {
+                            TilemapBuilder.ExposedParameter parameter = tilemapBuilder.exposedParameters[paramIndex];
+
+                            if (parameter.fieldType == TilemapBuilder.FieldType.Float)
+                            {
+                                parameter.floatValue = ((SaveExposedFloat)saveTilemap.saveExposedParameters[saveParameterIndex++]).value;
+                            }
+                            if (parameter.fieldType == TilemapBuilder.FieldType.Color)
+                            {
+                                parameter.colorValue = ((SaveExposedColor)saveTilemap.saveExposedParameters[saveParameterIndex++]).color;
+                            }
+                        }
+                        tilemapBuilder.ApplyExposedParameters();
+
+                        // The stored product brings back the mesh and colliders without
+                        // regenerating them. Data without one (the default level data, or an
+                        // entry that failed to read) is remeshed from the tiles instead.
+                        TilemapEndRelay.TilemapEndProduct tilemapEndProduct = tilemapIndex < saveData.tilemapEndProducts.Count ? saveData.tilemapEndProducts[tilemapIndex] : null;
+                        tilemapIndex++;
+                        if (tilemapEndProduct != null)
+                        {
+                            tilemapBuilder.GetComponent<TilemapEndRelay>().StoreAndApplyEndProduct(tilemapEndProduct);
+                        }
+                        else
+                        {
+                            tilemapBuilder.GetComponent<QuataTor.MeshSystem>().Remesh();
+                        }
+
+                        if (modeManager.PauseCoroutine())
+                        {
+                            yield return null;
+                        }
+                    }
+
+                    // Maps finished zones onto loadingMidValue..100, continuing where reading the
+                    // file stopped.
+                    int progress = Mathf.RoundToInt(MathTools.Remap((float)(i + 1), 0f, (float)levelData.saveZones.Length, (float)loadingMidValue, 100f));
+
+                    saveManager.loadingText.SetProgress(progress);
+                    if (mainMenuManager != null)
+                    {
+                        mainMenuManager.SetNoiseProgress(progress);
+                    }
+                }
+
+                // A null layout (default level data) opens a fresh one with a single Start
+                // pattern.
+                musicManager.Initialize(saveData.layout);
             }
         }
 

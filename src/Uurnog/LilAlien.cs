@@ -1,6 +1,5 @@
 using UnityEngine;
 using DravaVia;
-using NiAnimatorSystem;
 
 namespace Uurnog
 {

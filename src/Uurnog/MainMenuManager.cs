@@ -208,7 +208,7 @@ namespace Uurnog
                     // chain.
                     if (mainMenu.IsLoading())
                         targetLowpass = loadingFrequency;
-                    else if (mainMenu.GetState() == MainMenu.StateEnum.FileSelector)
+                    else if (mainMenu.GetState() == MainMenu.StateEnum.SelectFile)
                         targetLowpass = fileSelectorFrequency;
                     else if (mainMenu.GetState() == MainMenu.StateEnum.FilePanel)
                         targetLowpass = filePanelFrequency;

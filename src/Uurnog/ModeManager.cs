@@ -128,7 +128,7 @@ namespace Uurnog
 
             switch (initializationManager.initializationMode)
             {
-                case InitializationManager.InitializationMode.Normal: 
+                case InitializationManager.InitializationMode.Developer: 
                     yield return StartCoroutine(ActivateMode(0, Mode.Build, CameraMode.Free, SaveMode.Editor, BackpackMode.Editor, StartFrom.Current, MusicMode.Unmanaged, null));
                     break;
 
@@ -277,7 +277,7 @@ namespace Uurnog
                     zoneDelayMachine.Update(Time.deltaTime);
                 }
                 
-                if (initializationManager.initializationMode == InitializationManager.InitializationMode.Normal) // "Normal" initialization mode == we are in the editor
+                if (initializationManager.initializationMode == InitializationManager.InitializationMode.Developer) // "Developer" initialization mode == we are in the editor
                 {
                     // In the editor S alone saves. In a build, Left Control must be held.
                     if (Input.GetKeyDown(KeyCode.S))
@@ -326,9 +326,9 @@ namespace Uurnog
                 saveManager.SaveProgress(true, false, "Watching cutscene " + cutscene + " for the first time.");
             }
 
-            // Complete once every counted cutscene has been watched. With 3 of 3 watched it is
-            // Complete, with 2 of 3 NotComplete.
-            initializationManager.victoryMode = progressManager.watchedCutscenes.Count == progressManager.numberOfCutscenes ? InitializationManager.VictoryMode.Complete : InitializationManager.VictoryMode.NotComplete;
+            // Super once every counted cutscene has been watched. With 3 of 3 watched it is
+            // Super, with 2 of 3 On.
+            initializationManager.victoryMode = progressManager.watchedCutscenes.Count == progressManager.numberOfCutscenes ? InitializationManager.VictoryMode.Super : InitializationManager.VictoryMode.On;
 
             // A cutscene never writes progress through mode changes. LoadAndSave becomes LoadOnly,
             // and every other save mode becomes Disabled.
@@ -339,7 +339,7 @@ namespace Uurnog
         {
             // In the editor a cutscene returns to build mode. In a game it returns to the main
             // menu.
-            if (initializationManager.initializationMode == InitializationManager.InitializationMode.Normal)
+            if (initializationManager.initializationMode == InitializationManager.InitializationMode.Developer)
                 StartCoroutine(ActivateMode(0, Mode.Build, CameraMode.Free, SaveMode.Editor, BackpackMode.Editor, StartFrom.Current, MusicMode.Unmanaged, null));
             else
                 StartCoroutine(ReturnToMainMenu());
@@ -486,7 +486,7 @@ namespace Uurnog
 
                 // In the editor, a failed load aborts here before any state changes, so the
                 // current mode keeps running.
-                if (initializationManager.initializationMode == InitializationManager.InitializationMode.Normal)
+                if (initializationManager.initializationMode == InitializationManager.InitializationMode.Developer)
                 {
                     if (newSaveMode == SaveMode.LoadAndSave || newSaveMode == SaveMode.LoadOnly)
                     {

@@ -1,23 +1,9 @@
-using Doozy.Engine;
-using Doozy.Engine.UI;
 using DravaVia;
-using DravaVia.CameraSystem;
-using DravaVia.Collections.Generic;
-using DravaVia.Input;
-using DravaVia.Interaction;
-using DravaVia.LUT;
-using DravaVia.ObjectPool;
-using DravaVia.RenderPipeline.PostProcessing;
-using DravaVia.Rewired;
-using DravaVia.SavingAndLoading;
-using DravaVia.UI;
-using DravaVia.VFX;
 using Rewired;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Toolbox;
-using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
@@ -314,7 +300,7 @@ namespace Uurnog
 						{
 							int playerDirection = player.GetConfiguration().direction;
 
-							if (characterData.mimicDirectioniMode == HumanVariations.Variation.NonsenseCharacterData.MimicDirectionMode.Forward)
+							if (characterData.mimicDirectioniMode == HumanVariations.Variation.NonsenseCharacterData.MimicDirectionMode.Same)
 								configuration.direction = playerDirection;
 							else if (characterData.mimicDirectioniMode == HumanVariations.Variation.NonsenseCharacterData.MimicDirectionMode.Opposite)
 								configuration.direction = -playerDirection;

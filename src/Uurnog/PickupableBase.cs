@@ -1,4 +1,3 @@
-using NiDataStructures;
 using BridaNex;
 using Rewired;
 using UnityEngine;

@@ -207,7 +207,7 @@ namespace Uurnog {
 					// zeroed so they do not slide.
 					controlledByInputManager = !exploreBackpack;
 					if (exploreBackpack) {
-						SetSpeed(0f);
+						SetSpeed(0f, false);
 					}
 				}
 
@@ -283,7 +283,7 @@ namespace Uurnog {
 			// as zone travel.
 			bool isRegionTraveling = door.zone.GetPattern() != door.exitDoor.zone.GetPattern();
 			PlayerModulationSource.PlayerAction playerAction = isRegionTraveling ?
-				PlayerModulationSource.PlayerAction.RegionTravelEntrance : PlayerModulationSource.PlayerAction.ZoneTravelEntrance;
+				PlayerModulationSource.PlayerAction.EnterPatternDoor : PlayerModulationSource.PlayerAction.EnterDoor;
 			playerModulationSource.OnPlayerAction(playerAction);
 		}
 
@@ -314,7 +314,7 @@ namespace Uurnog {
 
 			bool isRegionTraveling = door.zone.GetPattern() != door.exitDoor.zone.GetPattern();
 			PlayerModulationSource.PlayerAction playerAction = isRegionTraveling ?
-				PlayerModulationSource.PlayerAction.RegionTravelExit : PlayerModulationSource.PlayerAction.ZoneTravelExit;
+				PlayerModulationSource.PlayerAction.ExitPatternDoor : PlayerModulationSource.PlayerAction.ExitDoor;
 			playerModulationSource.OnPlayerAction(playerAction);
 
 			meshFilter.gameObject.SetActive(true);
@@ -328,7 +328,7 @@ namespace Uurnog {
 			LockableDoor lockableDoor = door.exitDoor as LockableDoor;
 			// A locked exit door is unlocked once the player has come through it.
 			if (lockableDoor != null && lockableDoor.IsLocked()) {
-				lockableDoor.Unlock();
+				lockableDoor.Unlock(true);
 			}
 			rigidbody2D.isKinematic = false;
 			stateMachine.ChangeState(0);
@@ -418,7 +418,7 @@ namespace Uurnog {
 			yield return new WaitForFixedUpdate();
 			if (!IsLeashAttached() && doggy != null && !doggy.IsLeashAttached()) {
 				Leash.Create(spawnManager.leashPrefab, zone, this, doggy, true, color);
-				doggy.SetPlayer2Mode(true);
+				doggy.SetPlayer2Mode(true, false);
 			}
 		}
 
@@ -492,7 +492,7 @@ namespace Uurnog {
 
 			Configuration storage;
 			if (carriedPickupable != null) {
-				storage = carriedPickupable.Absorb();
+				storage = carriedPickupable.Absorb(false, true);
 				if (storage == null) {
 					return false;
 				}
@@ -505,7 +505,7 @@ namespace Uurnog {
 				if (!PurchaseUnlessFree(hilightedPickupable)) {
 					return false;
 				}
-				storage = hilightedPickupable.Absorb();
+				storage = hilightedPickupable.Absorb(false, true);
 				if (storage == null) {
 					return false;
 				}

@@ -635,7 +635,7 @@ namespace Uurnog
 					// the flags for that loop. Outside both it returns false.
 					if (updateManager.isUpdate)
 					{
-						if (pressMode == ButtonPressMode.JustPressed)
+						if (pressMode == ButtonPressMode.Down)
 						{
 							return keycodeTable[(int)keyCode].updateDown;
 						}
@@ -646,7 +646,7 @@ namespace Uurnog
 					}
 					else if (updateManager.isFixedUpdate)
 					{
-						if (pressMode == ButtonPressMode.JustPressed)
+						if (pressMode == ButtonPressMode.Down)
 						{
 							return keycodeTable[(int)keyCode].fixedDown;
 						}
@@ -685,7 +685,7 @@ namespace Uurnog
 				// being pressed.
 				for (int i = 0; i < rewiredActions.Length; i++)
 				{
-					if (pressMode == ButtonPressMode.JustPressed && rewiredPlayer.GetButtonDown(rewiredActions[i]))
+					if (pressMode == ButtonPressMode.Down && rewiredPlayer.GetButtonDown(rewiredActions[i]))
 					{
 						return true;
 					}
@@ -738,7 +738,7 @@ namespace Uurnog
 				{
 					if (updateManager.isUpdate)
 					{
-						if (pressMode == ButtonPressMode.JustPressed)
+						if (pressMode == ButtonPressMode.Down)
 						{
 							result.x -= keycodeTable[(int)left].updateDown ? 1 : 0;
 							result.x += keycodeTable[(int)right].updateDown ? 1 : 0;
@@ -755,7 +755,7 @@ namespace Uurnog
 					}
 					else if (updateManager.isFixedUpdate)
 					{
-						if (pressMode == ButtonPressMode.JustPressed)
+						if (pressMode == ButtonPressMode.Down)
 						{
 							result.x -= keycodeTable[(int)left].fixedDown ? 1 : 0;
 							result.x += keycodeTable[(int)right].fixedDown ? 1 : 0;
@@ -799,7 +799,7 @@ namespace Uurnog
 				var rewiredPlayer = playerMode == PlayerMode.Human ? humanRewiredPlayer : doggyRewiredPlayer;
 				// The first press uses the half-direction actions at entries 2 to 5. Holding uses
 				// the X and Y axes at entries 0 and 1.
-				if (pressMode == ButtonPressMode.JustPressed)
+				if (pressMode == ButtonPressMode.Down)
 				{
 					IntVector2 result = IntVector2.zero;
 					result.x -= rewiredPlayer.GetButtonDown(rewiredActions[2]) ? 1 : 0;

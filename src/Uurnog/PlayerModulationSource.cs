@@ -226,7 +226,7 @@ namespace Uurnog {
 			base.OnBeginStep (step);
 			
 			// Outside gameplay the cached values are left as they were.
-			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Game) {
+			if (modeManager.IsChangingModeOrExiting () || modeManager.GetMode () != ModeManager.Mode.Play) {
 				return;
 			}
 			

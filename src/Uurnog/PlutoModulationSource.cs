@@ -204,7 +204,7 @@ namespace Uurnog
                         new Parameter("Initialization",
                                       0,
                                       1,
-                                      (pluto) => { return (pluto.GetCurrentState() == Pluto.State.Init) ? 1 : 0; },
+                                      (pluto) => { return (pluto.GetCurrentState() == Pluto.State.Initialization) ? 1 : 0; },
                                       0),
 
                         new Parameter("Stalking",
@@ -258,7 +258,7 @@ namespace Uurnog
                         new Parameter("Thruster Failure",
                                       0,
                                       1,
-                                      (pluto) => { return (IsDamaged(pluto) && (pluto.damagedState == Pluto.DamagedState.ThrustersFailing)) ? 1 : 0; },
+                                      (pluto) => { return (IsDamaged(pluto) && (pluto.damagedState == Pluto.DamagedState.ThrusterFailure)) ? 1 : 0; },
                                       0),
                         
                         new Parameter("Engine Shutdown",
@@ -270,7 +270,7 @@ namespace Uurnog
                         new Parameter("Falure/Shutdown",
                                       0,
                                       1,
-                                      (pluto) => { return (IsDamaged(pluto) && (pluto.damagedState == Pluto.DamagedState.ThrustersFailing || pluto.damagedState == Pluto.DamagedState.EngineShutdown)) ? 1 : 0; },
+                                      (pluto) => { return (IsDamaged(pluto) && (pluto.damagedState == Pluto.DamagedState.ThrusterFailure || pluto.damagedState == Pluto.DamagedState.EngineShutdown)) ? 1 : 0; },
                                       0),
                         
                         new Parameter("Explosion",

@@ -17,7 +17,7 @@ namespace Uurnog
 
 		public Color tooExpensiveColor;
 
-		private DravaVia.SingletonManager singletonManager;
+		private SingletonManager singletonManager;
 		private Text text;
 
 		//================================================================================
@@ -29,7 +29,7 @@ namespace Uurnog
 			PriceSticker sticker = (PriceSticker) StickerBase.Attach(DravaVia.Octopus.GetManager<SpawnManager>().priceStickerPrefab, target, positionOffset);
 			sticker.text = sticker.GetComponent<Text>();
 			sticker.text.text = "$" + target.GetConfiguration().price;
-			sticker.singletonManager = DravaVia.Octopus.GetManager<DravaVia.SingletonManager>();
+			sticker.singletonManager = DravaVia.Octopus.GetManager<SingletonManager>();
 			return sticker;
 		}
 

@@ -178,7 +178,7 @@ namespace Uurnog {
 					using (Timekeeper timo = new Timekeeper("Spawnables")) {
 						for (int j = 0; j < currentSaveZone.saveSpawnables.Count; j++) {
 							SaveSpawnable currentSaveSpawnable = currentSaveZone.saveSpawnables[j];
-							SpawnableBase spawnable = SpawnableBase.Spawn(Configuration.StringToConfiguration(currentSaveSpawnable.configurationString), zone, currentSaveSpawnable.position);
+							SpawnableBase spawnable = SpawnableBase.Spawn(Configuration.StringToConfiguration(currentSaveSpawnable.configurationString), zone, currentSaveSpawnable.position, triggerPostSpawnNow: false);
 							spawnable.transform.rotation = Quaternion.Euler(0f, 0f, currentSaveSpawnable.angle);
 							if (currentSaveSpawnable.hasRigidbody) {
 								spawnable.SetVelocity(currentSaveSpawnable.velocity);
@@ -248,7 +248,7 @@ namespace Uurnog {
 
 						SaveSpawnable saveSpawnable = new SaveSpawnable();
 						saveSpawnable.configurationString = spawnable.GetConfiguration().ToString();
-						saveSpawnable.position = spawnable.transform.position;
+						saveSpawnable.position = (Vector2)spawnable.transform.position;
 						// Stores rotation as the z angle of the transform's right axis, e.g. right
 						// = (0, 1) gives 90 degrees, matching Quaternion.Euler on load.
 						saveSpawnable.angle = Mathf.Atan2(spawnable.transform.right.y, spawnable.transform.right.x) * Mathf.Rad2Deg;

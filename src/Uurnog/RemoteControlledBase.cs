@@ -1,4 +1,3 @@
-using NiDataStructures;
 using UnityEngine;
 
 namespace Uurnog

@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Telravan;
 
-using NiEnum;
 
 namespace Uurnog {
     /// <summary>
@@ -82,10 +81,10 @@ namespace Uurnog {
             rigidbody2D.rotation = (configuration.rotation * 90) + UnityEngine.Random.Range(minAngle, maxAngle) * ((index % 2) == 0 ? 1 : -1);
             meshFilter.sharedMesh = breakMeshes[index];
             // Effects are timed to the beat's DSP time so they line up with the audio.
-            Explosion.Create(breakExplosion, zone, transform.position, effectColor, dspTime:dspTime);
+            Explosion.Create(breakExplosion, zone, transform.position, effectColor, sfxDspTime:dspTime);
         }
         private void OnFinalBreak(int index, double dspTime) {
-            Explosion.Create(finalBreakExplosion, zone, transform.position, effectColor, dspTime:dspTime);
+            Explosion.Create(finalBreakExplosion, zone, transform.position, effectColor, sfxDspTime:dspTime);
             Despawn(true);
         }
     }

@@ -65,7 +65,7 @@ namespace Uurnog {
 				} else {
 					// Falling back to default data is allowed only for a new game; any other mode
 					// with an unreadable level is an error.
-					if (initializationManager.initializationMode != InitializationManager.Mode.New)
+					if (initializationManager.initializationMode != InitializationManager.InitializationMode.NewGame)
 						throw new InvalidOperationException("The level failed to load!");
 
 					// If the file load fails, it means it doesn't exist. We're ready to create the level from the default data.
@@ -95,7 +95,7 @@ namespace Uurnog {
 		}
 		void Update() {
 			// Checks if the game should not be saved.
-			if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.InGame) {
+			if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.Play) {
 				// -1 marks no pending save; leaving gameplay cancels a delayed save rather than
 				// firing it later in the wrong mode.
 				progressSaveCountdown = -1f; // So we can't save! scram!
@@ -148,7 +148,7 @@ namespace Uurnog {
 
 			// Unlike SaveProgress, this does not check the save mode; that check runs when the
 			// countdown fires.
-			if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.InGame)
+			if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.Play)
 				return;
 
 			if (onlyIfInSaveroom && !modeManager.currentZone.isSaveRoom)
@@ -167,7 +167,7 @@ namespace Uurnog {
 			// skipModeCheck bypasses both the game mode and save mode checks, but not the critical
 			// or save room rules.
 			if (!skipModeCheck) {
-				if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.InGame)
+				if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.Play)
 					return;
 
 				if (modeManager.GetSaveMode() != ModeManager.SaveMode.LoadAndSave && modeManager.GetSaveMode() != ModeManager.SaveMode.StartNewGame)

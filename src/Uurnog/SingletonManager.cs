@@ -34,7 +34,7 @@ namespace Uurnog {
             return singletons[type];
         }
 
-        public T GetSingleton<T>(bool onlyInCurrentZone) where T : SpawnableBase {
+        public T GetSingleton<T>(bool onlyInCurrentZone = true) where T : SpawnableBase {
             if (modeManager == null) {
                 modeManager = Octopus.GetManager<ModeManager>();
             }

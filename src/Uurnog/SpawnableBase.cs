@@ -32,10 +32,10 @@ namespace Uurnog
 			Configuration configuration,
 			Zone zone,
 			Vector2 position,
-			bool cloneConfiguration,
-			bool save,
-			bool triggerPostSpawnNow,
-			float spawnChance)
+			bool cloneConfiguration = false,
+			bool save = true,
+			bool triggerPostSpawnNow = true,
+			float spawnChance = 1f)
 		{
 			// spawnChance 1 always passes, since Random.value never exceeds 1; at 0 a spawn
 			// happens only when Random.value is exactly 0.
@@ -51,7 +51,7 @@ namespace Uurnog
 			SpawnableBase prefab = spawnableInfo.prefab;
 
 			// A singleton type that is already registered blocks the spawn and returns null.
-			if (spawnableInfo.singleton && manager.GetSingleton(prefab.GetComponent<SpawnableBase>().GetType()) != null)
+			if (spawnableInfo.singleton && manager.GetSingleton(prefab.GetComponent<SpawnableBase>().GetType(), false) != null)
 				return null;
 
 			SpawnableBase spawnable = UnityEngine.Object.Instantiate<SpawnableBase>(prefab, position, Quaternion.identity);
@@ -174,7 +174,7 @@ namespace Uurnog
 			return true;
 		}
 
-		public Configuration GetConfiguration(bool cloneConfiguration)
+		public Configuration GetConfiguration(bool cloneConfiguration = false)
 		{
 			if (cloneConfiguration)
 				return Configuration.Clone(configuration);
@@ -202,7 +202,7 @@ namespace Uurnog
 			return configuration;
 		}
 
-		public virtual void Despawn(bool wasDamaged)
+		public virtual void Despawn(bool wasDamaged = true)
 		{
 			// Flagged first so Absorb refuses calls made during teardown.
 			flaggedForRemoval = true;

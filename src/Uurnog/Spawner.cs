@@ -178,6 +178,6 @@ namespace Uurnog
         /// Without cloning, callers get the live configuration, and any edit they make changes this
         /// spawner directly.
         /// </summary>
-        public Configuration GetConfiguration(bool cloneConfiguration) => cloneConfiguration ? Configuration.Clone(configuration) : configuration;
+        public Configuration GetConfiguration(bool cloneConfiguration = false) => cloneConfiguration ? Configuration.Clone(configuration) : configuration;
     }
 }

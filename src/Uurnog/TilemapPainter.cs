@@ -167,7 +167,7 @@ namespace Uurnog
                                                 null, 0,
                                                 innerTilesetsColorized, outerTilesetsColorized,
                                                 tilesetWidth, cellSize,
-                                                enableAnimations: false);
+                                                usePreviewData: false);
                 }
             }
 
@@ -275,7 +275,7 @@ namespace Uurnog
                                                                null, 0,
                                                                innerTilesetsColorized, outerTilesetsColorized,
                                                                tilesetWidth, cellSize,
-                                                               enableAnimations:     false);
+                                                               usePreviewData:     false);
                             }
                         }
                     }

@@ -16,7 +16,7 @@ namespace Uurnog
 			base.Start();
 
 			Player player = DravaVia.Octopus.GetManager<SingletonManager>().GetSingleton<Player>(true);
-			if (player != null && player.GetState() == Player.State.Normal)
+			if (player != null && player.GetState() == Player.StateEnum.Normal)
 			{
 				player.AbsorbPlayer2();
 				player.transform.SetPositionXY(transform.position);

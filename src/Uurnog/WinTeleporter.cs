@@ -313,7 +313,7 @@ namespace Uurnog
 				// tokens left to push.
 				if (insertCountdown == 0 && (stackRelayManager.GetLength() < stackRelayManager.maxStackSize || configuration.children.Count == 0))
 				{
-					Configuration pickupableConfiguration = insertPickupable.Absorb();
+					Configuration pickupableConfiguration = insertPickupable.Absorb(false, false);
 
 					if (pickupableConfiguration != null)
 					{
@@ -373,7 +373,7 @@ namespace Uurnog
 			{
 				// Runs again every playerInsertTime while the player stays; the cutscene only
 				// starts when the absorb returns a configuration.
-				Configuration playerConfiguration = player.Absorb();
+				Configuration playerConfiguration = player.Absorb(false, false);
 				if (playerConfiguration != null)
 				{
 					insertLockModeCountdown = insertLockModeTime;

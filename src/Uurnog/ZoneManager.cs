@@ -1,6 +1,4 @@
-using Astrogamma;
 using DravaVia;
-using Toolbox.Tools;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
