@@ -11,7 +11,12 @@ namespace Start
 
         public static void Register()
         {
-            Host.RegisterScene(Boot, () => { });
+            Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerFirst), -10000);
+            Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerLast), 10000);
+            Host.RegisterScene(Boot, FrontScenes.BuildBoot);
+            Host.RegisterScene("Launcher", FrontScenes.BuildLauncher);
+            Host.RegisterScene("Main Menu", FrontScenes.BuildMainMenu);
+            Host.RegisterScene("World", WorldScene.Build);
         }
     }
 }

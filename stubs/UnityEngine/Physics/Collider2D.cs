@@ -31,7 +31,7 @@ namespace UnityEngine
         /// <summary>Adds the outline in local space (offset included) mapped through <paramref name="map"/>.</summary>
         internal abstract void AddOutline(Shape2D shape, Affine2D map);
 
-        /// <summary>The outline in world space. The returned shape is shared: copy it before moving it.</summary>
+        /// <summary>The outline in world space (kept until the Transform or the outline changes; never changed in place).</summary>
         internal Shape2D WorldShape()
         {
             Affine2D map = Affine2D.Of(transform);
@@ -179,23 +179,6 @@ namespace UnityEngine
         }
 
         public bool isEmpty { get { return convex.Count == 0 && loops.Count == 0 && chains.Count == 0; } }
-
-        public Shape2D Clone()
-        {
-            var s = new Shape2D();
-            foreach (var p in convex) s.AddConvex((Vector2[])p.Clone());
-            foreach (var p in loops) s.AddLoop((Vector2[])p.Clone());
-            foreach (var p in chains) s.AddChain((Vector2[])p.Clone());
-            return s;
-        }
-
-        public void Translate(Vector2 d)
-        {
-            foreach (var list in new[] { convex, loops, chains })
-                foreach (Vector2[] pts in list)
-                    for (int i = 0; i < pts.Length; i++) pts[i] += d;
-            minX += d.x; maxX += d.x; minY += d.y; maxY += d.y;
-        }
 
         public static Shape2D Box(Vector2 center, Vector2 size, float angle)
         {

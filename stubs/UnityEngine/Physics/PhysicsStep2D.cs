@@ -328,9 +328,9 @@ namespace UnityEngine
             foreach (Vector2 v in c) cn = Math.Max(cn, PhysicsMath.Dot(v, n));
             float plo = float.PositiveInfinity, phi = float.NegativeInfinity, clo = float.PositiveInfinity, chi = float.NegativeInfinity;
             foreach (Vector2 v in p)
-                if (PhysicsMath.Dot(v, n) <= pn + 0.02f) { float d = PhysicsMath.Dot(v, t); plo = Math.Min(plo, d); phi = Math.Max(phi, d); }
+                if (PhysicsMath.Dot(v, n) <= pn + 0.005f) { float d = PhysicsMath.Dot(v, t); plo = Math.Min(plo, d); phi = Math.Max(phi, d); }
             foreach (Vector2 v in c)
-                if (PhysicsMath.Dot(v, n) >= cn - 0.02f) { float d = PhysicsMath.Dot(v, t); clo = Math.Min(clo, d); chi = Math.Max(chi, d); }
+                if (PhysicsMath.Dot(v, n) >= cn - 0.005f) { float d = PhysicsMath.Dot(v, t); clo = Math.Min(clo, d); chi = Math.Max(chi, d); }
             float mid = (Math.Max(plo, clo) + Math.Min(phi, chi)) * 0.5f;
             return n * ((pn + cn) * 0.5f) + t * mid;
         }
