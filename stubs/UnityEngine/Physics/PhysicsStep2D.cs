@@ -24,7 +24,7 @@ namespace UnityEngine
         const float Slop = 0.001f;          // overlaps up to this are touching, not penetrating
         const float SeparatedSlop = 0.01f;  // overlap along an axis that still counts as "was apart" before the step
         const float Friction = 0.4f;
-        const int JointIterations = 8;
+        const int JointIterations = 4;
 
         sealed class Entry
         {
@@ -37,7 +37,7 @@ namespace UnityEngine
         {
             public bool found;
             public float time, depth;
-            public Vector2 normal, point;
+            public Vector2 normal, point, edge0, edge1;  // point: where to push; edge0..edge1: the touching stretch
         }
 
         public static void Step(float dt)
@@ -61,8 +61,6 @@ namespace UnityEngine
                 joints.Add(j);
                 if (j.connectedBody != null) jointPairs.Add(PairKey(j.body, j.connectedBody));
             }
-            for (int i = 0; i < JointIterations; i++)
-                foreach (Joint2D j in joints) j.Solve(dt);
 
             var entries = new List<Entry>();
             var byBody = new Dictionary<Rigidbody2D, List<Entry>>();
@@ -81,8 +79,16 @@ namespace UnityEngine
 
             var contacts = new List<KeyValuePair<Entry, Entry>>();
             for (int pass = 0; pass < 2; pass++)
+            {
+                if (joints.Count > 0)
+                {
+                    for (int i = 0; i < JointIterations; i++)
+                        foreach (Joint2D j in joints) j.Solve(dt);
+                    foreach (Entry e in entries) if (e.body != null) e.shape = e.collider.WorldShape();
+                }
                 foreach (Rigidbody2D b in bodies)
                     if (b.isDynamic && byBody.ContainsKey(b)) Resolve(b, byBody, entries, start, jointPairs, contacts, dt);
+            }
 
             var triggers = new List<KeyValuePair<Entry, Entry>>();
             for (int i = 0; i < entries.Count; i++)
@@ -182,33 +188,46 @@ namespace UnityEngine
 
         /// <summary>
         /// Pushes the body (and a dynamic other, by inverse mass and inertia at the contact point) apart,
-        /// then removes the approaching velocity at that point, with friction along floors.
+        /// then removes the approaching velocity at both ends of the touching stretch (a few rounds, so
+        /// resting bodies settle), with friction along floors.
         /// </summary>
         static void Apply(Rigidbody2D body, Rigidbody2D other, Push push, Dictionary<Rigidbody2D, List<Entry>> byBody)
         {
             Vector2 n = push.normal;
-            Vector2 ra = push.point - body.position, rb = other == null ? Vector2.zero : push.point - other.position;
             float ma = body.inverseMass, ia = body.inverseInertia;
             float mb = other == null ? 0f : other.inverseMass, ib = other == null ? 0f : other.inverseInertia;
+            Vector2 ra = push.point - body.position, rb = other == null ? Vector2.zero : push.point - other.position;
             float ca = PhysicsMath.Cross(ra, n), cb = PhysicsMath.Cross(rb, n);
             float lambda = push.depth / (ma + ca * ca * ia + mb + cb * cb * ib);
             Move(body, n * (lambda * ma), ca * lambda * ia, byBody);
             if (mb > 0f) Move(other, n * (-lambda * mb), -cb * lambda * ib, byBody);
 
-            Vector2 rel = body.GetPointVelocity(push.point) - (other == null ? Vector2.zero : other.GetPointVelocity(push.point));
-            float vn = PhysicsMath.Dot(rel, n);
-            if (vn >= 0f) return;
-            float j = -vn / (ma + ca * ca * ia + mb + cb * cb * ib);
-            Impulse(body, other, ra, rb, n * j);
             // Friction acts on floors only (the surface under a body), so bodies pushed into walls slide down them.
             bool floor = n.y > 0.5f || (mb > 0f && n.y < -0.5f);
-            Vector2 t = rel - n * vn;
-            float tl = t.magnitude;
-            if (!floor || tl < 1e-6f) return;
-            t /= tl;
-            float ta = PhysicsMath.Cross(ra, t), tb = PhysicsMath.Cross(rb, t);
-            float jt = Math.Min(tl / (ma + ta * ta * ia + mb + tb * tb * ib), Friction * j);
-            Impulse(body, other, ra, rb, t * -jt);
+            Vector2 t = new Vector2(-n.y, n.x);
+            Vector2[] points = { push.edge0, push.edge1 };
+            float[] normalSum = new float[2], frictionSum = new float[2];
+            for (int round = 0; round < 4; round++)
+                for (int k = 0; k < 2; k++)
+                {
+                    ra = points[k] - body.position;
+                    rb = other == null ? Vector2.zero : points[k] - other.position;
+                    Vector2 rel = body.GetPointVelocity(points[k]) - (other == null ? Vector2.zero : other.GetPointVelocity(points[k]));
+                    ca = PhysicsMath.Cross(ra, n);
+                    cb = PhysicsMath.Cross(rb, n);
+                    float j = -PhysicsMath.Dot(rel, n) / (ma + ca * ca * ia + mb + cb * cb * ib);
+                    j = Math.Max(normalSum[k] + j, 0f) - normalSum[k];
+                    normalSum[k] += j;
+                    Impulse(body, other, ra, rb, n * j);
+                    if (!floor) continue;
+                    rel = body.GetPointVelocity(points[k]) - (other == null ? Vector2.zero : other.GetPointVelocity(points[k]));
+                    float ta = PhysicsMath.Cross(ra, t), tb = PhysicsMath.Cross(rb, t);
+                    float jt = -PhysicsMath.Dot(rel, t) / (ma + ta * ta * ia + mb + tb * tb * ib);
+                    float limit = Friction * normalSum[k];
+                    jt = Math.Max(-limit, Math.Min(limit, frictionSum[k] + jt)) - frictionSum[k];
+                    frictionSum[k] += jt;
+                    Impulse(body, other, ra, rb, t * jt);
+                }
         }
 
         static void Impulse(Rigidbody2D body, Rigidbody2D other, Vector2 ra, Vector2 rb, Vector2 impulse)
@@ -315,14 +334,14 @@ namespace UnityEngine
                 if (minusOk && (!fallback.found || minus < fallback.depth)) fallback = new Push { found = true, normal = -axis, depth = minus };
             }
             Push chosen = entry.found ? entry : fallback;
-            if (chosen.found) chosen.point = ContactPoint(p, c, chosen.normal);
+            if (chosen.found) ContactPoint(p, c, ref chosen);
             return chosen;
         }
 
-        /// <summary>Middle of where the body's face toward the surface and the surface's face overlap.</summary>
-        static Vector2 ContactPoint(Vector2[] p, Vector2[] c, Vector2 n)
+        /// <summary>Where the body's face toward the surface and the surface's face overlap: its ends and its middle.</summary>
+        static void ContactPoint(Vector2[] p, Vector2[] c, ref Push push)
         {
-            Vector2 t = new Vector2(-n.y, n.x);
+            Vector2 n = push.normal, t = new Vector2(-n.y, n.x);
             float pn = float.PositiveInfinity, cn = float.NegativeInfinity;
             foreach (Vector2 v in p) pn = Math.Min(pn, PhysicsMath.Dot(v, n));
             foreach (Vector2 v in c) cn = Math.Max(cn, PhysicsMath.Dot(v, n));
@@ -331,8 +350,11 @@ namespace UnityEngine
                 if (PhysicsMath.Dot(v, n) <= pn + 0.005f) { float d = PhysicsMath.Dot(v, t); plo = Math.Min(plo, d); phi = Math.Max(phi, d); }
             foreach (Vector2 v in c)
                 if (PhysicsMath.Dot(v, n) >= cn - 0.005f) { float d = PhysicsMath.Dot(v, t); clo = Math.Min(clo, d); chi = Math.Max(chi, d); }
-            float mid = (Math.Max(plo, clo) + Math.Min(phi, chi)) * 0.5f;
-            return n * ((pn + cn) * 0.5f) + t * mid;
+            float lo = Math.Max(plo, clo), hi = Math.Min(phi, chi), depth = (pn + cn) * 0.5f;
+            if (lo > hi) lo = hi = (lo + hi) * 0.5f;
+            push.edge0 = n * depth + t * lo;
+            push.edge1 = n * depth + t * hi;
+            push.point = n * depth + t * ((lo + hi) * 0.5f);
         }
 
         static void Consider(ref Push entry, Vector2 normal, float depth, float gap)
