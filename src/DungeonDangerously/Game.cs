@@ -499,6 +499,7 @@ namespace DungeonDangerously {
                 // Starting the damage clip partway through gives a shorter sound for digging.
                 audioSource.time = audioSource.clip.length * digDamageOffset;
                 audioSource.Play();
+                return;
             } else if (GetTile(to) != Tile.Void) {
                 return;
             } else if (entities.ContainsKey(to)) {

@@ -33,7 +33,8 @@ namespace Telravan
 			instance.musicManager = Octopus.GetManager<MusicManager>();
 			instance.patternPanel = instance.musicManager.patternPanel;
 			instance.image = instance.GetComponent<Image>();
-			instance.text = instance.GetComponentInChildren<Text>();
+			// Inactive children count: the editor is hidden outside Music mode, also while the layout is opened.
+			instance.text = instance.GetComponentsInChildren<Text>(true)[0];
 			instance.label = label;
 			// A null suffix shows nothing; "x" shows as " (x)".
 			instance.suffix = suffix == null ? string.Empty : " (" + suffix + ")";

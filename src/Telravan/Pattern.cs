@@ -25,13 +25,12 @@ namespace Telravan
             MonoA = 60,
             MonoB = 65,
             PolyA = 70,
-            PolyB = 75,
-            Spare = 80
+            PolyB = 75
         }
 
         const int modulatorCount = 50;
         const int scaleCount = 4;
-        const int slotCount = 85;
+        const int slotCount = 80;
 
         public static readonly string[] machineNames = new string[slotCount];
         public static readonly string[] suffixes = new string[slotCount];
@@ -70,10 +69,6 @@ namespace Telravan
             SetSamplerGroup(MachineEnum.MonoB, "Mono B", "mono", typeof(NullManipulatorMachine));
             SetSamplerGroup(MachineEnum.PolyA, "Poly A", "poly", typeof(NullPolyManipulatorMachine));
             SetSamplerGroup(MachineEnum.PolyB, "Poly B", "poly", typeof(NullPolyManipulatorMachine));
-
-            for (int i = 0; i < 5; i++)
-                SetSlot((int)MachineEnum.Spare + i, "Spare " + i, null, typeof(NullMachine));
-            groupHeaders[(int)MachineEnum.Spare / 5] = "Spare";
         }
 
         static void SetSlot(int slot, string machineName, string suffix, Type defaultType)
@@ -116,13 +111,14 @@ namespace Telravan
         }
 
         /// <summary>
-        /// Runs on the loader thread: fills slots that an older file lacks, then lets each machine restore its fields.
+        /// Runs on the loader thread: brings the rack to the slot count (filling the slots that a file lacks),
+        /// then lets each machine restore its fields.
         /// </summary>
         public void OnDeserialize()
         {
             if (machines == null)
                 machines = new MachineBase[0];
-            if (machines.Length < slotCount)
+            if (machines.Length != slotCount)
                 Array.Resize(ref machines, slotCount);
 
             for (int i = 0; i < machines.Length; i++)

@@ -42,7 +42,8 @@ namespace Telravan
             instance.musicManager = Octopus.GetManager<MusicManager>();
             instance.musicPlayer = Octopus.GetManager<MusicPlayer>();
             instance.image = instance.GetComponent<Image>();
-            instance.text = instance.GetComponentInChildren<Text>();
+            // Inactive children count: the editor is hidden outside Music mode, also while the layout is opened.
+            instance.text = instance.GetComponentsInChildren<Text>(true)[0];
 
             // Runs one Update immediately so the widget shows the right text, sprite and position
             // on its first frame.

@@ -555,9 +555,9 @@ namespace Uurnog
 			// and we are submitting and the file is empty - load a new game
 			if (filePanel.cursorIndex == filePanel.items.IndexOf(filePanel.playSelector) && info.isEmpty && generalInputManager.PressedSubmit())
 			{
-				// The start mode is written only when it is not None, so in None mode the
-				// InitializationManager gets only the selected character.
-				if (initializationManager.initializationMode != InitializationManager.InitializationMode.None)
+				// The start mode is written only in None mode; in Developer mode the World opens
+				// the editor with this slot's files.
+				if (initializationManager.initializationMode == InitializationManager.InitializationMode.None)
 				{
 					initializationManager.initializationMode = InitializationManager.InitializationMode.NewGame;
 				}
@@ -576,7 +576,7 @@ namespace Uurnog
 				// watched cutscenes; a prompt then asks for another character.
 				if (info.blockedCharacters.Contains(info.selectedCharacter) == false)
 				{
-					if (initializationManager.initializationMode != InitializationManager.InitializationMode.None)
+					if (initializationManager.initializationMode == InitializationManager.InitializationMode.None)
 					{
 						initializationManager.initializationMode = InitializationManager.InitializationMode.LoadGame;
 					}

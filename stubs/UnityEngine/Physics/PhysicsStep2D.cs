@@ -12,19 +12,27 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>What a body keeps of one touching contact for the next step: who touched, and the impulses used.</summary>
+    internal struct Touch2D
+    {
+        public Collider2D own, other;
+        public Vector2 normal;
+        public float n0, n1, friction;
+    }
+
     /// <summary>
-    /// One step: bodies integrate (gravity, forces, drag, velocity), joints pull their bodies
-    /// together, dynamic bodies are pushed out of solid colliders (and lose the velocity into the
-    /// surface, with friction along it), then OnTriggerStay2D goes to every overlapping pair where
-    /// one side is a trigger, and OnCollisionEnter2D to solid pairs that were not touching in the
-    /// step before. Every layer collides with every layer. Contacts push, they do not turn bodies.
+    /// One step: bodies integrate (gravity, forces, drag, velocity); joints pull their bodies together;
+    /// dynamic bodies are pushed out of solid colliders (turning as an off-centre push turns them);
+    /// touching pairs lose their approaching velocity, with friction along floors; then OnTriggerStay2D
+    /// goes to both sides of every overlapping pair where one is a trigger (and one has a body), and
+    /// OnCollisionEnter2D to both sides of solid pairs that did not touch in the step before.
+    /// Every layer collides with every layer.
     /// </summary>
     internal static class PhysicsStep2D
     {
         const float Slop = 0.001f;          // overlaps up to this are touching, not penetrating
         const float SeparatedSlop = 0.01f;  // overlap along an axis that still counts as "was apart" before the step
         const float Friction = 0.4f;
-        const int JointIterations = 4;
 
         sealed class Entry
         {
@@ -36,19 +44,27 @@ namespace UnityEngine
         struct Push
         {
             public bool found;
-            public float time, depth;
-            public Vector2 normal, point, edge0, edge1;  // point: where to push; edge0..edge1: the touching stretch
+            public float time, depth;             // time: when over the step the contact began (0..1)
+            public Vector2 normal, edge0, edge1;  // normal: out of the other collider; edges: the ends of the touching stretch
+            public float depth0, depth1;          // how deep each end is
+        }
+
+        sealed class Contact
+        {
+            public Entry own, other;
+            public Push push;
+            public float n0, n1, friction;
         }
 
         public static void Step(float dt)
         {
             if (dt <= 0f) return;
             var bodies = new List<Rigidbody2D>();
-            foreach (Rigidbody2D b in Object.FindObjectsOfType<Rigidbody2D>())
-                if (b != null && b.gameObject.activeInHierarchy) bodies.Add(b);
             var start = new Dictionary<Rigidbody2D, Vector2>();
-            foreach (Rigidbody2D b in bodies)
+            foreach (Rigidbody2D b in Object.FindObjectsOfType<Rigidbody2D>())
             {
+                if (b == null || !b.gameObject.activeInHierarchy) continue;
+                bodies.Add(b);
                 start[b] = b.position;
                 b.Integrate(dt, Physics2D.gravityValue);
             }
@@ -77,17 +93,56 @@ namespace UnityEngine
                 entries.Add(e);
             }
 
-            var contacts = new List<KeyValuePair<Entry, Entry>>();
-            for (int pass = 0; pass < 2; pass++)
+            for (int pass = 0; pass < 4; pass++)
             {
                 if (joints.Count > 0)
                 {
-                    for (int i = 0; i < JointIterations; i++)
+                    for (int i = 0; i < 4; i++)
                         foreach (Joint2D j in joints) j.Solve(dt);
                     foreach (Entry e in entries) if (e.body != null) e.shape = e.collider.WorldShape();
                 }
                 foreach (Rigidbody2D b in bodies)
-                    if (b.isDynamic && byBody.ContainsKey(b)) Resolve(b, byBody, entries, start, jointPairs, contacts, dt);
+                    if (b.isDynamic && byBody.ContainsKey(b)) Resolve(b, byBody, entries, start, jointPairs);
+            }
+
+            // Velocities: every touching pair, each dynamic pair once, solved together in rounds
+            // starting from the impulses of the step before.
+            var touching = new List<Contact>();
+            var order = new Dictionary<Rigidbody2D, int>();
+            foreach (Rigidbody2D b in bodies) order[b] = order.Count;
+            foreach (Rigidbody2D b in bodies)
+            {
+                List<Entry> own;
+                if (!b.isDynamic || !byBody.TryGetValue(b, out own)) continue;
+                foreach (Entry a in own)
+                    foreach (Entry o in Solids(a, b, entries, jointPairs))
+                    {
+                        if (o.body != null && o.body.isDynamic && order[o.body] < order[b]) continue;
+                        var found = new List<Push>();
+                        Penetration(a.shape, o.shape, Vector2.zero, -Slop, found);
+                        foreach (Push p in found) touching.Add(WarmStart(new Contact { own = a, other = o, push = p }));
+                    }
+            }
+            for (int round = 0; round < 12; round++)
+                foreach (Contact c in touching) SolveVelocity(c);
+
+            var entered = new List<Contact>();
+            var seen = new HashSet<long>();
+            foreach (Contact c in touching)
+                if (seen.Add(((long)c.own.collider.GetInstanceID() << 32) ^ (uint)c.other.collider.GetInstanceID()) &&
+                    !Touched(c.own.body, c.own.collider, c.other.collider) && !Touched(c.other.body, c.own.collider, c.other.collider))
+                    entered.Add(c);
+            var memory = new Dictionary<Rigidbody2D, List<Touch2D>>();
+            foreach (Contact c in touching)
+            {
+                List<Touch2D> list;
+                if (!memory.TryGetValue(c.own.body, out list)) memory[c.own.body] = list = new List<Touch2D>();
+                list.Add(new Touch2D { own = c.own.collider, other = c.other.collider, normal = c.push.normal, n0 = c.n0, n1 = c.n1, friction = c.friction });
+            }
+            foreach (Rigidbody2D b in bodies)
+            {
+                List<Touch2D> list;
+                b.touches = memory.TryGetValue(b, out list) ? list.ToArray() : new Touch2D[0];
             }
 
             var triggers = new List<KeyValuePair<Entry, Entry>>();
@@ -100,32 +155,15 @@ namespace UnityEngine
                     if (a.shape.Overlaps(b.shape)) triggers.Add(new KeyValuePair<Entry, Entry>(a, b));
                 }
 
-            // A solid pair is new when neither body touched it in the step before.
-            var now = new Dictionary<Rigidbody2D, List<Collider2D>>();
-            var entered = new List<KeyValuePair<Entry, Entry>>();
-            foreach (var pair in contacts)
-            {
-                Entry a = pair.Key, b = pair.Value;
-                if (!Record(now, a.body, a.collider, b.collider)) continue;
-                Record(now, b.body, b.collider, a.collider);
-                if (!HasPair(a.body.lastContacts, a.collider, b.collider) && (b.body == null || !HasPair(b.body.lastContacts, b.collider, a.collider)))
-                    entered.Add(pair);
-            }
-            foreach (Rigidbody2D b in bodies)
-            {
-                List<Collider2D> list;
-                b.lastContacts = now.TryGetValue(b, out list) ? list.ToArray() : new Collider2D[0];
-            }
-
             foreach (var pair in triggers)
             {
                 Deliver(pair.Key, "OnTriggerStay2D", pair.Value.collider);
                 Deliver(pair.Value, "OnTriggerStay2D", pair.Key.collider);
             }
-            foreach (var pair in entered)
+            foreach (Contact c in entered)
             {
-                Deliver(pair.Key, "OnCollisionEnter2D", null);
-                Deliver(pair.Value, "OnCollisionEnter2D", null);
+                Deliver(c.own, "OnCollisionEnter2D", null);
+                Deliver(c.other, "OnCollisionEnter2D", null);
             }
         }
 
@@ -135,164 +173,215 @@ namespace UnityEngine
             return x < y ? (x << 32) ^ (uint)y : (y << 32) ^ (uint)x;
         }
 
-        static bool Record(Dictionary<Rigidbody2D, List<Collider2D>> now, Rigidbody2D body, Collider2D own, Collider2D other)
+        static bool Touched(Rigidbody2D body, Collider2D x, Collider2D y)
         {
             if (body == null) return false;
-            List<Collider2D> list;
-            if (!now.TryGetValue(body, out list)) now[body] = list = new List<Collider2D>();
-            for (int i = 0; i + 1 < list.Count; i += 2)
-                if ((object)list[i] == own && (object)list[i + 1] == other) return false;
-            list.Add(own);
-            list.Add(other);
-            return true;
+            foreach (Touch2D t in body.touches)
+                if (((object)t.own == x && (object)t.other == y) || ((object)t.own == y && (object)t.other == x)) return true;
+            return false;
         }
 
-        static bool HasPair(Collider2D[] list, Collider2D own, Collider2D other)
+        /// <summary>The solid colliders the body's collider can touch: not its own body's, not a jointed body's.</summary>
+        static IEnumerable<Entry> Solids(Entry a, Rigidbody2D body, List<Entry> entries, HashSet<long> jointPairs)
         {
-            for (int i = 0; i + 1 < list.Length; i += 2)
-                if ((object)list[i] == own && (object)list[i + 1] == other) return true;
-            return false;
+            if (a.collider.isTrigger) yield break;
+            foreach (Entry o in entries)
+            {
+                if (o.collider.isTrigger || o.body == body || !a.shape.BoundsOverlap(o.shape, Slop)) continue;
+                if (o.body != null && jointPairs.Contains(PairKey(body, o.body))) continue;
+                yield return o;
+            }
         }
 
         /// <summary>Pushes one dynamic body out of the solid colliders it overlaps, first contact first.</summary>
         static void Resolve(Rigidbody2D body, Dictionary<Rigidbody2D, List<Entry>> byBody, List<Entry> entries,
-            Dictionary<Rigidbody2D, Vector2> start, HashSet<long> jointPairs, List<KeyValuePair<Entry, Entry>> contacts, float dt)
+            Dictionary<Rigidbody2D, Vector2> start, HashSet<long> jointPairs)
         {
-            List<Entry> own = byBody[body];
+            var found = new List<Push>();
             for (int iteration = 0; iteration < 8; iteration++)
             {
                 Push best = new Push();
-                Entry bestOwn = null, bestOther = null;
-                foreach (Entry a in own)
-                {
-                    if (a.collider.isTrigger) continue;
-                    foreach (Entry o in entries)
+                Rigidbody2D bestOther = null;
+                foreach (Entry a in byBody[body])
+                    foreach (Entry o in Solids(a, body, entries, jointPairs))
                     {
-                        if (o.collider.isTrigger || o.body == body || !a.shape.BoundsOverlap(o.shape, 0f)) continue;
-                        if (o.body != null && jointPairs.Contains(PairKey(body, o.body))) continue;
                         Vector2 dp = (body.position - start[body]) - (o.body == null ? Vector2.zero : o.body.position - start[o.body]);
-                        Push p = Penetration(a.shape, o.shape, dp);
-                        if (p.found && (!best.found || p.time < best.time - 1e-6f || (p.time <= best.time + 1e-6f && p.depth < best.depth)))
-                        {
-                            best = p;
-                            bestOwn = a;
-                            bestOther = o;
-                        }
+                        found.Clear();
+                        Penetration(a.shape, o.shape, dp, Slop, found);
+                        foreach (Push p in found) if (Better(ref best, p)) bestOther = o.body;
                     }
-                }
                 if (!best.found) return;
-                Apply(body, bestOther.body, best, byBody);
-                contacts.Add(new KeyValuePair<Entry, Entry>(bestOwn, bestOther));
+                PushApart(body, bestOther, best, byBody);
             }
         }
 
-        /// <summary>
-        /// Pushes the body (and a dynamic other, by inverse mass and inertia at the contact point) apart,
-        /// then removes the approaching velocity at both ends of the touching stretch (a few rounds, so
-        /// resting bodies settle), with friction along floors.
-        /// </summary>
-        static void Apply(Rigidbody2D body, Rigidbody2D other, Push push, Dictionary<Rigidbody2D, List<Entry>> byBody)
+        /// <summary>The earliest contact over the step wins; between equals, the shallowest.</summary>
+        static bool Better(ref Push best, Push p)
+        {
+            if (!p.found || (best.found && !(p.time < best.time - 1e-6f || (p.time <= best.time + 1e-6f && p.depth < best.depth)))) return false;
+            best = p;
+            return true;
+        }
+
+        /// <summary>Pushes the body (and a dynamic other) apart at both ends of the touching stretch at once, by inverse mass and inertia.</summary>
+        static void PushApart(Rigidbody2D body, Rigidbody2D other, Push push, Dictionary<Rigidbody2D, List<Entry>> byBody)
         {
             Vector2 n = push.normal;
             float ma = body.inverseMass, ia = body.inverseInertia;
             float mb = other == null ? 0f : other.inverseMass, ib = other == null ? 0f : other.inverseInertia;
-            Vector2 ra = push.point - body.position, rb = other == null ? Vector2.zero : push.point - other.position;
-            float ca = PhysicsMath.Cross(ra, n), cb = PhysicsMath.Cross(rb, n);
-            float lambda = push.depth / (ma + ca * ca * ia + mb + cb * cb * ib);
-            Move(body, n * (lambda * ma), ca * lambda * ia, byBody);
-            if (mb > 0f) Move(other, n * (-lambda * mb), -cb * lambda * ib, byBody);
-
-            // Friction acts on floors only (the surface under a body), so bodies pushed into walls slide down them.
-            bool floor = n.y > 0.5f || (mb > 0f && n.y < -0.5f);
-            Vector2 t = new Vector2(-n.y, n.x);
-            Vector2[] points = { push.edge0, push.edge1 };
-            float[] normalSum = new float[2], frictionSum = new float[2];
-            for (int round = 0; round < 4; round++)
-                for (int k = 0; k < 2; k++)
-                {
-                    ra = points[k] - body.position;
-                    rb = other == null ? Vector2.zero : points[k] - other.position;
-                    Vector2 rel = body.GetPointVelocity(points[k]) - (other == null ? Vector2.zero : other.GetPointVelocity(points[k]));
-                    ca = PhysicsMath.Cross(ra, n);
-                    cb = PhysicsMath.Cross(rb, n);
-                    float j = -PhysicsMath.Dot(rel, n) / (ma + ca * ca * ia + mb + cb * cb * ib);
-                    j = Math.Max(normalSum[k] + j, 0f) - normalSum[k];
-                    normalSum[k] += j;
-                    Impulse(body, other, ra, rb, n * j);
-                    if (!floor) continue;
-                    rel = body.GetPointVelocity(points[k]) - (other == null ? Vector2.zero : other.GetPointVelocity(points[k]));
-                    float ta = PhysicsMath.Cross(ra, t), tb = PhysicsMath.Cross(rb, t);
-                    float jt = -PhysicsMath.Dot(rel, t) / (ma + ta * ta * ia + mb + tb * tb * ib);
-                    float limit = Friction * normalSum[k];
-                    jt = Math.Max(-limit, Math.Min(limit, frictionSum[k] + jt)) - frictionSum[k];
-                    frictionSum[k] += jt;
-                    Impulse(body, other, ra, rb, t * jt);
-                }
-        }
-
-        static void Impulse(Rigidbody2D body, Rigidbody2D other, Vector2 ra, Vector2 rb, Vector2 impulse)
-        {
-            body.velocity += impulse * body.inverseMass;
-            body.angularVelocity += PhysicsMath.Cross(ra, impulse) * body.inverseInertia * PhysicsMath.Rad2Deg;
-            if (other == null || other.inverseMass <= 0f) return;
-            other.velocity -= impulse * other.inverseMass;
-            other.angularVelocity -= PhysicsMath.Cross(rb, impulse) * other.inverseInertia * PhysicsMath.Rad2Deg;
+            Vector2 e0 = push.edge0, e1 = push.edge1;
+            float ca0 = PhysicsMath.Cross(e0 - body.position, n), ca1 = PhysicsMath.Cross(e1 - body.position, n);
+            float cb0 = other == null ? 0f : PhysicsMath.Cross(e0 - other.position, n), cb1 = other == null ? 0f : PhysicsMath.Cross(e1 - other.position, n);
+            float l0, l1;
+            Solve2(ma + ca0 * ca0 * ia + mb + cb0 * cb0 * ib, ma + ca0 * ca1 * ia + mb + cb0 * cb1 * ib, ma + ca1 * ca1 * ia + mb + cb1 * cb1 * ib,
+                push.depth0, push.depth1, out l0, out l1);
+            Move(body, n * ((l0 + l1) * ma), (ca0 * l0 + ca1 * l1) * ia, byBody);
+            if (mb > 0f) Move(other, n * (-(l0 + l1) * mb), -(cb0 * l0 + cb1 * l1) * ib, byBody);
         }
 
         static void Move(Rigidbody2D body, Vector2 delta, float radians, Dictionary<Rigidbody2D, List<Entry>> byBody)
         {
             body.position = body.position + delta;
             if (radians != 0f) body.rotation = body.rotation + radians * PhysicsMath.Rad2Deg;
-            List<Entry> list;
-            if (byBody.TryGetValue(body, out list))
-                foreach (Entry e in list) e.shape = e.collider.WorldShape();
+            foreach (Entry e in byBody[body]) e.shape = e.collider.WorldShape();
         }
 
         /// <summary>
-        /// How to push the body's shape out of another collider's shape. The push chosen is the one
-        /// across the surface the body came through this step (latest entry over the step); when the
-        /// body was already inside, the shallowest way out. Loops (polygon colliders) push outward only.
+        /// The amounts x0, x1 &gt;= 0 with A·x &gt;= b, each above 0 only where its row is met exactly
+        /// (A symmetric: a00, a01, a11); both 0 when no such pair exists.
         /// </summary>
-        static Push Penetration(Shape2D body, Shape2D other, Vector2 dp)
+        static void Solve2(float a00, float a01, float a11, float b0, float b1, out float x0, out float x1)
         {
-            Push best = new Push();
+            float det = a00 * a11 - a01 * a01;
+            if (Math.Abs(det) > 1e-9f * Math.Max(1f, a00 * a11))
+            {
+                x0 = (b0 * a11 - b1 * a01) / det;
+                x1 = (b1 * a00 - b0 * a01) / det;
+                if (x0 >= 0f && x1 >= 0f) return;
+            }
+            x1 = 0f;
+            x0 = a00 > 0f ? b0 / a00 : 0f;
+            if (x0 >= 0f && a01 * x0 >= b1 - 1e-7f) return;
+            x0 = 0f;
+            x1 = a11 > 0f ? b1 / a11 : 0f;
+            if (x1 >= 0f && a01 * x1 >= b0 - 1e-7f) return;
+            x1 = 0f;
+        }
+
+        /// <summary>Applies the impulses this pair had in the step before, when it touched the same way.</summary>
+        static Contact WarmStart(Contact c)
+        {
+            foreach (Touch2D t in c.own.body.touches)
+            {
+                if ((object)t.own != c.own.collider || (object)t.other != c.other.collider || PhysicsMath.Dot(t.normal, c.push.normal) < 0.95f) continue;
+                c.n0 = c.push.depth0 >= -Slop ? t.n0 : 0f;
+                c.n1 = c.push.depth1 >= -Slop ? t.n1 : 0f;
+                c.friction = t.friction;
+                Vector2 n = c.push.normal;
+                Impulse(c, c.push.edge0, n * c.n0);
+                Impulse(c, c.push.edge1, n * c.n1);
+                if (c.n0 + c.n1 > 0f) Impulse(c, (c.push.edge0 * c.n0 + c.push.edge1 * c.n1) / (c.n0 + c.n1), new Vector2(-n.y, n.x) * c.friction);
+                break;
+            }
+            return c;
+        }
+
+        /// <summary>
+        /// Removes the approaching velocity at both ends of a touching stretch together (impulses summed
+        /// over the rounds, never pulling), then friction at the middle of the pressing ends, on floors
+        /// only (the surface under a body), so bodies pushed into walls slide down them.
+        /// </summary>
+        static void SolveVelocity(Contact c)
+        {
+            Rigidbody2D body = c.own.body, other = c.other.body;
+            Vector2 n = c.push.normal, t = new Vector2(-n.y, n.x), e0 = c.push.edge0, e1 = c.push.edge1;
+            float ma = body.inverseMass, ia = body.inverseInertia;
+            float mb = other == null ? 0f : other.inverseMass, ib = other == null ? 0f : other.inverseInertia;
+            bool live0 = c.push.depth0 >= -Slop, live1 = c.push.depth1 >= -Slop;
+            float ca0 = live0 ? PhysicsMath.Cross(e0 - body.position, n) : 0f, ca1 = live1 ? PhysicsMath.Cross(e1 - body.position, n) : 0f;
+            float cb0 = live0 && other != null ? PhysicsMath.Cross(e0 - other.position, n) : 0f;
+            float cb1 = live1 && other != null ? PhysicsMath.Cross(e1 - other.position, n) : 0f;
+            float a00 = live0 ? ma + ca0 * ca0 * ia + mb + cb0 * cb0 * ib : 1f, a11 = live1 ? ma + ca1 * ca1 * ia + mb + cb1 * cb1 * ib : 1f;
+            float a01 = live0 && live1 ? ma + ca0 * ca1 * ia + mb + cb0 * cb1 * ib : 0f;
+            float s0 = c.n0, s1 = c.n1;
+            float b0 = live0 ? a00 * s0 + a01 * s1 - PhysicsMath.Dot(Relative(c, e0), n) : 0f;
+            float b1 = live1 ? a01 * s0 + a11 * s1 - PhysicsMath.Dot(Relative(c, e1), n) : 0f;
+            Solve2(a00, a01, a11, b0, b1, out c.n0, out c.n1);
+            Impulse(c, e0, n * (c.n0 - s0));
+            Impulse(c, e1, n * (c.n1 - s1));
+
+            float total = c.n0 + c.n1;
+            if (!(n.y > 0.5f || (mb > 0f && n.y < -0.5f)) || total <= 0f) return;
+            Vector2 mid = (e0 * c.n0 + e1 * c.n1) / total;
+            float ta = PhysicsMath.Cross(mid - body.position, t), tb = other == null ? 0f : PhysicsMath.Cross(mid - other.position, t);
+            float jt = -PhysicsMath.Dot(Relative(c, mid), t) / (ma + ta * ta * ia + mb + tb * tb * ib);
+            float limit = Friction * total;
+            jt = Math.Max(-limit, Math.Min(limit, c.friction + jt)) - c.friction;
+            c.friction += jt;
+            Impulse(c, mid, t * jt);
+        }
+
+        static Vector2 Relative(Contact c, Vector2 point)
+        {
+            return c.own.body.GetPointVelocity(point) - (c.other.body == null ? Vector2.zero : c.other.body.GetPointVelocity(point));
+        }
+
+        /// <summary>An impulse at a point: on the contact's body, and the opposite on the other body.</summary>
+        static void Impulse(Contact c, Vector2 point, Vector2 impulse)
+        {
+            if (impulse.x == 0f && impulse.y == 0f) return;
+            Rigidbody2D[] pair = { c.own.body, c.other.body };
+            for (int i = 0; i < 2; i++)
+            {
+                Rigidbody2D r = pair[i];
+                if (r == null || r.inverseMass <= 0f) continue;
+                Vector2 j = i == 0 ? impulse : -impulse;
+                r.velocity += j * r.inverseMass;
+                r.angularVelocity += PhysicsMath.Cross(point - r.position, j) * r.inverseInertia * PhysicsMath.Rad2Deg;
+            }
+        }
+
+        /// <summary>
+        /// Every way the body's shape touches or overlaps the other shape (by more than minOverlap), one
+        /// per convex part or outline segment of the other. A push goes across the surface the body came
+        /// through this step (latest entry over the step, <paramref name="dp"/> being the relative move);
+        /// when the body was already inside, the shallowest way out. Loops (polygon colliders) push outward only.
+        /// </summary>
+        static void Penetration(Shape2D body, Shape2D other, Vector2 dp, float minOverlap, List<Push> found)
+        {
             var parts = new List<Vector2[]>(body.convex);
             parts.AddRange(body.loops);
             foreach (Vector2[] p in parts)
             {
                 if (p.Length < 3) continue;
-                foreach (Vector2[] c in other.convex) Better(ref best, Sat(p, c, true, dp, Vector2.zero));
+                foreach (Vector2[] c in other.convex) Keep(found, Sat(p, c, true, dp, Vector2.zero, minOverlap));
                 foreach (Vector2[] loop in other.loops)
                     for (int i = 0; i < loop.Length; i++)
                     {
                         Vector2[] seg = { loop[i], loop[(i + 1) % loop.Length] };
-                        if (!SegmentNear(seg, p)) continue;
-                        Better(ref best, Sat(p, seg, false, dp, Outward(other, seg[0], seg[1])));
+                        if (SegmentNear(seg, p)) Keep(found, Sat(p, seg, false, dp, Outward(other, seg[0], seg[1]), minOverlap));
                     }
                 foreach (Vector2[] chain in other.chains)
                     for (int i = 0; i + 1 < chain.Length; i++)
                     {
                         Vector2[] seg = { chain[i], chain[i + 1] };
-                        if (SegmentNear(seg, p)) Better(ref best, Sat(p, seg, false, dp, Vector2.zero));
+                        if (SegmentNear(seg, p)) Keep(found, Sat(p, seg, false, dp, Vector2.zero, minOverlap));
                     }
             }
-            return best;
         }
 
-        static void Better(ref Push best, Push p)
+        static void Keep(List<Push> found, Push p)
         {
-            if (p.found && (!best.found || p.time < best.time - 1e-6f || (p.time <= best.time + 1e-6f && p.depth < best.depth))) best = p;
+            if (p.found) found.Add(p);
         }
 
         static bool SegmentNear(Vector2[] seg, Vector2[] poly)
         {
-            float minX = float.PositiveInfinity, maxX = float.NegativeInfinity, minY = float.PositiveInfinity, maxY = float.NegativeInfinity;
-            foreach (Vector2 v in poly)
-            {
-                minX = Math.Min(minX, v.x); maxX = Math.Max(maxX, v.x); minY = Math.Min(minY, v.y); maxY = Math.Max(maxY, v.y);
-            }
-            return Math.Max(seg[0].x, seg[1].x) >= minX && Math.Min(seg[0].x, seg[1].x) <= maxX &&
-                   Math.Max(seg[0].y, seg[1].y) >= minY && Math.Min(seg[0].y, seg[1].y) <= maxY;
+            float minX, maxX, minY, maxY;
+            Project(poly, new Vector2(1f, 0f), out minX, out maxX);
+            Project(poly, new Vector2(0f, 1f), out minY, out maxY);
+            return Math.Max(seg[0].x, seg[1].x) >= minX - Slop && Math.Min(seg[0].x, seg[1].x) <= maxX + Slop &&
+                   Math.Max(seg[0].y, seg[1].y) >= minY - Slop && Math.Min(seg[0].y, seg[1].y) <= maxY + Slop;
         }
 
         /// <summary>The unit normal of a loop edge that points out of the loops' inside.</summary>
@@ -302,15 +391,15 @@ namespace UnityEngine
             float len = e.magnitude;
             if (len < 1e-7f) return Vector2.zero;
             Vector2 n = new Vector2(e.y / len, -e.x / len);
-            Vector2 probe = (a + b) * 0.5f + n * Math.Max(0.001f, len * 0.001f);
-            return shape.Contains(probe) ? -n : n;
+            return shape.Contains((a + b) * 0.5f + n * Math.Max(0.001f, len * 0.001f)) ? -n : n;
         }
 
         /// <summary>Separating-axis test of a convex polygon against a convex polygon or a segment.</summary>
-        static Push Sat(Vector2[] p, Vector2[] c, bool closed, Vector2 dp, Vector2 outward)
+        static Push Sat(Vector2[] p, Vector2[] c, bool closed, Vector2 dp, Vector2 outward, float minOverlap)
         {
             Push entry = new Push(), fallback = new Push();
             int pn = p.Length, cn = closed ? c.Length : 1;
+            bool oneSided = outward.x != 0f || outward.y != 0f;
             for (int i = 0; i < pn + cn; i++)
             {
                 Vector2 a0 = i < pn ? p[i] : c[i - pn], a1 = i < pn ? p[(i + 1) % pn] : c[(i - pn + 1) % c.Length];
@@ -322,44 +411,22 @@ namespace UnityEngine
                 Project(p, axis, out pmin, out pmax);
                 Project(c, axis, out cmin, out cmax);
                 float plus = cmax - pmin, minus = pmax - cmin;
-                if (plus <= Slop || minus <= Slop) return new Push();
-                float s = PhysicsMath.Dot(dp, axis);
-                float along = PhysicsMath.Dot(axis, outward);
-                bool plusOk = outward == Vector2.zero || along > -1e-4f, minusOk = outward == Vector2.zero || along < 1e-4f;
-                if (plusOk && plus + s <= SeparatedSlop)
-                    Consider(ref entry, axis, plus, Math.Max(0f, -(plus + s)));
-                else if (minusOk && minus - s <= SeparatedSlop)
-                    Consider(ref entry, -axis, minus, Math.Max(0f, -(minus - s)));
+                if (plus <= minOverlap || minus <= minOverlap) return new Push();
+                float s = PhysicsMath.Dot(dp, axis), along = PhysicsMath.Dot(axis, outward);
+                bool plusOk = !oneSided || along > -1e-4f, minusOk = !oneSided || along < 1e-4f;
+                if (plusOk && plus + s <= SeparatedSlop) Consider(ref entry, axis, plus, Math.Max(0f, -(plus + s)));
+                else if (minusOk && minus - s <= SeparatedSlop) Consider(ref entry, -axis, minus, Math.Max(0f, -(minus - s)));
                 if (plusOk && (!fallback.found || plus < fallback.depth)) fallback = new Push { found = true, normal = axis, depth = plus };
                 if (minusOk && (!fallback.found || minus < fallback.depth)) fallback = new Push { found = true, normal = -axis, depth = minus };
             }
             Push chosen = entry.found ? entry : fallback;
-            if (chosen.found) ContactPoint(p, c, ref chosen);
+            if (chosen.found) Stretch(p, c, ref chosen);
             return chosen;
-        }
-
-        /// <summary>Where the body's face toward the surface and the surface's face overlap: its ends and its middle.</summary>
-        static void ContactPoint(Vector2[] p, Vector2[] c, ref Push push)
-        {
-            Vector2 n = push.normal, t = new Vector2(-n.y, n.x);
-            float pn = float.PositiveInfinity, cn = float.NegativeInfinity;
-            foreach (Vector2 v in p) pn = Math.Min(pn, PhysicsMath.Dot(v, n));
-            foreach (Vector2 v in c) cn = Math.Max(cn, PhysicsMath.Dot(v, n));
-            float plo = float.PositiveInfinity, phi = float.NegativeInfinity, clo = float.PositiveInfinity, chi = float.NegativeInfinity;
-            foreach (Vector2 v in p)
-                if (PhysicsMath.Dot(v, n) <= pn + 0.005f) { float d = PhysicsMath.Dot(v, t); plo = Math.Min(plo, d); phi = Math.Max(phi, d); }
-            foreach (Vector2 v in c)
-                if (PhysicsMath.Dot(v, n) >= cn - 0.005f) { float d = PhysicsMath.Dot(v, t); clo = Math.Min(clo, d); chi = Math.Max(chi, d); }
-            float lo = Math.Max(plo, clo), hi = Math.Min(phi, chi), depth = (pn + cn) * 0.5f;
-            if (lo > hi) lo = hi = (lo + hi) * 0.5f;
-            push.edge0 = n * depth + t * lo;
-            push.edge1 = n * depth + t * hi;
-            push.point = n * depth + t * ((lo + hi) * 0.5f);
         }
 
         static void Consider(ref Push entry, Vector2 normal, float depth, float gap)
         {
-            float t = gap / (gap + depth);
+            float t = depth <= 0f ? 0f : gap / (gap + depth);
             if (!entry.found || t > entry.time + 1e-6f || (t >= entry.time - 1e-6f && depth < entry.depth))
                 entry = new Push { found = true, normal = normal, depth = depth, time = t };
         }
@@ -374,6 +441,47 @@ namespace UnityEngine
                 min = Math.Min(min, d);
                 max = Math.Max(max, d);
             }
+        }
+
+        /// <summary>
+        /// Where the body's face toward the surface and the surface's face overlap: the two ends of that
+        /// stretch and how deep each is (the deeper one as deep as the push).
+        /// </summary>
+        static void Stretch(Vector2[] p, Vector2[] c, ref Push push)
+        {
+            Vector2 n = push.normal, t = new Vector2(-n.y, n.x), p0, p1, c0, c1;
+            Face(p, n, -1f, out p0, out p1);
+            Face(c, n, 1f, out c0, out c1);
+            float lo = Math.Max(p0.x, c0.x), hi = Math.Min(p1.x, c1.x);
+            if (lo > hi) lo = hi = (lo + hi) * 0.5f;
+            float pn0 = Along(p0, p1, lo), cn0 = Along(c0, c1, lo), pn1 = Along(p0, p1, hi), cn1 = Along(c0, c1, hi);
+            float shift = push.depth - Math.Max(cn0 - pn0, cn1 - pn1);
+            push.edge0 = t * lo + n * ((pn0 + cn0) * 0.5f);
+            push.edge1 = t * hi + n * ((pn1 + cn1) * 0.5f);
+            push.depth0 = cn0 - pn0 + shift;
+            push.depth1 = cn1 - pn1 + shift;
+        }
+
+        /// <summary>The face of a polygon toward side·n, as its two ends in (along t, along n) coordinates.</summary>
+        static void Face(Vector2[] poly, Vector2 n, float side, out Vector2 lo, out Vector2 hi)
+        {
+            Vector2 t = new Vector2(-n.y, n.x);
+            float extreme = float.NegativeInfinity;
+            foreach (Vector2 v in poly) extreme = Math.Max(extreme, side * PhysicsMath.Dot(v, n));
+            lo = new Vector2(float.PositiveInfinity, 0f);
+            hi = new Vector2(float.NegativeInfinity, 0f);
+            foreach (Vector2 v in poly)
+            {
+                if (side * PhysicsMath.Dot(v, n) < extreme - 0.05f) continue;
+                float a = PhysicsMath.Dot(v, t), b = PhysicsMath.Dot(v, n);
+                if (a < lo.x) lo = new Vector2(a, b);
+                if (a > hi.x) hi = new Vector2(a, b);
+            }
+        }
+
+        static float Along(Vector2 lo, Vector2 hi, float x)
+        {
+            return hi.x - lo.x < 1e-6f ? (lo.y + hi.y) * 0.5f : lo.y + (hi.y - lo.y) * (x - lo.x) / (hi.x - lo.x);
         }
 
         /// <summary>Sends a physics message to the scripts on the collider's object, and on its body's object when that differs.</summary>

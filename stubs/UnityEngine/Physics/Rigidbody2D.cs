@@ -49,8 +49,8 @@ namespace UnityEngine
         private Vector2 m_Force;
         private float m_Torque;
         private float m_StepInertia;
-        // Colliders touched in the last step, as (own collider, other collider) pairs; replaced, never changed in place.
-        [NonSerialized] internal Collider2D[] lastContacts = new Collider2D[0];
+        // Contacts of the last step; replaced each step, never changed in place.
+        [NonSerialized] internal Touch2D[] touches = new Touch2D[0];
 
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
