@@ -158,6 +158,7 @@ namespace Start
             var viewport = area.GetComponent<RectTransform>();
             GameObject panel = SceneKit.Child("Layout Panel", area.transform, typeof(RectTransform));
             panel.GetComponent<RectTransform>().sizeDelta = viewport.sizeDelta;
+            panel.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
             var layoutPanel = panel.AddComponent<LayoutPanel>();
 
             var nodeTool = SceneKit.Child<Image>("Node Tool", panel.transform).gameObject.AddComponent<NodeTool>();
@@ -178,7 +179,7 @@ namespace Start
 
             var patternWidget = SceneKit.Prefab("Pattern Widget", typeof(RectTransform), typeof(Image), typeof(Button)).AddComponent<PatternWidget>();
             patternWidget.GetComponent<RectTransform>().sizeDelta = new Vector2(nodeTool.patternWidth, 30f);
-            SceneKit.Text("Name", patternWidget.transform);
+            SceneKit.Text("Label", patternWidget.transform);
             patternWidget.selectMarker = SceneKit.Child<Image>("Select Marker", patternWidget.transform);
             patternWidget.playStatusImage = SceneKit.Child<Image>("Play Status", patternWidget.transform);
             patternWidget.GetComponent<Button>().onClick.AddListener(patternWidget.OnButtonClicked);
@@ -200,7 +201,7 @@ namespace Start
         {
             GameObject area = Area("Pattern Settings Panel", editor, MusicManager.Panel.PatternSettings, 1100f, 40f, 820f, 200f);
             var panel = area.AddComponent<PatternSettingsPanel>();
-            panel.nameField = Field("Name", area.transform, 10f, 10f, 300f);
+            panel.nameField = Field("Pattern Name", area.transform, 10f, 10f, 300f);
             panel.nameField.onValueChanged.AddListener(Call<PatternSettingsPanel, string>(panel, NameChanged));
 
             // The two minimum times and the exit offset may be 0; the quantize and the exit period divide the step.
@@ -231,7 +232,7 @@ namespace Start
             Place(patternPanel.headerPrefab.gameObject, 0f, 0f, patternPanel.widgetSize.x, patternPanel.headerHeight);
 
             var machineWidget = Place(SceneKit.Prefab("Machine Widget", typeof(RectTransform), typeof(Image), typeof(Button)), 0f, 0f, patternPanel.widgetSize.x, patternPanel.widgetSize.y).AddComponent<MachineWidget>();
-            SceneKit.Text("Name", machineWidget.transform);
+            SceneKit.Text("Label", machineWidget.transform);
             machineWidget.GetComponent<Button>().onClick.AddListener(machineWidget.OnButtonClicked);
             patternPanel.machineWidgetPrefab = machineWidget;
             return patternPanel;

@@ -145,7 +145,7 @@ namespace UnityEngine
             }
         }
 
-        static void RunDestroys()
+        internal static void RunDestroys()
         {
             double now = Time.exactTime + 1e-9;
             for (int i = 0; i < s_PendingDestroys.Count; i++)

@@ -152,6 +152,8 @@ namespace UnityEngine
             {
                 s_Loading = false;
             }
+            // Objects destroyed while the scene woke up (a duplicate that kills itself in Awake) never update.
+            Host.RunDestroys();
         }
 
         internal static void Clear()

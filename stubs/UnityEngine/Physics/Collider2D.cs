@@ -159,12 +159,18 @@ namespace UnityEngine
         public float minX = float.PositiveInfinity, minY = float.PositiveInfinity;
         public float maxX = float.NegativeInfinity, maxY = float.NegativeInfinity;
 
-        public void AddConvex(Vector2[] p) { convex.Add(p); Grow(p); }
-        public void AddLoop(Vector2[] p) { loops.Add(p); Grow(p); }
-        public void AddChain(Vector2[] p) { chains.Add(p); Grow(p); }
+        // Every outline in the order added, and whether it is closed.
+        readonly List<Vector2[]> parts = new List<Vector2[]>();
+        readonly List<bool> closed = new List<bool>();
 
-        void Grow(Vector2[] pts)
+        public void AddConvex(Vector2[] p) { convex.Add(p); Add(p, true); }
+        public void AddLoop(Vector2[] p) { loops.Add(p); Add(p, true); }
+        public void AddChain(Vector2[] p) { chains.Add(p); Add(p, false); }
+
+        void Add(Vector2[] pts, bool isClosed)
         {
+            parts.Add(pts);
+            closed.Add(isClosed);
             foreach (Vector2 p in pts)
             {
                 minX = Math.Min(minX, p.x); minY = Math.Min(minY, p.y);
@@ -178,7 +184,7 @@ namespace UnityEngine
             maxX = Math.Max(maxX, s.maxX); maxY = Math.Max(maxY, s.maxY);
         }
 
-        public bool isEmpty { get { return convex.Count == 0 && loops.Count == 0 && chains.Count == 0; } }
+        public bool isEmpty { get { return parts.Count == 0; } }
 
         public static Shape2D Box(Vector2 center, Vector2 size, float angle)
         {
@@ -194,17 +200,41 @@ namespace UnityEngine
             return minX <= b.maxX + margin && b.minX <= maxX + margin && minY <= b.maxY + margin && b.minY <= maxY + margin;
         }
 
-        /// <summary>Every outline part with whether it is closed, in a fixed order.</summary>
-        public IEnumerable<KeyValuePair<Vector2[], bool>> Parts()
+        Dictionary<Vector2[], float> m_Turn;
+
+        /// <summary>The unit normal of an edge a→b of one of the loops that points out of the inside.</summary>
+        public Vector2 Outward(Vector2[] loop, Vector2 a, Vector2 b)
         {
-            foreach (var p in convex) yield return new KeyValuePair<Vector2[], bool>(p, true);
-            foreach (var p in loops) yield return new KeyValuePair<Vector2[], bool>(p, true);
-            foreach (var p in chains) yield return new KeyValuePair<Vector2[], bool>(p, false);
+            if (m_Turn == null) m_Turn = new Dictionary<Vector2[], float>();
+            float turn;
+            if (!m_Turn.TryGetValue(loop, out turn))
+            {
+                // Counter-clockwise loops have the inside on the left, unless they are holes in other loops.
+                double area = 0;
+                for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++) area += (double)loop[j].x * loop[i].y - (double)loop[i].x * loop[j].y;
+                int around = 0;
+                foreach (Vector2[] other in loops) if (other != loop && InLoop(other, loop[0])) around++;
+                m_Turn[loop] = turn = (area >= 0 ? 1f : -1f) * (around % 2 == 0 ? 1f : -1f);
+            }
+            Vector2 e = b - a;
+            float len = e.magnitude;
+            return len < 1e-7f ? Vector2.zero : new Vector2(e.y, -e.x) * (turn / len);
         }
 
-        public static int SegmentCount(Vector2[] pts, bool closed)
+        static bool InLoop(Vector2[] loop, Vector2 p)
         {
-            return pts.Length < 2 ? 0 : closed ? pts.Length : pts.Length - 1;
+            bool odd = false;
+            for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++)
+                if ((loop[i].y > p.y) != (loop[j].y > p.y) &&
+                    p.x < (loop[j].x - loop[i].x) * (p.y - loop[i].y) / (loop[j].y - loop[i].y) + loop[i].x)
+                    odd = !odd;
+            return odd;
+        }
+
+        int Segments(int part)
+        {
+            int n = parts[part].Length;
+            return n < 2 ? 0 : closed[part] ? n : n - 1;
         }
 
         /// <summary>Inside a convex polygon (edge included) or inside the loops by the even-odd rule.</summary>
@@ -224,11 +254,7 @@ namespace UnityEngine
                 if (inside) return true;
             }
             bool odd = false;
-            foreach (Vector2[] loop in loops)
-                for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++)
-                    if ((loop[i].y > p.y) != (loop[j].y > p.y) &&
-                        p.x < (loop[j].x - loop[i].x) * (p.y - loop[i].y) / (loop[j].y - loop[i].y) + loop[i].x)
-                        odd = !odd;
+            foreach (Vector2[] loop in loops) odd ^= InLoop(loop, p);
             return odd;
         }
 
@@ -236,18 +262,25 @@ namespace UnityEngine
         public bool Overlaps(Shape2D b)
         {
             if (isEmpty || b.isEmpty || !BoundsOverlap(b, 0f)) return false;
-            foreach (var pa in Parts())
-                for (int i = 0, n = SegmentCount(pa.Key, pa.Value); i < n; i++)
+            for (int pa = 0; pa < parts.Count; pa++)
+                for (int i = 0, n = Segments(pa); i < n; i++)
                 {
-                    Vector2 a0 = pa.Key[i], a1 = pa.Key[(i + 1) % pa.Key.Length];
-                    if (Math.Max(a0.x, a1.x) < b.minX || Math.Min(a0.x, a1.x) > b.maxX ||
-                        Math.Max(a0.y, a1.y) < b.minY || Math.Min(a0.y, a1.y) > b.maxY) continue;
-                    foreach (var pb in b.Parts())
-                        for (int k = 0, m = SegmentCount(pb.Key, pb.Value); k < m; k++)
-                            if (PhysicsMath.SegmentsTouch(a0, a1, pb.Key[k], pb.Key[(k + 1) % pb.Key.Length])) return true;
+                    Vector2 a0 = parts[pa][i], a1 = parts[pa][(i + 1) % parts[pa].Length];
+                    float x0 = Math.Min(a0.x, a1.x), x1 = Math.Max(a0.x, a1.x), y0 = Math.Min(a0.y, a1.y), y1 = Math.Max(a0.y, a1.y);
+                    if (x1 < b.minX || x0 > b.maxX || y1 < b.minY || y0 > b.maxY) continue;
+                    for (int pb = 0; pb < b.parts.Count; pb++)
+                    {
+                        Vector2[] line = b.parts[pb];
+                        for (int k = 0, m = b.Segments(pb); k < m; k++)
+                        {
+                            Vector2 b0 = line[k], b1 = line[(k + 1) % line.Length];
+                            if (Math.Max(b0.x, b1.x) < x0 || Math.Min(b0.x, b1.x) > x1 || Math.Max(b0.y, b1.y) < y0 || Math.Min(b0.y, b1.y) > y1) continue;
+                            if (PhysicsMath.SegmentsTouch(a0, a1, b0, b1)) return true;
+                        }
+                    }
                 }
-            foreach (var pa in Parts()) if (pa.Key.Length > 0 && b.Contains(pa.Key[0])) return true;
-            foreach (var pb in b.Parts()) if (pb.Key.Length > 0 && Contains(pb.Key[0])) return true;
+            foreach (Vector2[] p in parts) if (p.Length > 0 && b.Contains(p[0])) return true;
+            foreach (Vector2[] p in b.parts) if (p.Length > 0 && Contains(p[0])) return true;
             return false;
         }
 
@@ -255,9 +288,9 @@ namespace UnityEngine
         {
             if (c.x + r < minX || c.x - r > maxX || c.y + r < minY || c.y - r > maxY) return false;
             if (Contains(c)) return true;
-            foreach (var part in Parts())
-                for (int i = 0, n = SegmentCount(part.Key, part.Value); i < n; i++)
-                    if (PhysicsMath.SegmentDistance(c, part.Key[i], part.Key[(i + 1) % part.Key.Length]) <= r) return true;
+            for (int pa = 0; pa < parts.Count; pa++)
+                for (int i = 0, n = Segments(pa); i < n; i++)
+                    if (PhysicsMath.SegmentDistance(c, parts[pa][i], parts[pa][(i + 1) % parts[pa].Length]) <= r) return true;
             return false;
         }
 
@@ -266,13 +299,10 @@ namespace UnityEngine
         {
             distance = 0f;
             if (Contains(origin)) return true;
-            float best = float.PositiveInfinity;
-            foreach (var part in Parts())
-                for (int i = 0, n = SegmentCount(part.Key, part.Value); i < n; i++)
-                {
-                    float t;
-                    if (PhysicsMath.RaySegment(origin, dir, part.Key[i], part.Key[(i + 1) % part.Key.Length], out t) && t < best) best = t;
-                }
+            float best = float.PositiveInfinity, t;
+            for (int pa = 0; pa < parts.Count; pa++)
+                for (int i = 0, n = Segments(pa); i < n; i++)
+                    if (PhysicsMath.RaySegment(origin, dir, parts[pa][i], parts[pa][(i + 1) % parts[pa].Length], out t) && t < best) best = t;
             if (best > maxDistance) return false;
             distance = best;
             return true;

@@ -37,6 +37,7 @@ namespace UnityEngine
         sealed class Entry
         {
             public Collider2D collider;
+            public bool isTrigger;
             public Rigidbody2D body;
             public Shape2D shape;
         }
@@ -82,7 +83,7 @@ namespace UnityEngine
             var byBody = new Dictionary<Rigidbody2D, List<Entry>>();
             foreach (Collider2D c in Physics2D.LiveColliders())
             {
-                var e = new Entry { collider = c, body = c.attachedRigidbody, shape = c.WorldShape() };
+                var e = new Entry { collider = c, isTrigger = c.isTrigger, body = c.attachedRigidbody, shape = c.WorldShape() };
                 if (e.body != null && !start.ContainsKey(e.body)) e.body = null;
                 if (e.body != null)
                 {
@@ -117,7 +118,7 @@ namespace UnityEngine
                 foreach (Entry a in own)
                     foreach (Entry o in Solids(a, b, entries, jointPairs))
                     {
-                        if (o.body != null && o.body.isDynamic && order[o.body] < order[b]) continue;
+                        if (!a.shape.BoundsOverlap(o.shape, Slop) || (o.body != null && o.body.isDynamic && order[o.body] < order[b])) continue;
                         var found = new List<Push>();
                         Penetration(a.shape, o.shape, Vector2.zero, -Slop, found);
                         foreach (Push p in found) touching.Add(WarmStart(new Contact { own = a, other = o, push = p }));
@@ -145,14 +146,17 @@ namespace UnityEngine
                 b.touches = memory.TryGetValue(b, out list) ? list.ToArray() : new Touch2D[0];
             }
 
+            // Trigger pairs, found by sweeping the colliders sorted by their left edges.
             var triggers = new List<KeyValuePair<Entry, Entry>>();
-            for (int i = 0; i < entries.Count; i++)
-                for (int k = i + 1; k < entries.Count; k++)
+            var sorted = new List<Entry>(entries);
+            sorted.Sort((x, y) => x.shape.minX.CompareTo(y.shape.minX));
+            for (int i = 0; i < sorted.Count; i++)
+                for (int k = i + 1; k < sorted.Count && sorted[k].shape.minX <= sorted[i].shape.maxX; k++)
                 {
-                    Entry a = entries[i], b = entries[k];
-                    if (!a.collider.isTrigger && !b.collider.isTrigger) continue;
-                    if ((a.body == null && b.body == null) || a.body == b.body) continue;
-                    if (a.shape.Overlaps(b.shape)) triggers.Add(new KeyValuePair<Entry, Entry>(a, b));
+                    Entry a = sorted[i], b = sorted[k];
+                    if (!a.isTrigger && !b.isTrigger) continue;
+                    if ((a.body == null && b.body == null) || (object)a.body == b.body) continue;
+                    if (a.shape.Overlaps(b.shape)) triggers.Add(entries.IndexOf(a) < entries.IndexOf(b) ? new KeyValuePair<Entry, Entry>(a, b) : new KeyValuePair<Entry, Entry>(b, a));
                 }
 
             foreach (var pair in triggers)
@@ -181,13 +185,13 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>The solid colliders the body's collider can touch: not its own body's, not a jointed body's.</summary>
+        /// <summary>The solid colliders near the body's collider that it can touch: not its own body's, not a jointed body's.</summary>
         static IEnumerable<Entry> Solids(Entry a, Rigidbody2D body, List<Entry> entries, HashSet<long> jointPairs)
         {
-            if (a.collider.isTrigger) yield break;
+            if (a.isTrigger) yield break;
             foreach (Entry o in entries)
             {
-                if (o.collider.isTrigger || o.body == body || !a.shape.BoundsOverlap(o.shape, Slop)) continue;
+                if (o.isTrigger || (object)o.body == body || !a.shape.BoundsOverlap(o.shape, 0.5f)) continue;
                 if (o.body != null && jointPairs.Contains(PairKey(body, o.body))) continue;
                 yield return o;
             }
@@ -197,19 +201,23 @@ namespace UnityEngine
         static void Resolve(Rigidbody2D body, Dictionary<Rigidbody2D, List<Entry>> byBody, List<Entry> entries,
             Dictionary<Rigidbody2D, Vector2> start, HashSet<long> jointPairs)
         {
+            var near = new List<KeyValuePair<Entry, Entry>>();
+            foreach (Entry a in byBody[body])
+                foreach (Entry o in Solids(a, body, entries, jointPairs)) near.Add(new KeyValuePair<Entry, Entry>(a, o));
             var found = new List<Push>();
-            for (int iteration = 0; iteration < 8; iteration++)
+            for (int iteration = 0; iteration < 8 && near.Count > 0; iteration++)
             {
                 Push best = new Push();
                 Rigidbody2D bestOther = null;
-                foreach (Entry a in byBody[body])
-                    foreach (Entry o in Solids(a, body, entries, jointPairs))
-                    {
-                        Vector2 dp = (body.position - start[body]) - (o.body == null ? Vector2.zero : o.body.position - start[o.body]);
-                        found.Clear();
-                        Penetration(a.shape, o.shape, dp, Slop, found);
-                        foreach (Push p in found) if (Better(ref best, p)) bestOther = o.body;
-                    }
+                foreach (var pair in near)
+                {
+                    Entry o = pair.Value;
+                    if (!pair.Key.shape.BoundsOverlap(o.shape, Slop)) continue;
+                    Vector2 dp = (body.position - start[body]) - (o.body == null ? Vector2.zero : o.body.position - start[o.body]);
+                    found.Clear();
+                    Penetration(pair.Key.shape, o.shape, dp, Slop, found);
+                    foreach (Push p in found) if (Better(ref best, p)) bestOther = o.body;
+                }
                 if (!best.found) return;
                 PushApart(body, bestOther, best, byBody);
             }
@@ -354,44 +362,25 @@ namespace UnityEngine
             foreach (Vector2[] p in parts)
             {
                 if (p.Length < 3) continue;
+                float minX, maxX, minY, maxY;
+                Project(p, new Vector2(1f, 0f), out minX, out maxX);
+                Project(p, new Vector2(0f, 1f), out minY, out maxY);
                 foreach (Vector2[] c in other.convex) Keep(found, Sat(p, c, true, dp, Vector2.zero, minOverlap));
-                foreach (Vector2[] loop in other.loops)
-                    for (int i = 0; i < loop.Length; i++)
-                    {
-                        Vector2[] seg = { loop[i], loop[(i + 1) % loop.Length] };
-                        if (SegmentNear(seg, p)) Keep(found, Sat(p, seg, false, dp, Outward(other, seg[0], seg[1]), minOverlap));
-                    }
-                foreach (Vector2[] chain in other.chains)
-                    for (int i = 0; i + 1 < chain.Length; i++)
-                    {
-                        Vector2[] seg = { chain[i], chain[i + 1] };
-                        if (SegmentNear(seg, p)) Keep(found, Sat(p, seg, false, dp, Vector2.zero, minOverlap));
-                    }
+                for (int list = 0; list < 2; list++)
+                    foreach (Vector2[] line in list == 0 ? other.loops : other.chains)
+                        for (int i = 0, n = list == 0 ? line.Length : line.Length - 1; i < n; i++)
+                        {
+                            Vector2 a = line[i], b = line[(i + 1) % line.Length];
+                            if (Math.Max(a.x, b.x) < minX - Slop || Math.Min(a.x, b.x) > maxX + Slop ||
+                                Math.Max(a.y, b.y) < minY - Slop || Math.Min(a.y, b.y) > maxY + Slop) continue;
+                            Keep(found, Sat(p, new[] { a, b }, false, dp, list == 0 ? other.Outward(line, a, b) : Vector2.zero, minOverlap));
+                        }
             }
         }
 
         static void Keep(List<Push> found, Push p)
         {
             if (p.found) found.Add(p);
-        }
-
-        static bool SegmentNear(Vector2[] seg, Vector2[] poly)
-        {
-            float minX, maxX, minY, maxY;
-            Project(poly, new Vector2(1f, 0f), out minX, out maxX);
-            Project(poly, new Vector2(0f, 1f), out minY, out maxY);
-            return Math.Max(seg[0].x, seg[1].x) >= minX - Slop && Math.Min(seg[0].x, seg[1].x) <= maxX + Slop &&
-                   Math.Max(seg[0].y, seg[1].y) >= minY - Slop && Math.Min(seg[0].y, seg[1].y) <= maxY + Slop;
-        }
-
-        /// <summary>The unit normal of a loop edge that points out of the loops' inside.</summary>
-        static Vector2 Outward(Shape2D shape, Vector2 a, Vector2 b)
-        {
-            Vector2 e = b - a;
-            float len = e.magnitude;
-            if (len < 1e-7f) return Vector2.zero;
-            Vector2 n = new Vector2(e.y / len, -e.x / len);
-            return shape.Contains((a + b) * 0.5f + n * Math.Max(0.001f, len * 0.001f)) ? -n : n;
         }
 
         /// <summary>Separating-axis test of a convex polygon against a convex polygon or a segment.</summary>
