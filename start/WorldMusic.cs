@@ -20,7 +20,7 @@ namespace Start
     public static class WorldMusic
     {
         const float screenHeight = 1080f;
-        static readonly Color Grey = new Color(0.5f, 0.5f, 0.5f);
+        static readonly Color grey = new Color(0.5f, 0.5f, 0.5f);
 
         public static void Build(Transform octopus, Transform canvas)
         {
@@ -142,7 +142,7 @@ namespace Start
             PlaceButton("Play From Pattern Random Step", area.transform, topPanel.PlayFromPatternRandomStep, 1260f);
             PlaceButton("Stop", area.transform, topPanel.Stop, 1420f);
 
-            GameObject toggle = Place(SceneKit.Child("Playmode Visualizer", area.transform, typeof(RectTransform), typeof(Image), typeof(Button)), 1580f, 5f, 150f, 25f);
+            GameObject toggle = Place(SceneKit.Child("Playmode Visualizer Toggle", area.transform, typeof(RectTransform), typeof(Button)), 1580f, 5f, 150f, 25f);
             var toggler = toggle.AddComponent<PlaymodeVisualizerToggler>();
             toggler.disabledColor = Color.white;
             toggler.enabledColor = new Color(0.5f, 1f, 0.5f);
@@ -162,7 +162,6 @@ namespace Start
             var layoutPanel = panel.AddComponent<LayoutPanel>();
 
             var nodeTool = SceneKit.Child<Image>("Node Tool", panel.transform).gameObject.AddComponent<NodeTool>();
-            nodeTool.GetComponent<RectTransform>().sizeDelta = new Vector2(nodeTool.patternWidth, 30f);
             nodeTool.viewport = viewport;
             nodeTool.image = nodeTool.GetComponent<Image>();
             nodeTool.text = SceneKit.Text("Text", nodeTool.transform);
@@ -185,7 +184,7 @@ namespace Start
             patternWidget.GetComponent<Button>().onClick.AddListener(patternWidget.OnButtonClicked);
             layoutPanel.patternWidgetPrefab = patternWidget;
 
-            var connectorWidget = SceneKit.Prefab("Connector Widget", typeof(RectTransform), typeof(Image), typeof(Button)).AddComponent<ConnectorWidget>();
+            var connectorWidget = SceneKit.Prefab("Connector Widget", typeof(RectTransform), typeof(Button)).AddComponent<ConnectorWidget>();
             connectorWidget.GetComponent<RectTransform>().sizeDelta = new Vector2(nodeTool.nodeWidth, nodeTool.nodeWidth);
             connectorWidget.selectMarker = SceneKit.Child<Image>("Select Marker", connectorWidget.transform);
             connectorWidget.GetComponent<Button>().onClick.AddListener(connectorWidget.OnButtonClicked);
@@ -299,7 +298,7 @@ namespace Start
             input.inputFieldText = FieldText(input.inputField);
             input.inputField.onValueChanged.AddListener(Call<MachineStringInput, string>(input, StringChanged));
             input.textColor = Color.white;
-            input.specialColor = Grey;
+            input.specialColor = grey;
             return input;
         }
 
@@ -323,7 +322,7 @@ namespace Start
             input.modulatorFieldText = FieldText(input.modulatorField);
             input.useToToggle = Check("Use To Toggle", row, 340f, 0f);
             input.useToToggle.onValueChanged.AddListener(Call<MachineIntInput, bool>(input, IntUseToChanged));
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 370f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 370f, 0f, 25f, 25f);
 
             input.expandedControls = Place(SceneKit.Child("Range", row, typeof(RectTransform)), 210f, 30f, 590f, 30f);
             Transform range = input.expandedControls.transform;
@@ -335,7 +334,7 @@ namespace Start
             input.minDeltaField = Field("Min Delta Field", range, 215f, 0f, 60f, changed);
             input.minDeltaFieldText = FieldText(input.minDeltaField);
             input.textColor = Color.white;
-            input.specialColor = Grey;
+            input.specialColor = grey;
             input.modulatorColor = Color.cyan;
             return input;
         }
@@ -351,7 +350,7 @@ namespace Start
             input.modulatorFieldText = FieldText(input.modulatorField);
             input.useToToggle = Check("Use To Toggle", row, 340f, 0f);
             input.useToToggle.onValueChanged.AddListener(Call<MachineFloatInput, bool>(input, FloatUseToChanged));
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 370f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 370f, 0f, 25f, 25f);
 
             input.expandedControls = Place(SceneKit.Child("Range", row, typeof(RectTransform)), 210f, 30f, 590f, 30f);
             Transform range = input.expandedControls.transform;
@@ -365,7 +364,7 @@ namespace Start
             input.generateIntToggle.onValueChanged.AddListener(Call<MachineFloatInput, bool>(input, FloatGenerateIntegerChanged));
             input.seedOffsetField = Field("Seed Offset Field", range, 225f, 0f, 80f, changed);
             input.textColor = Color.white;
-            input.specialColor = Grey;
+            input.specialColor = grey;
             input.modulatorColor = Color.cyan;
             return input;
         }
@@ -379,9 +378,9 @@ namespace Start
             input.seedOffsetField = Field("Seed Offset Field", row, 295f, 0f, 80f, changed);
             input.modulatorField = Field("Modulator Field", row, 380f, 0f, 40f, changed);
             input.modulatorFieldText = FieldText(input.modulatorField);
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 425f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 425f, 0f, 25f, 25f);
             input.textColor = Color.white;
-            input.specialColor = Grey;
+            input.specialColor = grey;
             input.modulatorColor = Color.cyan;
             return input;
         }
@@ -393,7 +392,7 @@ namespace Start
             input.sizeField = Field("Size Field", row, 210f, 0f, 60f);
             input.sizeField.onValueChanged.AddListener(Call<MachineIntArrayInput, string>(input, IntArraySizeChanged));
             PlaceButton("Resize", row, input.Resize, 275f, 80f);
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 360f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 360f, 0f, 25f, 25f);
 
             // The item row is a hidden template that the input copies once per element.
             GameObject template = Place(SceneKit.Child("Item", row, typeof(RectTransform)), 0f, 0f, 800f, 30f);
@@ -404,9 +403,9 @@ namespace Start
             item.valueFieldText = FieldText(item.valueField);
             item.modulatorField = Field("Modulator Field", template.transform, 295f, 0f, 40f, changed);
             item.modulatorFieldText = FieldText(item.modulatorField);
-            item.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", template.transform).gameObject, 340f, 0f, 25f, 25f);
+            item.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", template.transform, typeof(RectTransform)), 340f, 0f, 25f, 25f);
             item.textColor = Color.white;
-            item.specialColor = Grey;
+            item.specialColor = grey;
             item.modulatorColor = Color.cyan;
             template.SetActive(false);
             input.itemTemplate = item;
@@ -420,7 +419,7 @@ namespace Start
             input.sizeField = Field("Size Field", row, 210f, 0f, 60f);
             input.sizeField.onValueChanged.AddListener(Call<MachineFloatArrayInput, string>(input, FloatArraySizeChanged));
             PlaceButton("Resize", row, input.Resize, 275f, 80f);
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 360f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 360f, 0f, 25f, 25f);
 
             GameObject template = Place(SceneKit.Child("Item", row, typeof(RectTransform)), 0f, 0f, 800f, 30f);
             var item = template.AddComponent<FloatArrayFieldItem>();
@@ -430,9 +429,9 @@ namespace Start
             item.valueFieldText = FieldText(item.valueField);
             item.modulatorField = Field("Modulator Field", template.transform, 295f, 0f, 40f, changed);
             item.modulatorFieldText = FieldText(item.modulatorField);
-            item.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", template.transform).gameObject, 340f, 0f, 25f, 25f);
+            item.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", template.transform, typeof(RectTransform)), 340f, 0f, 25f, 25f);
             item.textColor = Color.white;
-            item.specialColor = Grey;
+            item.specialColor = grey;
             item.modulatorColor = Color.cyan;
             template.SetActive(false);
             input.itemTemplate = item;
@@ -462,7 +461,7 @@ namespace Start
             input.rangeLabel = Label("Range", row, "", 540f, 0f, 100f, 25f);
             input.builderValueField = Field("Builder Value Field", row, 645f, 0f, 80f);
             input.builderValueField.onValueChanged.AddListener(Call<ModulationSourceSelector, string>(input, BuilderValueChanged));
-            input.invalidIndicator = Place(SceneKit.Child<Image>("Invalid Indicator", row).gameObject, 730f, 0f, 25f, 25f);
+            input.invalidIndicator = Place(SceneKit.Child("Invalid Indicator", row, typeof(RectTransform)), 730f, 0f, 25f, 25f);
             return input;
         }
 
@@ -538,7 +537,7 @@ namespace Start
 
         static InputField Field(string name, Transform parent, float x, float y, float width, UnityAction<string> changed = null)
         {
-            var field = Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(Image), typeof(InputField)), x, y, width, 25f).GetComponent<InputField>();
+            var field = Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(InputField)), x, y, width, 25f).GetComponent<InputField>();
             if (changed != null)
                 field.onValueChanged.AddListener(changed);
             return field;
@@ -554,12 +553,12 @@ namespace Start
 
         static Dropdown Choice(string name, Transform parent, float x, float y)
         {
-            return Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(Image), typeof(Dropdown)), x, y, 160f, 25f).GetComponent<Dropdown>();
+            return Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(Dropdown)), x, y, 160f, 25f).GetComponent<Dropdown>();
         }
 
         static Toggle Check(string name, Transform parent, float x, float y)
         {
-            return Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(Image), typeof(Toggle)), x, y, 25f, 25f).GetComponent<Toggle>();
+            return Place(SceneKit.Child(name, parent, typeof(RectTransform), typeof(Toggle)), x, y, 25f, 25f).GetComponent<Toggle>();
         }
 
         static Button PlaceButton(string name, Transform parent, UnityAction onClick, float x, float width = 150f)

@@ -202,8 +202,13 @@ namespace Start
                 Module("Uurnog Gun Module", typeof(UurnogGunModule), "Blast=Blast", k => k.Each<UurnogGunModule.GunVariation>("gunVariations", (v, i) => v.bullet = assets.Bullet("Blast"))),
                 Module("Uurnog Null Module", typeof(UurnogNullModule), "Blast=Blast", k => k.Each<UurnogNullModule.NullVariation>("nullVariations", (v, i) => v.isTall = i == 1)),
                 Module("Uurnog Reactor Module", typeof(UurnogReactorModule), "Item=Item"),
-                Thing("Uurnog Link", "Uurnog", typeof(UurnogLink), typeof(GeneralCop)),
-                Solid("Pluto", typeof(Pluto), typeof(GeneralCop), 1, "ch=9", "Uurnog", dynamic: true, damage: "Blast:callback Zap:callback Rail:callback Heal:callback", setup: k => k.Get<Pluto>().bullet = assets.Bullet("Zap")),
+                Thing("Uurnog Link", "Uurnog", typeof(UurnogLink), typeof(GeneralCop)).With(1, "rot", setup: k =>
+                {
+                    // A link sits on the seam between the module below (the parent) and the one above.
+                    k.Get<UurnogLink>().parentSamplePoint.localPosition = new Vector2(0f, -0.5f);
+                    k.Get<UurnogLink>().childSamplePoint.localPosition = new Vector2(0f, 0.5f);
+                }),
+                Solid("Pluto", typeof(Pluto), typeof(GeneralCop), 1, "ch=9", "Uurnog", dynamic: true, damage: "Blast:callback Zap:callback Rail:callback Heal:callback", setup: PlutoParts),
 
                 // Markers
                 Thing("Border", "Markers", typeof(Border), typeof(GeneralCop)).With(Enum.GetValues(typeof(Border.Side)).Length, "v=Side"),
@@ -525,6 +530,9 @@ namespace Start
                 // Data the defaults made (a variation, a settings block) is filled inside.
                 if (IsData(t))
                     Furnish(value, k, true);
+                if (t.IsArray && IsData(t.GetElementType()))
+                    foreach (object data in (Array)value)
+                        Furnish(data, k, true);
                 if (t == typeof(AnimationCurve) && ((AnimationCurve)value).keys.Length == 0)
                     return AnimationCurve.Linear(0f, 1f, 1f, 1f);
                 return null;
@@ -541,6 +549,7 @@ namespace Start
             if (t == typeof(AnimationCurve)) return AnimationCurve.Linear(0f, 1f, 1f, 1f);
             if (t == typeof(Game)) return assets.Game();
             if (t == typeof(ParticleSystem) && inData) return assets.Particles();
+            if (t == typeof(ParticleSystem[]) && inData) return new ParticleSystem[0];
             if (inData && typeof(Component).IsAssignableFrom(t)) return null;
             if (t == typeof(Transform))
                 return name == "visualTransform" || name == "visuals" ? k.Visuals().transform : k.Child(Nice(name)).transform;
@@ -613,6 +622,11 @@ namespace Start
                 }
                 return array;
             }
+            // What the serializer gives every other field of new data: no nulls.
+            if (value == null && t == typeof(string)) return "";
+            if (value == null && t == typeof(Gradient)) return new Gradient();
+            if (value == null && t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (value == null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
             return null;
         }
 
@@ -765,6 +779,14 @@ namespace Start
             k.Get<RayEmitter>().raySourceB.localPosition = new Vector2(0.3f, 0.6f);
         }
 
+        static void PlutoParts(Kit k)
+        {
+            k.Get<Pluto>().bullet = assets.Bullet("Zap");
+            // The thrust sound follows thrusters the controller drives.
+            PlutoThrustController thrust = k.Get<PlutoThrustController>();
+            thrust.thrustSoundGroups[0].thrusters = thrust.leftLiftThrusters.Concat(thrust.rightLiftThrusters).ToArray();
+        }
+
         static void DoggyParts(Kit k)
         {
             Doggy doggy = k.Get<Doggy>();
@@ -859,6 +881,7 @@ namespace Start
         static T Sticker<T>(string name, bool localized, Action<Kit> setup) where T : StickerBase
         {
             GameObject root = SceneKit.Prefab(name, typeof(Text));
+            root.GetComponent<Text>().material = assets.material;
             if (localized)
                 root.AddComponent<LocalizedText>();
             T sticker = root.AddComponent<T>();

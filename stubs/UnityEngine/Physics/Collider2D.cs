@@ -148,48 +148,61 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A world-space outline: convex polygons (closed), loops (closed, even-odd inside) and chains
-    /// (open, no inside), with their bounding box.
+    /// A world-space outline: convex polygons (closed), loops (closed, inside by the even-odd rule) and
+    /// chains (open, no inside), with their bounding box. Segments are kept in runs with their bounds,
+    /// so far runs are skipped quickly.
     /// </summary>
     internal sealed class Shape2D
     {
-        public readonly List<Vector2[]> convex = new List<Vector2[]>();
-        public readonly List<Vector2[]> loops = new List<Vector2[]>();
-        public readonly List<Vector2[]> chains = new List<Vector2[]>();
-        public float minX = float.PositiveInfinity, minY = float.PositiveInfinity;
-        public float maxX = float.NegativeInfinity, maxY = float.NegativeInfinity;
-
-        // Every outline in the order added, and whether it is closed.
+        const int Run = 16;
+        public readonly List<Vector2[]> convex = new List<Vector2[]>(), loops = new List<Vector2[]>();
+        public float minX = float.PositiveInfinity, minY = float.PositiveInfinity, maxX = float.NegativeInfinity, maxY = float.NegativeInfinity;
         readonly List<Vector2[]> parts = new List<Vector2[]>();
-        readonly List<bool> closed = new List<bool>();
+        readonly List<int> kinds = new List<int>();        // 0 convex, 1 loop, 2 chain
+        readonly List<float[]> runs = new List<float[]>(); // minX, maxX, minY, maxY of each run of segments
+        float[] m_Turns;
 
-        public void AddConvex(Vector2[] p) { convex.Add(p); Add(p, true); }
-        public void AddLoop(Vector2[] p) { loops.Add(p); Add(p, true); }
-        public void AddChain(Vector2[] p) { chains.Add(p); Add(p, false); }
+        public void AddConvex(Vector2[] p) { convex.Add(p); Add(p, 0); }
+        public void AddLoop(Vector2[] p) { loops.Add(p); Add(p, 1); }
+        public void AddChain(Vector2[] p) { Add(p, 2); }
 
-        void Add(Vector2[] pts, bool isClosed)
+        void Add(Vector2[] pts, int kind)
         {
             parts.Add(pts);
-            closed.Add(isClosed);
-            foreach (Vector2 p in pts)
+            kinds.Add(kind);
+            int n = Segments(parts.Count - 1);
+            var b = new float[(n + Run - 1) / Run * 4];
+            for (int i = 0; i < b.Length; i += 4)
             {
-                minX = Math.Min(minX, p.x); minY = Math.Min(minY, p.y);
-                maxX = Math.Max(maxX, p.x); maxY = Math.Max(maxY, p.y);
+                b[i] = b[i + 2] = float.PositiveInfinity;
+                b[i + 1] = b[i + 3] = float.NegativeInfinity;
             }
+            for (int i = 0; i < pts.Length; i++)
+            {
+                Vector2 v = pts[i];
+                minX = Math.Min(minX, v.x); maxX = Math.Max(maxX, v.x); minY = Math.Min(minY, v.y); maxY = Math.Max(maxY, v.y);
+                // Vertex i ends segment i-1 and starts segment i.
+                foreach (int seg in new[] { (i + pts.Length - 1) % pts.Length, i })
+                {
+                    if (seg >= n) continue;
+                    int r = seg / Run * 4;
+                    b[r] = Math.Min(b[r], v.x); b[r + 1] = Math.Max(b[r + 1], v.x); b[r + 2] = Math.Min(b[r + 2], v.y); b[r + 3] = Math.Max(b[r + 3], v.y);
+                }
+            }
+            runs.Add(b);
         }
 
-        public void Include(Shape2D s)
+        int Segments(int part)
         {
-            minX = Math.Min(minX, s.minX); minY = Math.Min(minY, s.minY);
-            maxX = Math.Max(maxX, s.maxX); maxY = Math.Max(maxY, s.maxY);
+            int n = parts[part].Length;
+            return n < 2 ? 0 : kinds[part] != 2 ? n : n - 1;
         }
 
         public bool isEmpty { get { return parts.Count == 0; } }
 
         public static Shape2D Box(Vector2 center, Vector2 size, float angle)
         {
-            Vector2 hx = PhysicsMath.Rotate(new Vector2(size.x * 0.5f, 0f), angle);
-            Vector2 hy = PhysicsMath.Rotate(new Vector2(0f, size.y * 0.5f), angle);
+            Vector2 hx = PhysicsMath.Rotate(new Vector2(size.x * 0.5f, 0f), angle), hy = PhysicsMath.Rotate(new Vector2(0f, size.y * 0.5f), angle);
             var s = new Shape2D();
             s.AddConvex(new[] { center - hx - hy, center + hx - hy, center + hx + hy, center - hx + hy });
             return s;
@@ -200,44 +213,66 @@ namespace UnityEngine
             return minX <= b.maxX + margin && b.minX <= maxX + margin && minY <= b.maxY + margin && b.minY <= maxY + margin;
         }
 
-        Dictionary<Vector2[], float> m_Turn;
-
-        /// <summary>The unit normal of an edge a→b of one of the loops that points out of the inside.</summary>
-        public Vector2 Outward(Vector2[] loop, Vector2 a, Vector2 b)
+        /// <summary>
+        /// Calls visit(part, a, b) for the segments a→b that come into the box (only those of loops and
+        /// chains when linesOnly), until visit returns true.
+        /// </summary>
+        public bool AnySegment(float x0, float x1, float y0, float y1, bool linesOnly, Func<int, Vector2, Vector2, bool> visit)
         {
-            if (m_Turn == null) m_Turn = new Dictionary<Vector2[], float>();
-            float turn;
-            if (!m_Turn.TryGetValue(loop, out turn))
+            for (int p = 0; p < parts.Count; p++)
+            {
+                if (linesOnly && kinds[p] == 0) continue;
+                Vector2[] pts = parts[p];
+                float[] b = runs[p];
+                for (int s = 0, n = Segments(p); s < n; s++)
+                {
+                    int r = s / Run * 4;
+                    if (s % Run == 0 && (b[r + 1] < x0 || b[r] > x1 || b[r + 3] < y0 || b[r + 2] > y1))
+                    {
+                        s += Run - 1;
+                        continue;
+                    }
+                    Vector2 a = pts[s], e = pts[(s + 1) % pts.Length];
+                    if (Math.Max(a.x, e.x) < x0 || Math.Min(a.x, e.x) > x1 || Math.Max(a.y, e.y) < y0 || Math.Min(a.y, e.y) > y1) continue;
+                    if (visit(p, a, e)) return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>The unit normal of a loop's edge a→b that points out of the inside (zero for other outlines).</summary>
+        public Vector2 Outward(int part, Vector2 a, Vector2 b)
+        {
+            if (m_Turns == null)
             {
                 // Counter-clockwise loops have the inside on the left, unless they are holes in other loops.
-                double area = 0;
-                for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++) area += (double)loop[j].x * loop[i].y - (double)loop[i].x * loop[j].y;
-                int around = 0;
-                foreach (Vector2[] other in loops) if (other != loop && InLoop(other, loop[0])) around++;
-                m_Turn[loop] = turn = (area >= 0 ? 1f : -1f) * (around % 2 == 0 ? 1f : -1f);
+                m_Turns = new float[parts.Count];
+                for (int p = 0; p < parts.Count; p++)
+                {
+                    if (kinds[p] != 1) continue;
+                    Vector2[] loop = parts[p];
+                    double area = 0;
+                    for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++) area += (double)loop[j].x * loop[i].y - (double)loop[i].x * loop[j].y;
+                    bool hole = false;
+                    foreach (Vector2[] other in loops) if (other != loop) hole ^= InLoop(other, loop[0]);
+                    m_Turns[p] = (area >= 0 ? 1f : -1f) * (hole ? -1f : 1f);
+                }
             }
             Vector2 e = b - a;
             float len = e.magnitude;
-            return len < 1e-7f ? Vector2.zero : new Vector2(e.y, -e.x) * (turn / len);
+            return len < 1e-7f ? Vector2.zero : new Vector2(e.y, -e.x) * (m_Turns[part] / len);
         }
 
         static bool InLoop(Vector2[] loop, Vector2 p)
         {
             bool odd = false;
             for (int i = 0, j = loop.Length - 1; i < loop.Length; j = i++)
-                if ((loop[i].y > p.y) != (loop[j].y > p.y) &&
-                    p.x < (loop[j].x - loop[i].x) * (p.y - loop[i].y) / (loop[j].y - loop[i].y) + loop[i].x)
+                if ((loop[i].y > p.y) != (loop[j].y > p.y) && p.x < (loop[j].x - loop[i].x) * (p.y - loop[i].y) / (loop[j].y - loop[i].y) + loop[i].x)
                     odd = !odd;
             return odd;
         }
 
-        int Segments(int part)
-        {
-            int n = parts[part].Length;
-            return n < 2 ? 0 : closed[part] ? n : n - 1;
-        }
-
-        /// <summary>Inside a convex polygon (edge included) or inside the loops by the even-odd rule.</summary>
+        /// <summary>Inside a convex polygon (edge included) or inside the loops.</summary>
         public bool Contains(Vector2 p)
         {
             if (p.x < minX || p.x > maxX || p.y < minY || p.y > maxY) return false;
@@ -249,7 +284,8 @@ namespace UnityEngine
                 {
                     float c = PhysicsMath.Cross(poly[(i + 1) % poly.Length] - poly[i], p - poly[i]);
                     int s = c > 1e-6f ? 1 : c < -1e-6f ? -1 : 0;
-                    if (s != 0) { if (sign != 0 && s != sign) inside = false; sign = s; }
+                    inside = s == 0 || sign == 0 || s == sign;
+                    if (s != 0) sign = s;
                 }
                 if (inside) return true;
             }
@@ -262,23 +298,9 @@ namespace UnityEngine
         public bool Overlaps(Shape2D b)
         {
             if (isEmpty || b.isEmpty || !BoundsOverlap(b, 0f)) return false;
-            for (int pa = 0; pa < parts.Count; pa++)
-                for (int i = 0, n = Segments(pa); i < n; i++)
-                {
-                    Vector2 a0 = parts[pa][i], a1 = parts[pa][(i + 1) % parts[pa].Length];
-                    float x0 = Math.Min(a0.x, a1.x), x1 = Math.Max(a0.x, a1.x), y0 = Math.Min(a0.y, a1.y), y1 = Math.Max(a0.y, a1.y);
-                    if (x1 < b.minX || x0 > b.maxX || y1 < b.minY || y0 > b.maxY) continue;
-                    for (int pb = 0; pb < b.parts.Count; pb++)
-                    {
-                        Vector2[] line = b.parts[pb];
-                        for (int k = 0, m = b.Segments(pb); k < m; k++)
-                        {
-                            Vector2 b0 = line[k], b1 = line[(k + 1) % line.Length];
-                            if (Math.Max(b0.x, b1.x) < x0 || Math.Min(b0.x, b1.x) > x1 || Math.Max(b0.y, b1.y) < y0 || Math.Min(b0.y, b1.y) > y1) continue;
-                            if (PhysicsMath.SegmentsTouch(a0, a1, b0, b1)) return true;
-                        }
-                    }
-                }
+            if (AnySegment(b.minX, b.maxX, b.minY, b.maxY, false, (p, a0, a1) =>
+                b.AnySegment(Math.Min(a0.x, a1.x), Math.Max(a0.x, a1.x), Math.Min(a0.y, a1.y), Math.Max(a0.y, a1.y), false,
+                    (q, b0, b1) => PhysicsMath.SegmentsTouch(a0, a1, b0, b1)))) return true;
             foreach (Vector2[] p in parts) if (p.Length > 0 && b.Contains(p[0])) return true;
             foreach (Vector2[] p in b.parts) if (p.Length > 0 && Contains(p[0])) return true;
             return false;
@@ -286,12 +308,7 @@ namespace UnityEngine
 
         public bool OverlapsCircle(Vector2 c, float r)
         {
-            if (c.x + r < minX || c.x - r > maxX || c.y + r < minY || c.y - r > maxY) return false;
-            if (Contains(c)) return true;
-            for (int pa = 0; pa < parts.Count; pa++)
-                for (int i = 0, n = Segments(pa); i < n; i++)
-                    if (PhysicsMath.SegmentDistance(c, parts[pa][i], parts[pa][(i + 1) % parts[pa].Length]) <= r) return true;
-            return false;
+            return Contains(c) || AnySegment(c.x - r, c.x + r, c.y - r, c.y + r, false, (p, a, b) => PhysicsMath.SegmentDistance(c, a, b) <= r);
         }
 
         /// <summary>Distance along the unit direction to the first outline crossed; 0 when the origin is inside.</summary>
@@ -299,10 +316,15 @@ namespace UnityEngine
         {
             distance = 0f;
             if (Contains(origin)) return true;
-            float best = float.PositiveInfinity, t;
-            for (int pa = 0; pa < parts.Count; pa++)
-                for (int i = 0, n = Segments(pa); i < n; i++)
-                    if (PhysicsMath.RaySegment(origin, dir, parts[pa][i], parts[pa][(i + 1) % parts[pa].Length], out t) && t < best) best = t;
+            float reach = Math.Min(maxDistance, Math.Abs(origin.x - minX) + Math.Abs(origin.y - minY) + (maxX - minX) + (maxY - minY));
+            Vector2 end = origin + dir * reach;
+            float best = float.PositiveInfinity;
+            AnySegment(Math.Min(origin.x, end.x), Math.Max(origin.x, end.x), Math.Min(origin.y, end.y), Math.Max(origin.y, end.y), false, (p, a, b) =>
+            {
+                float t;
+                if (PhysicsMath.RaySegment(origin, dir, a, b, out t) && t < best) best = t;
+                return false;
+            });
             if (best > maxDistance) return false;
             distance = best;
             return true;

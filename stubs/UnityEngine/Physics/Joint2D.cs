@@ -98,12 +98,15 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>How far apart the anchors are kept.</summary>
+        internal virtual float restLength { get { return 0f; } }
+
         internal override void Solve(float dt)
         {
             Configure();
             Vector2 pa = WorldAnchor(), pb = WorldConnectedAnchor(), d = pb - pa;
             float len = d.magnitude;
-            if (len > 1e-6f) Pull(body, pa, connectedBody, pb, d / len, len, dt);
+            if (len > 1e-6f) Pull(body, pa, connectedBody, pb, d / len, len - restLength, dt);
         }
     }
 
@@ -122,13 +125,7 @@ namespace UnityEngine
             m_Distance = (WorldConnectedAnchor() - WorldAnchor()).magnitude;
         }
 
-        internal override void Solve(float dt)
-        {
-            Configure();
-            Vector2 pa = WorldAnchor(), pb = WorldConnectedAnchor(), d = pb - pa;
-            float len = d.magnitude;
-            if (len > 1e-6f) Pull(body, pa, connectedBody, pb, d / len, len - m_Distance, dt);
-        }
+        internal override float restLength { get { return m_Distance; } }
     }
 
     /// <summary>Pins the anchors together and keeps the angle between the bodies they had when connected.</summary>
@@ -149,7 +146,7 @@ namespace UnityEngine
             if (wa + wb > 0f)
             {
                 float error = PhysicsMath.DeltaAngle((b == null ? 0f : b.rotation) - a.rotation, m_ReferenceAngle) * PhysicsMath.Deg2Rad;
-                Move(a, Vector2.zero, -error * wa / (wa + wb) , dt);
+                Move(a, Vector2.zero, -error * wa / (wa + wb), dt);
                 if (b != null) Move(b, Vector2.zero, error * wb / (wa + wb), dt);
             }
             base.Solve(dt);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: 3D colliders and raycasts (simple: rays against boxes and mesh triangles).
+// Stand-in for the Unity engine: 3D colliders and raycasts (simple: rays against boxes).
 using System;
 using System.Collections.Generic;
 
@@ -24,11 +24,36 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
     }
 
-    /// <summary>A 3D collider on an active object; rays hit it from outside.</summary>
+    /// <summary>A 3D collider on an active object, hit by rays as a box in its Transform's space.</summary>
     public abstract class Collider : Component
     {
-        /// <summary>Distance along the unit direction to the nearest surface hit within maxDistance.</summary>
-        internal abstract bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out float distance);
+        internal abstract bool LocalBox(out Vector3 center, out Vector3 size);
+
+        /// <summary>Distance along the unit direction to where the ray enters the box (0 from inside), within maxDistance.</summary>
+        internal bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out float distance)
+        {
+            Vector3 center, size;
+            distance = 0f;
+            if (!LocalBox(out center, out size)) return false;
+            // In local space the box is axis-aligned; the ray's parameter stays the world distance.
+            Vector3 o = transform.InverseTransformPoint(origin), d = transform.InverseTransformPoint(origin + direction) - o;
+            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, cs = { center.x, center.y, center.z }, hs = { size.x / 2f, size.y / 2f, size.z / 2f };
+            float enter = 0f, exit = maxDistance;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(ds[i]) < 1e-9f)
+                {
+                    if (Math.Abs(os[i] - cs[i]) > hs[i]) return false;
+                    continue;
+                }
+                float t0 = (cs[i] - hs[i] - os[i]) / ds[i], t1 = (cs[i] + hs[i] - os[i]) / ds[i];
+                enter = Math.Max(enter, Math.Min(t0, t1));
+                exit = Math.Min(exit, Math.Max(t0, t1));
+                if (enter > exit) return false;
+            }
+            distance = enter;
+            return true;
+        }
     }
 
     public class BoxCollider : Collider
@@ -39,71 +64,26 @@ namespace UnityEngine
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
-        internal override bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out float distance)
+        internal override bool LocalBox(out Vector3 center, out Vector3 size)
         {
-            // In local space the box is axis-aligned; the ray parameter stays the world distance.
-            Vector3 o = transform.InverseTransformPoint(origin);
-            Vector3 d = transform.InverseTransformPoint(origin + direction);
-            d = new Vector3(d.x - o.x, d.y - o.y, d.z - o.z);
-            float enter = 0f, exit = maxDistance;
-            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z };
-            float[] lo = { m_Center.x - m_Size.x * 0.5f, m_Center.y - m_Size.y * 0.5f, m_Center.z - m_Size.z * 0.5f };
-            float[] hi = { m_Center.x + m_Size.x * 0.5f, m_Center.y + m_Size.y * 0.5f, m_Center.z + m_Size.z * 0.5f };
-            distance = 0f;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(ds[i]) < 1e-9f)
-                {
-                    if (os[i] < lo[i] || os[i] > hi[i]) return false;
-                    continue;
-                }
-                float t0 = (lo[i] - os[i]) / ds[i], t1 = (hi[i] - os[i]) / ds[i];
-                enter = Math.Max(enter, Math.Min(t0, t1));
-                exit = Math.Min(exit, Math.Max(t0, t1));
-                if (enter > exit) return false;
-            }
-            distance = enter;
+            center = m_Center;
+            size = m_Size;
             return true;
         }
     }
 
+    /// <summary>Hit by rays at the bounds of its mesh.</summary>
     public class MeshCollider : Collider
     {
         [SerializeField] private Mesh m_SharedMesh;
 
         public Mesh sharedMesh { get { return m_SharedMesh; } set { m_SharedMesh = value; } }
 
-        internal override bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out float distance)
+        internal override bool LocalBox(out Vector3 center, out Vector3 size)
         {
-            distance = float.PositiveInfinity;
-            if (m_SharedMesh == null) return false;
-            Vector3[] v = m_SharedMesh.vertices;
-            int[] tri = m_SharedMesh.triangles;
-            var w = new Vector3[v.Length];
-            for (int i = 0; i < v.Length; i++) w[i] = transform.TransformPoint(v[i]);
-            for (int i = 0; i + 2 < tri.Length; i += 3)
-            {
-                float t;
-                if (Triangle(origin, direction, w[tri[i]], w[tri[i + 1]], w[tri[i + 2]], out t) && t <= maxDistance && t < distance) distance = t;
-            }
-            return !float.IsPositiveInfinity(distance);
-        }
-
-        static bool Triangle(Vector3 o, Vector3 d, Vector3 a, Vector3 b, Vector3 c, out float t)
-        {
-            t = 0f;
-            Vector3 e1 = b - a, e2 = c - a;
-            Vector3 p = Vector3.Cross(d, e2);
-            float det = Vector3.Dot(e1, p);
-            if (Math.Abs(det) < 1e-9f) return false;
-            Vector3 s = o - a;
-            float u = Vector3.Dot(s, p) / det;
-            if (u < 0f || u > 1f) return false;
-            Vector3 q = Vector3.Cross(s, e1);
-            float v = Vector3.Dot(d, q) / det;
-            if (v < 0f || u + v > 1f) return false;
-            t = Vector3.Dot(e2, q) / det;
-            return t >= 0f;
+            center = m_SharedMesh == null ? Vector3.zero : m_SharedMesh.bounds.center;
+            size = m_SharedMesh == null ? Vector3.zero : m_SharedMesh.bounds.size;
+            return m_SharedMesh != null;
         }
     }
 
@@ -114,7 +94,7 @@ namespace UnityEngine
         {
             hitInfo = new RaycastHit();
             bool any = false;
-            foreach (RaycastHit hit in Hits(origin, direction, maxDistance, layerMask))
+            foreach (RaycastHit hit in RaycastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction))
                 if (!any || hit.distance < hitInfo.distance)
                 {
                     hitInfo = hit;
@@ -125,20 +105,16 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            return new List<RaycastHit>(Hits(origin, direction, maxDistance, layerMask)).ToArray();
-        }
-
-        static IEnumerable<RaycastHit> Hits(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
-        {
+            var hits = new List<RaycastHit>();
             float len = direction.magnitude;
-            if (len <= 0f) yield break;
+            if (len <= 0f) return hits.ToArray();
             Vector3 dir = direction / len;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 float d;
-                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(origin, dir, maxDistance, out d))
-                    yield return new RaycastHit(origin + dir * d, d);
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(origin, dir, maxDistance, out d)) hits.Add(new RaycastHit(origin + dir * d, d));
             }
+            return hits.ToArray();
         }
     }
 }

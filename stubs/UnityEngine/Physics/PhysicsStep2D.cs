@@ -94,6 +94,23 @@ namespace UnityEngine
                 entries.Add(e);
             }
 
+            // For each dynamic body, the pairs of its collider and a solid collider it may touch during this step.
+            var near = new Dictionary<Rigidbody2D, List<KeyValuePair<Entry, Entry>>>();
+            foreach (var pair in byBody)
+            {
+                var list = near[pair.Key] = new List<KeyValuePair<Entry, Entry>>();
+                if (!pair.Key.isDynamic) continue;
+                foreach (Entry a in pair.Value)
+                {
+                    if (a.isTrigger) continue;
+                    foreach (Entry o in entries)
+                    {
+                        if (o.isTrigger || (object)o.body == pair.Key || !a.shape.BoundsOverlap(o.shape, 1f)) continue;
+                        if (o.body == null || !jointPairs.Contains(PairKey(pair.Key, o.body))) list.Add(new KeyValuePair<Entry, Entry>(a, o));
+                    }
+                }
+            }
+
             for (int pass = 0; pass < 4; pass++)
             {
                 if (joints.Count > 0)
@@ -103,7 +120,7 @@ namespace UnityEngine
                     foreach (Entry e in entries) if (e.body != null) e.shape = e.collider.WorldShape();
                 }
                 foreach (Rigidbody2D b in bodies)
-                    if (b.isDynamic && byBody.ContainsKey(b)) Resolve(b, byBody, entries, start, jointPairs);
+                    if (b.isDynamic && byBody.ContainsKey(b)) Resolve(b, near[b], byBody, start);
             }
 
             // Velocities: every touching pair, each dynamic pair once, solved together in rounds
@@ -113,16 +130,15 @@ namespace UnityEngine
             foreach (Rigidbody2D b in bodies) order[b] = order.Count;
             foreach (Rigidbody2D b in bodies)
             {
-                List<Entry> own;
-                if (!b.isDynamic || !byBody.TryGetValue(b, out own)) continue;
-                foreach (Entry a in own)
-                    foreach (Entry o in Solids(a, b, entries, jointPairs))
-                    {
-                        if (!a.shape.BoundsOverlap(o.shape, Slop) || (o.body != null && o.body.isDynamic && order[o.body] < order[b])) continue;
-                        var found = new List<Push>();
-                        Penetration(a.shape, o.shape, Vector2.zero, -Slop, found);
-                        foreach (Push p in found) touching.Add(WarmStart(new Contact { own = a, other = o, push = p }));
-                    }
+                if (!b.isDynamic || !near.ContainsKey(b)) continue;
+                foreach (var pair in near[b])
+                {
+                    Entry a = pair.Key, o = pair.Value;
+                    if (!a.shape.BoundsOverlap(o.shape, Slop) || (o.body != null && o.body.isDynamic && order[o.body] < order[b])) continue;
+                    var found = new List<Push>();
+                    Penetration(a.shape, o.shape, Vector2.zero, -Slop, found);
+                    foreach (Push p in found) touching.Add(WarmStart(new Contact { own = a, other = o, push = p }));
+                }
             }
             for (int round = 0; round < 12; round++)
                 foreach (Contact c in touching) SolveVelocity(c);
@@ -185,25 +201,10 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>The solid colliders near the body's collider that it can touch: not its own body's, not a jointed body's.</summary>
-        static IEnumerable<Entry> Solids(Entry a, Rigidbody2D body, List<Entry> entries, HashSet<long> jointPairs)
-        {
-            if (a.isTrigger) yield break;
-            foreach (Entry o in entries)
-            {
-                if (o.isTrigger || (object)o.body == body || !a.shape.BoundsOverlap(o.shape, 0.5f)) continue;
-                if (o.body != null && jointPairs.Contains(PairKey(body, o.body))) continue;
-                yield return o;
-            }
-        }
-
         /// <summary>Pushes one dynamic body out of the solid colliders it overlaps, first contact first.</summary>
-        static void Resolve(Rigidbody2D body, Dictionary<Rigidbody2D, List<Entry>> byBody, List<Entry> entries,
-            Dictionary<Rigidbody2D, Vector2> start, HashSet<long> jointPairs)
+        static void Resolve(Rigidbody2D body, List<KeyValuePair<Entry, Entry>> near, Dictionary<Rigidbody2D, List<Entry>> byBody,
+            Dictionary<Rigidbody2D, Vector2> start)
         {
-            var near = new List<KeyValuePair<Entry, Entry>>();
-            foreach (Entry a in byBody[body])
-                foreach (Entry o in Solids(a, body, entries, jointPairs)) near.Add(new KeyValuePair<Entry, Entry>(a, o));
             var found = new List<Push>();
             for (int iteration = 0; iteration < 8 && near.Count > 0; iteration++)
             {
@@ -366,15 +367,11 @@ namespace UnityEngine
                 Project(p, new Vector2(1f, 0f), out minX, out maxX);
                 Project(p, new Vector2(0f, 1f), out minY, out maxY);
                 foreach (Vector2[] c in other.convex) Keep(found, Sat(p, c, true, dp, Vector2.zero, minOverlap));
-                for (int list = 0; list < 2; list++)
-                    foreach (Vector2[] line in list == 0 ? other.loops : other.chains)
-                        for (int i = 0, n = list == 0 ? line.Length : line.Length - 1; i < n; i++)
-                        {
-                            Vector2 a = line[i], b = line[(i + 1) % line.Length];
-                            if (Math.Max(a.x, b.x) < minX - Slop || Math.Min(a.x, b.x) > maxX + Slop ||
-                                Math.Max(a.y, b.y) < minY - Slop || Math.Min(a.y, b.y) > maxY + Slop) continue;
-                            Keep(found, Sat(p, new[] { a, b }, false, dp, list == 0 ? other.Outward(line, a, b) : Vector2.zero, minOverlap));
-                        }
+                other.AnySegment(minX - Slop, maxX + Slop, minY - Slop, maxY + Slop, true, (part, a, b) =>
+                {
+                    Keep(found, Sat(p, new[] { a, b }, false, dp, other.Outward(part, a, b), minOverlap));
+                    return false;
+                });
             }
         }
 

@@ -156,15 +156,14 @@ namespace UnityEngine
         /// <summary>Moment of inertia of a plain box spanning the body's colliders (1×1 without colliders).</summary>
         internal float Inertia()
         {
-            Shape2D all = null;
+            float x0 = float.PositiveInfinity, x1 = float.NegativeInfinity, y0 = float.PositiveInfinity, y1 = float.NegativeInfinity;
             foreach (Collider2D c in GetComponentsInChildren<Collider2D>())
             {
                 if (c.attachedRigidbody != this || !c.enabled) continue;
                 Shape2D s = c.WorldShape();
-                if (all == null) all = s; else all.Include(s);
+                x0 = Math.Min(x0, s.minX); x1 = Math.Max(x1, s.maxX); y0 = Math.Min(y0, s.minY); y1 = Math.Max(y1, s.maxY);
             }
-            float w = all == null ? 1f : Math.Max(all.maxX - all.minX, 0.01f);
-            float h = all == null ? 1f : Math.Max(all.maxY - all.minY, 0.01f);
+            float w = x1 > x0 ? Math.Max(x1 - x0, 0.01f) : 1f, h = y1 > y0 ? Math.Max(y1 - y0, 0.01f) : 1f;
             return m_Mass * (w * w + h * h) / 12f;
         }
 
