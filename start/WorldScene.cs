@@ -433,7 +433,7 @@ namespace Start
         static PlayMenuCustomization Customization(string name, Transform parent, string[] actions, int directionals, bool keyboard)
         {
             PlayMenuCustomization menu = Menu<PlayMenuCustomization>(name, parent);
-            int count = actions.Length + 1 + actions.Length % 2;
+            int count = actions.Length + 1 + (actions.Length + 1) % 2;
             menu.items = new PlayMenuCustomization.Item[count];
             for (int i = 0; i < actions.Length; i++)
             {
@@ -874,15 +874,50 @@ namespace Start
 
         // The panels' change handlers take no argument, and a prefab panel's buttons pass their index; these are
         // bound to the panel or button itself, so that a panel's copy calls its own handler.
-        static void Edited(this ZoneNamePanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this ZoneScreenshakePanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this ZoneColorPanelBase panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this TilemapFloatPanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this TilemapColorPanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this SpawnerIntPanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this SpawnerFloatPanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Edited(this SpawnerStringPanel panel, string text) { panel.OnInputFieldChanged(); }
-        static void Toggled(this SpawnerBoolPanel panel, bool on) { panel.OnToggleChanged(); }
+        static void Edited(this ZoneNamePanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this ZoneScreenshakePanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this ZoneColorPanelBase panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this TilemapFloatPanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this TilemapColorPanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this SpawnerIntPanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this SpawnerFloatPanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Edited(this SpawnerStringPanel panel, string text)
+        {
+            panel.OnInputFieldChanged();
+        }
+
+        static void Toggled(this SpawnerBoolPanel panel, bool on)
+        {
+            panel.OnToggleChanged();
+        }
 
         /// <summary>A prefab button of a prefab panel chooses the prefab at its own index.</summary>
         static void ChoosePrefab(this Button button)

@@ -87,6 +87,7 @@ namespace Start
             public string damage = "";          // damage reactions added to the body's defaults
             public string explosions = "";      // explosion kinds per field: "explosionEffect=Blast"
             public string bullet = "Zap";       // the bullet kind of the class's own bullet fields
+            public string places = "";          // where parts sit: "spawnPoint=0,1" on the root, "gunPoint>0.6,0" on the visuals (turned with the facing)
             public Action<SpawnManager.SpawnableInfo> info;
             public Action<Kit> setup;           // runs after the fields are furnished
 
@@ -134,17 +135,17 @@ namespace Start
                 Item("Remote Bomb", typeof(RemoteBomb), typeof(GeneralCop)).With(1, "", "Blast:push,use Rail:delayed", "explosionEffect=Blast"),
                 Item("Remote Trigger", typeof(RemoteTrigger), typeof(GeneralCop)),
                 Item("Book", typeof(Book), typeof(BookCop)).With(2, "sA=Text;ch=1", setup: k => k.Each<Book.Variation>("variations", (v, i) => v.unlocksBackpack = i == 1)),
-                Item("Gun", typeof(Gun), typeof(GunCop)).With(5, "dir", setup: GunVariations),
+                Item("Gun", typeof(Gun), typeof(GunCop)).With(5, "dir", setup: GunVariations).At("gunPoint>0.6,0;button=0,0.45;buttonHumanDetector=0,0.6"),
                 Item("Floater", typeof(Floater), typeof(FloaterCop)).With(1, "fA=Floating;spikes;rot", "Blast:push,delayed"),
                 Item("Warp", typeof(Warp), typeof(GeneralCop)).With(1, "", "Use:callback,delayed", "explosion=Warp"),
                 Item("Lock Unlocker", typeof(LockUnlocker), typeof(GeneralCop)).With(3, "v=Door Group"),
                 Item("Scanner", typeof(Scanner), typeof(ScannerCop)).With(1, "fA=Shown Child;ch=4"),
                 Item("Orb", typeof(Scanner), typeof(ScannerCop)).With(1, "fB=Recharge", "", "useExplosion=Orb", setup: k => k.Get<Scanner>().isOrb = true),
-                Item("Stack Box", typeof(StackBox), typeof(StackBoxCop)).With(1, "rot"),
-                Item("Storage Box", typeof(StorageBox), typeof(BoxCop)).With(2, "ch=1;spikes;dir;rot", setup: k => k.Each<StorageBox.Variation>("variations", "spikedVariations", (v, i) => v.physicsMaterial = assets.physics)),
-                Item("Output Box", typeof(OutputBox), typeof(BoxCop)).With(1, "ch=4;spikes"),
+                Item("Stack Box", typeof(StackBox), typeof(StackBoxCop)).With(1, "rot").At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6;insertDetector=0,0.8;absorbExplosionPoint=0,0.6"),
+                Item("Storage Box", typeof(StorageBox), typeof(BoxCop)).With(2, "ch=1;spikes;dir;rot", setup: k => k.Each<StorageBox.Variation>("variations", "spikedVariations", (v, i) => v.physicsMaterial = assets.physics)).At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6;insertDetector=0,0.8;absorbExplosionPoint=0,0.6"),
+                Item("Output Box", typeof(OutputBox), typeof(BoxCop)).With(1, "ch=4;spikes").At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6"),
                 Item("Infection", typeof(Infection), typeof(GeneralCop)).With(3, "ch=1", "Heal:callback,delayed", "useExplosion=Infect", setup: k => k.Get<Infection>().infectConfiguration = "id=Infection"),
-                Item("Plant", typeof(Plant), typeof(GeneralCop)).With(1, "ch=1;dir"),
+                Item("Plant", typeof(Plant), typeof(GeneralCop)).With(1, "ch=1;dir").At("leavesExplosionPoint=0,0.5"),
 
                 // Creatures
                 Item("Bird", typeof(Bird), typeof(GeneralCop), "Creatures").With(2, "dir;spikes"),
@@ -153,9 +154,9 @@ namespace Start
                 Item("Plopp", typeof(Plopp), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff"),
                 Item("Speedy", typeof(Speedy), typeof(GeneralCop), "Creatures").With(2, "fA=Tame;dir", "Heal:callback"),
                 Item("Morphy", typeof(Morphy), typeof(MorphyCop), "Creatures").With(2, "fA=Walk Time;fB=State;fC=Defused;ch=1;dir;spikes", "Heal:callback", "morphExplosion=Blast"),
-                Item("Lil Alien", typeof(LilAlien), typeof(GeneralCop), "Creatures").With(2, "fA=Time;fB=State;dir;spikes"),
+                Item("Lil Alien", typeof(LilAlien), typeof(GeneralCop), "Creatures").With(2, "fA=Time;fB=State;dir;spikes").At("gunPoint>0.5,0;shotBlockDetector>0.8,0"),
                 Item("Battle Cube", typeof(BattleCube), typeof(BattleCubeCop), "Creatures").With(2, "fA=Hack Mode", "Blast:push,callback", setup: k => k.Each<BattleCube.Variation>("variations", (v, i) => v.bullet = assets.Bullet(i == 0 ? "Zap" : "Blast"))),
-                Item("Doggy", typeof(Doggy), typeof(DoggyCop), "Creatures").With(2, "fA=Leashed;dir", setup: DoggyParts),
+                Item("Doggy", typeof(Doggy), typeof(DoggyCop), "Creatures").With(2, "fA=Leashed;dir", setup: DoggyParts).At("gunPoint>0.5,0.1;leashAttachPoint>-0.2,0.2"),
 
                 // Characters
                 Human("Player", typeof(Player), typeof(HumanCop), PlayerLayer, "Stack:stackPlayer"),
@@ -168,15 +169,15 @@ namespace Start
                 Door("Magical Door", typeof(MagicalDoor), typeof(MagicalDoorCop), "fA=Revealed"),
                 Thing("Key Glyph", "Doors", typeof(KeyGlyph), typeof(GeneralCop)).With(3, "v=Door Group", rootMesh: true),
                 Thing("Home Teleporter In", "Doors", typeof(HomeTeleporterIn), typeof(HomeTeleporterCop)).With(1, "rot", rootMesh: true),
-                Thing("Home Teleporter Out", "Doors", typeof(HomeTeleporterOut), typeof(HomeTeleporterCop)).With(1, "", rootMesh: true),
+                Thing("Home Teleporter Out", "Doors", typeof(HomeTeleporterOut), typeof(HomeTeleporterCop)).With(1, "", rootMesh: true).At("extractPoint=0,1;extractPlayerPoint=0,1"),
                 Thing("Win Teleporter", "Doors", typeof(WinTeleporter), typeof(GeneralCop)).With(1, "sA=Cutscene;ch=1", rootMesh: true),
                 Thing("Win Computer", "Doors", typeof(WinComputer), typeof(GeneralCop)).With(1, "ch=4", rootMesh: true),
 
                 // Machines
                 Thing("Computer", "Machines", typeof(Computer), typeof(GeneralCop)).With(1, "sA=Buttons", rootMesh: true),
-                Thing("Pressure Button", "Machines", typeof(PressureButton), typeof(PressureButtonCop)).With(2, "fA=On;sA=Group", rootMesh: true, setup: k => k.Each<PressureButton.Variation>("variations", (v, i) => v.toggleMode = i == 1)),
+                Thing("Pressure Button", "Machines", typeof(PressureButton), typeof(PressureButtonCop)).With(2, "fA=On;sA=Group", rootMesh: true, setup: k => k.Each<PressureButton.Variation>("variations", (v, i) => v.toggleMode = i == 1)).At("colliderDetector=0,0.3"),
                 Solid("Ray Emitter", typeof(RayEmitter), typeof(RayEmitterCop), 3, "fA=Delay;fB=Inverted;sA=Group", setup: RayVariations),
-                Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(1, "sA=Group", rootMesh: true),
+                Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(1, "sA=Group", rootMesh: true).At("insertDetector=0,1;humanDetector=0,1;sacrificeExplosionPoint=0,1;sacrificeHumanExplosionPoint=0,1.2"),
                 Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot"),
                 Thing("Brick Wall", "Machines", typeof(BrickWall), typeof(GeneralCop)).With(4, "", setup: k =>
                 {
@@ -199,7 +200,7 @@ namespace Start
                 Solid("The Uurnog", typeof(TheUurnog), typeof(GeneralCop), 1, "", "Uurnog", dynamic: true),
                 Module("Uurnog Module", typeof(UurnogModuleBase), "Blast=Blast"),
                 Module("Uurnog Cannon Module", typeof(UurnogCannonModule), "Blast=Blast", k => k.Each<UurnogCannonModule.CannonVariation>("cannonVariations", (v, i) => v.isTilted = i == 1)),
-                Module("Uurnog Gun Module", typeof(UurnogGunModule), "Blast=Blast", k => k.Each<UurnogGunModule.GunVariation>("gunVariations", (v, i) => v.bullet = assets.Bullet("Blast"))),
+                Module("Uurnog Gun Module", typeof(UurnogGunModule), "Blast=Blast", k => k.Each<UurnogGunModule.GunVariation>("gunVariations", (v, i) => v.bullet = assets.Bullet("Blast"))).At("gunPoint>0.7,0"),
                 Module("Uurnog Null Module", typeof(UurnogNullModule), "Blast=Blast", k => k.Each<UurnogNullModule.NullVariation>("nullVariations", (v, i) => v.isTall = i == 1)),
                 Module("Uurnog Reactor Module", typeof(UurnogReactorModule), "Item=Item"),
                 Thing("Uurnog Link", "Uurnog", typeof(UurnogLink), typeof(GeneralCop)).With(1, "rot", setup: k =>
@@ -212,7 +213,7 @@ namespace Start
 
                 // Markers
                 Thing("Border", "Markers", typeof(Border), typeof(GeneralCop)).With(Enum.GetValues(typeof(Border.Side)).Length, "v=Side"),
-                Thing("Camera Extender", "Markers", typeof(CameraExtender), typeof(GeneralCop)).With(1, "rot"),
+                Thing("Camera Extender", "Markers", typeof(CameraExtender), typeof(GeneralCop)).With(1, "rot").At("extendPoint=8,0"),
                 Thing("Cutscene Controller", "Markers", typeof(CutsceneController), typeof(CutsceneControllerCop)).With(1, "v=Order;fA=Speed X;fB=Speed Y;fC=Duration;sA=Cutscene"),
                 Thing("Falloff Device", "Markers", typeof(FalloffDevice), typeof(FalloffDeviceCop)).With(Enum.GetValues(typeof(CameraVolumeRolloff.Strength)).Length, "v=Strength;fA=Amount"),
                 Thing("Message", "Markers", typeof(Message), typeof(PositiveFloatsCop)).With(1, "sA=Text;fA=Range X;fB=Range Y;fC=Offset X;fD=Offset Y"),
@@ -234,13 +235,21 @@ namespace Start
             return s;
         }
 
+        static Spawnable At(this Spawnable s, string places)
+        {
+            s.places = places;
+            return s;
+        }
+
         static Spawnable Human(string id, Type type, Type cop, int layer, string damage)
         {
             return new Spawnable(id, "Characters", type, cop)
             {
                 body = Body.Human, layer = layer, size = new Vector2(0.8f, 1.2f), sortLayer = "Characters",
                 variations = 3, labels = "dir" + (type == typeof(NonsenseCharacter) ? ";fA=Idle;fB=Coins;sA=Cutscene" : ""),
-                damage = damage, setup = HumanParts
+                damage = damage, setup = HumanParts,
+                places = "pickupDetector>0.6,0;jumpPushDetector=0,-0.8;carryJumpPushDetector=0,-0.8;spawnPickupBlocker=0,1.28"
+                    + (type == typeof(Player) ? ";regularLeashAttachPoint=0,0.2;carryingLeashAttachPoint=0,1.2" : ";forwardDetector>0.6,0;holeDetector>0.8,-0.9;underneathDetector=0,-0.8")
             };
         }
 
@@ -488,9 +497,15 @@ namespace Start
                 area.GetComponent<BoxCollider2D>().isTrigger = true;
                 area.GetComponent<BoxCollider2D>().size = s.size;
                 Damage(destructable, s);
+                if (s.body == Body.Human || (s.body == Body.Item && s.category != "Uurnog"))
+                {
+                    // Stuck inside terrain for a while, it is blasted out (a human dies).
+                    k.Sensor("Overlap Killer", typeof(TilemapOverlapKiller), new Vector2(0.2f, 0.2f), Vector2.zero).GetComponent<TilemapOverlapKiller>().target = destructable;
+                }
             }
             Furnish(spawnable, k, false);
             s.setup?.Invoke(k);
+            Place(k, spawnable, s.places);
             return spawnable;
         }
 
@@ -630,6 +645,20 @@ namespace Start
             return null;
         }
 
+        /// <summary>Moves the parts the code reads by position: "field=x,y" under the root, "field>x,y" under the visuals.</summary>
+        static void Place(Kit k, Component main, string places)
+        {
+            foreach (string place in places.Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = place.Split('=', '>');
+                string[] xy = parts[1].Split(',');
+                object part = main.GetType().GetField(parts[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(main);
+                Transform t = part is Component c ? c.transform : ((GameObject)part).transform;
+                t.SetParent(place.Contains('>') ? k.Visuals().transform : k.root.transform, false);
+                t.localPosition = new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture));
+            }
+        }
+
         static bool IsData(Type t)
         {
             return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly == typeof(SpawnableBase).Assembly
@@ -721,16 +750,10 @@ namespace Start
             ((BoxCollider2D)human.groundedTestCollider).size = new Vector2(0.6f, 0.4f);
             ((BoxCollider2D)human.airTestCollider).size = new Vector2(0.8f, 0.4f);
             human.airTestCollider.transform.localPosition = new Vector2(0f, -0.4f);
-            human.pickupDetector.transform.localPosition = new Vector2(0.6f, 0f);
-            human.carryJumpPushDetector.transform.localPosition = new Vector2(0f, -0.8f);
-            human.jumpPushDetector.transform.localPosition = new Vector2(0f, -0.8f);
-            human.spawnPickupBlocker.transform.localPosition = new Vector2(0f, human.carryHeight);
+            human.pickupDetector.distanceThreshold = 1f;
             human.GetComponent<CycleAnimator>().numberOfFrames = 4;
             if (human is Player player)
             {
-                player.doorTestPoint.localPosition = Vector2.zero;
-                player.regularLeashAttachPoint.localPosition = new Vector2(0f, 0.2f);
-                player.carryingLeashAttachPoint.localPosition = new Vector2(0f, 1.2f);
                 for (int i = 0; i < 3; i++)
                     SceneKit.Child("Spawn Point " + (i + 1), player.recreateDoggyRoot).transform.localPosition = new Vector2(i - 1f, 0.5f);
             }
@@ -1100,8 +1123,137 @@ namespace Start
 
         // ---- tilemaps ----
 
+        sealed class TilemapKind
+        {
+            public string id, category, sortLayer = "Middle 0";
+            public Type type;
+            public Color[] colors;              // one tileset (inner colour) per Tilemap layer
+            public bool solid;                  // tiles become the polygon collider on the tilemap layer
+            public Type[] modifiers = new Type[0];
+            public string exposed = "";         // "field=Label:min:max;..."
+            public Action<TilemapBuilder> setup;
+        }
+
+        static TilemapKind[] TilemapTable()
+        {
+            return new[]
+            {
+                new TilemapKind { id = "Terrain", category = "Terrain", type = typeof(TilemapBuilder), colors = new[] { new Color(0.45f, 0.35f, 0.3f) }, solid = true },
+                new TilemapKind { id = "Railroad", category = "Terrain", type = typeof(Railroad), colors = new[] { new Color(0.5f, 0.5f, 0.55f) }, solid = true, exposed = "xSpeed=Speed:-40:40", setup = RailroadParts },
+                new TilemapKind { id = "Wind", category = "Effects", type = typeof(Wind), sortLayer = "Front 0", colors = new[] { new Color(1f, 1f, 1f, 0.3f), new Color(1f, 1f, 1f, 0.6f) }, modifiers = new[] { typeof(WindModifier) }, exposed = "weakForce=Weak Force:-50:50;strongForce=Strong Force:-50:50", setup = WindParts },
+                new TilemapKind { id = "Clouds", category = "Decoration", type = typeof(Clouds), sortLayer = "Back 0", colors = new[] { new Color(0.9f, 0.9f, 1f, 0.8f) }, exposed = "xSpeed=Speed X:-5:5;ySpeed=Speed Y:-5:5", setup = b => ((Clouds)b).xSpeed = 0.5f },
+                new TilemapKind { id = "Metal Cover", category = "Decoration", type = typeof(MetalCover), sortLayer = "Front 1", colors = new[] { new Color(0.6f, 0.62f, 0.7f) }, exposed = "blendMinOpacity=Minimum Opacity:0:1" },
+                new TilemapKind { id = "AI Guide", category = "Guides", type = typeof(AIGuide), sortLayer = "Front 2", colors = new[] { new Color(0f, 1f, 0f, 0.4f), new Color(1f, 0f, 1f, 0.4f) }, setup = AIGuideParts }
+            };
+        }
+
+        /// <summary>
+        /// One tilemap prefab per builder type: builder, mesh filter and renderer, mesh system, generator, one
+        /// Tilemap per layer (each with a generated tileset), the kind's mesh modifiers, and last the end relay
+        /// that puts the mesh on the filter (and the tile outlines on the polygon collider of a solid kind).
+        /// </summary>
         static void FillTilemaps(TilemapManager tilemapManager)
         {
+            var infos = new List<TilemapManager.TilemapInfo>();
+            var categories = new List<TilemapManager.TilemapCategory>();
+            foreach (TilemapKind kind in TilemapTable())
+            {
+                GameObject root = SceneKit.Prefab(kind.id, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshSystem), typeof(TilemapGenerator));
+                root.GetComponent<MeshRenderer>().sharedMaterial = assets.material;
+                foreach (Color color in kind.colors)
+                    root.AddComponent<Uurnog.Tilemap>().innerTileset = Tileset(color);
+                foreach (Type modifier in kind.modifiers)
+                    root.AddComponent(modifier);
+                TilemapEndRelay relay = root.AddComponent<TilemapEndRelay>();
+                if (kind.solid)
+                {
+                    root.layer = TilemapLayer;
+                    root.AddComponent<PolygonCollider2D>();
+                    relay.generatePolygonCollider = true;
+                }
+                TilemapBuilder builder = (TilemapBuilder)root.AddComponent(kind.type);
+                builder.prefab = kind.id;
+                builder.sortLayer = kind.sortLayer;
+                builder.exposedParameters = kind.exposed.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(e =>
+                {
+                    string[] parts = e.Split('=', ':');
+                    return new TilemapBuilder.ExposedParameter
+                    {
+                        monoBehaviour = builder, fieldType = TilemapBuilder.FieldType.Float, field = parts[0], label = parts[1],
+                        floatMinValue = float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture),
+                        floatMaxValue = float.Parse(parts[3], System.Globalization.CultureInfo.InvariantCulture)
+                    };
+                }).ToArray();
+                kind.setup?.Invoke(builder);
+                infos.Add(new TilemapManager.TilemapInfo
+                {
+                    id = kind.id, category = kind.category, prefab = builder,
+                    previewMaterial = assets.material, paintPreviewMaterial = assets.material
+                });
+                if (!categories.Any(c => c.name == kind.category))
+                    categories.Add(new TilemapManager.TilemapCategory { name = kind.category, previewGenerator = root.GetComponent<TilemapGenerator>(), previewMaterial = assets.material });
+            }
+            Set(tilemapManager, "categories", categories.ToArray());
+            Set(tilemapManager, "tilemapInfos", infos.ToArray());
+            tilemapManager.defaultPrefab = infos[0].prefab;
+        }
+
+        /// <summary>
+        /// A tileset of plain colours: cells of 4 pixels, one two-cell column pair per neighbour status (8), one
+        /// group of rows. Each quarter tile is the fill colour, with a darker line on the sides whose neighbour
+        /// tile is empty, so edge tiles mix colours and inner tiles stay one colour.
+        /// </summary>
+        static Tileset Tileset(Color fill)
+        {
+            const int cell = 4;
+            Texture2D texture = new Texture2D(8 * 2 * cell, 2 * cell) { name = "Tileset", filterMode = FilterMode.Point };
+            Color edge = Color.Lerp(fill, Color.black, 0.5f);
+            edge.a = fill.a;
+            for (int y = 0; y < texture.height; y++)
+            {
+                for (int x = 0; x < texture.width; x++)
+                {
+                    int status = x / (2 * cell);
+                    bool right = (x / cell) % 2 == 1, top = (y / cell) % 2 == 1;
+                    int px = x % cell, py = y % cell;
+                    bool horizontalEdge = (status & 4) == 0 && px == (right ? cell - 1 : 0);
+                    bool verticalEdge = (status & 2) == 0 && py == (top ? cell - 1 : 0);
+                    bool corner = status == 6 && px == (right ? cell - 1 : 0) && py == (top ? cell - 1 : 0);
+                    texture.SetPixel(x, y, horizontalEdge || verticalEdge || corner ? edge : fill);
+                }
+            }
+            texture.Apply();
+            Tileset tileset = SceneKit.Asset<Tileset>();
+            tileset.name = "Tileset";
+            tileset.texture = texture;
+            tileset.cellSize = cell;
+            return tileset;
+        }
+
+        static void RailroadParts(TilemapBuilder builder)
+        {
+            // The rails damage and shove what touches their tiles: a trigger copy of the tile outlines.
+            GameObject area = SceneKit.Child("Damage Area", builder.transform, typeof(PolygonCollider2D), typeof(RailroadDamageArea));
+            area.GetComponent<PolygonCollider2D>().isTrigger = true;
+            area.layer = DetectorLayer;
+            TilemapEndRelay relay = builder.GetComponent<TilemapEndRelay>();
+            relay.auxiliaryCollider = area.GetComponent<PolygonCollider2D>();
+            relay.auxiliaryColliderMode = TilemapEndRelay.AuxiliaryColliderMode.Polygon;
+        }
+
+        static void WindParts(TilemapBuilder builder)
+        {
+            Uurnog.Tilemap[] layers = builder.GetComponents<Uurnog.Tilemap>();
+            ((Wind)builder).main = layers[0];
+            ((Wind)builder).accent = layers[1];
+        }
+
+        static void AIGuideParts(TilemapBuilder builder)
+        {
+            GameObject ping = SceneKit.Child("Ping", builder.transform);
+            Renderable(ping);
+            ((AIGuide)builder).pingMeshRenderer = ping.GetComponent<MeshRenderer>();
+            builder.showInPlaymode = false;
         }
     }
 }

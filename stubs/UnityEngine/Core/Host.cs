@@ -16,6 +16,12 @@ namespace UnityEngine
     /// </summary>
     public static partial class Host
     {
+        static Host()
+        {
+            // The engine's runtime carries the legacy code pages (the zip library's default is 850).
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         internal static bool s_InFrame;
         static bool s_Quit;
         static readonly List<KeyValuePair<Object, double>> s_PendingDestroys = new List<KeyValuePair<Object, double>>();
@@ -256,16 +262,14 @@ namespace UnityEngine
 
         static void QueueInput(string name, int kind)
         {
+            // A name is always an action too, so an action named like a key (Menu) can be typed.
             KeyCode key;
             bool numeric = name.Length > 0 && (char.IsDigit(name[0]) || name[0] == '-');
             if (!numeric && Enum.TryParse(name, false, out key))
             {
                 Input.s_Keys.Queue(key, kind);
             }
-            else
-            {
-                Input.s_Actions.Queue(name, kind);
-            }
+            Input.s_Actions.Queue(name, kind);
         }
 
         static void Show()
