@@ -52,8 +52,6 @@ namespace Uurnog
             {
                 return;
             }
-            // A scheduled voice is not yet playing, so it may be freed here before its start time
-            // arrives.
             if(!audioSource.isPlaying)
             {
                 target = null;

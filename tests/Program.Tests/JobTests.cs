@@ -217,12 +217,15 @@ namespace Program.Tests
             Assert.False(voice.IsFree());
             Host.RunFrames(29);
             Assert.True(AudioSettings.dspTime < start);
-            Assert.False(source.isPlaying);
-            // Not yet sounding, so the pool may hand the voice out again before it starts.
-            Assert.True(voice.IsFree());
-            Host.RunFrames(2);
+            // Scheduled counts as playing, so the voice stays taken until its clip has played.
             Assert.True(source.isPlaying);
+            Assert.False(voice.IsFree());
+            Assert.Equal(0f, source.time);
+            Host.RunFrames(2);
             Assert.InRange(source.time, 0.01f, 0.05f);
+            Host.RunFrames(60);
+            Assert.False(source.isPlaying);
+            Assert.True(voice.IsFree());
         }
 
         [Fact]

@@ -88,14 +88,13 @@ namespace UnityEngine
             set { m_outputAudioMixerGroup = value; }
         }
 
-        /// <summary>True from the start time until the clip end (forever when looping).</summary>
+        /// <summary>True from Play or PlayScheduled until the clip end (forever when looping).</summary>
         public bool isPlaying
         {
             get
             {
-                double now = AudioSettings.dspTime;
-                Settle(now);
-                return m_started && now >= m_startDsp;
+                Settle(AudioSettings.dspTime);
+                return m_started;
             }
         }
 
