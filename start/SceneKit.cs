@@ -26,6 +26,12 @@ namespace Start
             return go;
         }
 
+        /// <summary>Leaves a root inactive when the scene opens, for objects the code activates later.</summary>
+        public static void StartInactive(GameObject root)
+        {
+            roots.Remove(root);
+        }
+
         public static void Open()
         {
             foreach (var root in roots)

@@ -93,6 +93,9 @@ namespace Start
             Builder(builderManager, builderUI.transform, buildTools, humans, sortManager);
             ModalUtilities(modalUtilityManager, builderUI.transform, buildTools, sortManager, spawnManager);
             modeManager.activeInBuildmode = new GameObject[] { builderUI, buildTools.gameObject, zoneIndicators.gameObject };
+            SceneKit.StartInactive(buildTools.gameObject);
+            SceneKit.StartInactive(zoneIndicators.gameObject);
+            builderUI.SetActive(false);
 
             // F4 and F5 show the colour-blind views through the camera.
             colorBlindnessManager.colorBlindnessSimulator = SceneKit.Child<ColorBlindnessSimulator>("Color Blindness Simulator", camera.transform);
@@ -829,6 +832,10 @@ namespace Start
             resizer.rightIndicator = ResizeIndicator("Right", resizer.transform);
             resizer.topIndicator = ResizeIndicator("Top", resizer.transform);
             resizer.bottomIndicator = ResizeIndicator("Bottom", resizer.transform);
+            resizer.borderDrawer.leftHandle = resizer.leftIndicator.transform;
+            resizer.borderDrawer.rightHandle = resizer.rightIndicator.transform;
+            resizer.borderDrawer.topHandle = resizer.topIndicator.transform;
+            resizer.borderDrawer.bottomHandle = resizer.bottomIndicator.transform;
             resizer.cursor = MeshObject("Cursor", resizer.transform, typeof(TilemapResizeCursor)).GetComponent<TilemapResizeCursor>();
             resizer.cursor.horizontal = Blank("Horizontal Resize Cursor");
             resizer.cursor.vertical = Blank("Vertical Resize Cursor");

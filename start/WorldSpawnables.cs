@@ -79,16 +79,14 @@ namespace Start
             public readonly Type type, cop;
             public int variations = 1;
             public Body body;
-            public int layer = PickupableLayer;
+            public int layer;
             public Vector2 size = new Vector2(0.8f, 0.8f);
             public string sortLayer = "Objects";
             public bool rootMesh;               // the class reads a MeshFilter on its own object
             public string labels = "";          // editor labels: "fA=Armed;fB=Count;ch=1;dir;spikes"
             public string damage = "";          // damage reactions added to the body's defaults
             public string explosions = "";      // explosion kinds per field: "explosionEffect=Blast"
-            public string bullet = "Zap";       // the bullet kind of the class's own bullet fields
             public string places = "";          // where parts sit: "spawnPoint=0,1" on the root, "gunPoint>0.6,0" on the visuals (turned with the facing)
-            public Action<SpawnManager.SpawnableInfo> info;
             public Action<Kit> setup;           // runs after the fields are furnished
 
             public Spawnable(string id, string category, Type type, Type cop)
@@ -115,7 +113,7 @@ namespace Start
 
         static Spawnable Item(string id, Type type, Type cop, string category = "Items")
         {
-            return new Spawnable(id, category, type, cop) { body = Body.Item, sortLayer = "Items" };
+            return new Spawnable(id, category, type, cop) { body = Body.Item, layer = PickupableLayer, sortLayer = "Items" };
         }
 
         static Spawnable Thing(string id, string category, Type type, Type cop)
@@ -140,9 +138,14 @@ namespace Start
                 Item("Warp", typeof(Warp), typeof(GeneralCop)).With(1, "", "Use:callback,delayed", "explosion=Warp"),
                 Item("Lock Unlocker", typeof(LockUnlocker), typeof(GeneralCop)).With(3, "v=Door Group"),
                 Item("Scanner", typeof(Scanner), typeof(ScannerCop)).With(1, "fA=Shown Child;ch=4"),
-                Item("Orb", typeof(Scanner), typeof(ScannerCop)).With(1, "fB=Recharge", "", "useExplosion=Orb", setup: k => k.Get<Scanner>().isOrb = true),
+                Item("Orb", typeof(Scanner), typeof(ScannerCop)).With(1, "fB=Recharge", "", "useExplosion=Orb", setup: k =>
+                {
+                    k.Get<Scanner>().isOrb = true;
+                    // The orb's face keeps to the nearest quarter turn of the world while the orb rolls.
+                    k.Visuals().AddComponent<ScannerOrbRotator>().master = k.root.transform;
+                }),
                 Item("Stack Box", typeof(StackBox), typeof(StackBoxCop)).With(1, "rot").At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6;insertDetector=0,0.8;absorbExplosionPoint=0,0.6"),
-                Item("Storage Box", typeof(StorageBox), typeof(BoxCop)).With(2, "ch=1;spikes;dir;rot", setup: k => k.Each<StorageBox.Variation>("variations", "spikedVariations", (v, i) => v.physicsMaterial = assets.physics)).At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6;insertDetector=0,0.8;absorbExplosionPoint=0,0.6"),
+                Item("Storage Box", typeof(StorageBox), typeof(BoxCop)).With(2, "ch=1;spikes;dir;rot").At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6;insertDetector=0,0.8;absorbExplosionPoint=0,0.6"),
                 Item("Output Box", typeof(OutputBox), typeof(BoxCop)).With(1, "ch=4;spikes").At("spawnPoint=0,1;useColliderDetector=0,1;ejectExplosionPoint=0,0.6"),
                 Item("Infection", typeof(Infection), typeof(GeneralCop)).With(3, "ch=1", "Heal:callback,delayed", "useExplosion=Infect", setup: k => k.Get<Infection>().infectConfiguration = "id=Infection"),
                 Item("Plant", typeof(Plant), typeof(GeneralCop)).With(1, "ch=1;dir").At("leavesExplosionPoint=0,0.5"),
@@ -198,11 +201,11 @@ namespace Start
 
                 // The Uurnog boss and Pluto
                 Solid("The Uurnog", typeof(TheUurnog), typeof(GeneralCop), 1, "", "Uurnog", dynamic: true),
-                Module("Uurnog Module", typeof(UurnogModuleBase), "Blast=Blast"),
-                Module("Uurnog Cannon Module", typeof(UurnogCannonModule), "Blast=Blast", k => k.Each<UurnogCannonModule.CannonVariation>("cannonVariations", (v, i) => v.isTilted = i == 1)),
-                Module("Uurnog Gun Module", typeof(UurnogGunModule), "Blast=Blast", k => k.Each<UurnogGunModule.GunVariation>("gunVariations", (v, i) => v.bullet = assets.Bullet("Blast"))).At("gunPoint>0.7,0"),
-                Module("Uurnog Null Module", typeof(UurnogNullModule), "Blast=Blast", k => k.Each<UurnogNullModule.NullVariation>("nullVariations", (v, i) => v.isTall = i == 1)),
-                Module("Uurnog Reactor Module", typeof(UurnogReactorModule), "Item=Item"),
+                Module("Uurnog Module", typeof(UurnogModuleBase), "Blast"),
+                Module("Uurnog Cannon Module", typeof(UurnogCannonModule), "Blast", k => k.Each<UurnogCannonModule.CannonVariation>("cannonVariations", (v, i) => v.isTilted = i == 1)),
+                Module("Uurnog Gun Module", typeof(UurnogGunModule), "Blast", k => k.Each<UurnogGunModule.GunVariation>("gunVariations", (v, i) => v.bullet = assets.Bullet("Blast"))).At("gunPoint>0.7,0"),
+                Module("Uurnog Null Module", typeof(UurnogNullModule), "Blast", k => k.Each<UurnogNullModule.NullVariation>("nullVariations", (v, i) => v.isTall = i == 1)),
+                Module("Uurnog Reactor Module", typeof(UurnogReactorModule), "Item"),
                 Thing("Uurnog Link", "Uurnog", typeof(UurnogLink), typeof(GeneralCop)).With(1, "rot", setup: k =>
                 {
                     // A link sits on the seam between the module below (the parent) and the one above.
@@ -271,16 +274,13 @@ namespace Start
             };
         }
 
-        static Spawnable Module(string id, Type type, string explosions, Action<Kit> setup = null)
+        /// <summary>A module of the Uurnog; its own explosion blasts, or (the reactor) throws out the items it holds.</summary>
+        static Spawnable Module(string id, Type type, string moduleExplosion, Action<Kit> setup = null)
         {
-            if (explosions == "Blast=Blast")
-                explosions = "moduleExplosionPrefab=Blast";
-            else
-                explosions = "moduleExplosionPrefab=Item";
             return new Spawnable(id, "Uurnog", type, typeof(UurnogModuleCop))
             {
                 body = Body.Item, layer = UurnogLayer, size = new Vector2(1f, 1f), variations = 2, labels = "dir;fA=A;fB=B;fC=C;fD=D;ch=4",
-                damage = "Blast:callback Zap:callback Rail:callback", explosions = explosions, setup = setup
+                damage = "Blast:callback Zap:callback Rail:callback", explosions = "moduleExplosionPrefab=" + moduleExplosion, setup = setup
             };
         }
 
@@ -367,6 +367,8 @@ namespace Start
 
             public T Get<T>() where T : Component => root.GetComponent<T>();
 
+            public Vector2 Size => spec != null ? spec.size : Vector2.one;
+
             public GameObject Child(string name, params Type[] types)
             {
                 Transform existing = root.transform.Find(name);
@@ -391,7 +393,7 @@ namespace Start
             public GameObject GroundDetector()
             {
                 if (groundDetector == null)
-                    groundDetector = Sensor("Ground Detector", typeof(GroundDetector), new Vector2(0.6f, 0.2f), new Vector2(0f, -0.45f));
+                    groundDetector = Sensor("Ground Detector", typeof(GroundDetector), new Vector2(Size.x * 0.75f, 0.2f), new Vector2(0f, -Size.y / 2f));
                 return groundDetector;
             }
 
@@ -557,7 +559,7 @@ namespace Start
             if (t == typeof(Material)) return assets.material;
             if (t == typeof(Bleep)) return assets.Bleep(name);
             if (t == typeof(Explosion)) return assets.Explosion(Kind(k.spec?.explosions, name, "Effect"));
-            if (t == typeof(Bullet)) return assets.Bullet(k.spec?.bullet ?? "Zap");
+            if (t == typeof(Bullet)) return assets.Bullet("Zap");
             if (t == typeof(HumanVariations)) return assets.humans;
             if (t == typeof(AmplitudeTracker[])) return new[] { assets.tracker };
             if (t == typeof(PhysicsMaterial2D)) return assets.physics;
@@ -829,7 +831,7 @@ namespace Start
         static void Damage(DestructableBase destructable, Spawnable s)
         {
             string defaults = s.body == Body.Item && s.category != "Uurnog" ? "Blast:push Puff:push Zap:push Stack:stack Fall:death"
-                : s.body == Body.Human ? "Blast:push,death Puff:push Zap:push,callback,delayed Hurt:callback,delayed Rail:callback,delayed Use:callback Heal:callback Fall:death"
+                : s.body == Body.Human ? "Blast:push,death Puff:push Zap:push,callback,delayed Hurt:push,callback,delayed Rail:push,callback,delayed Use:callback Heal:callback Fall:death"
                 : s.body == Body.Item ? "Blast:push Puff:push" : "";
             var reactions = new Dictionary<string, string>();
             foreach (string part in (defaults + " " + s.damage).Split(' ', StringSplitOptions.RemoveEmptyEntries))
@@ -867,9 +869,11 @@ namespace Start
             if (cop is GeneralCop general)
             {
                 general.useDirection = s.labels.Contains("dir");
-                general.isDangerousWhenUsed = s.type == typeof(RemoteBomb) || s.type == typeof(RemoteTrigger) || s.type == typeof(Warp);
-                general.alwaysHurtsWhenTouched = s.type == typeof(Infection);
+                general.isDangerousWhenUsed = s.type == typeof(RemoteBomb) || s.type == typeof(RemoteTrigger);
+                general.alwaysHurtsWhenTouched = general.isImmuneToInfection = s.type == typeof(Infection);
             }
+            if (cop is DoggyCop doggy)
+                doggy.immuneToInfection = true;
             if (cop is RotatorCop rotator)
                 rotator.useDirection = false;
             if (cop is RayEmitterCop ray)
@@ -949,7 +953,7 @@ namespace Start
             ParticleSystem particles;
             Game game;
 
-            /// <summary>A silent bleep with twelve clips, so index-based plays (countdowns up to 9) find one; loops loop.</summary>
+            /// <summary>A silent bleep with twelve clips, so index-based plays (countdowns up to 9) find one.</summary>
             public Bleep Bleep(string field)
             {
                 string name = Nice(field);
@@ -957,7 +961,6 @@ namespace Start
                 {
                     bleep = SceneKit.Asset<Bleep>();
                     bleep.name = name;
-                    bleep.loop = field.ToLowerInvariant().Contains("loop");
                     bleep.audioClips = Enumerable.Range(0, 12).Select(i => Common.Silence(name + " " + i)).ToArray();
                     bleeps[name] = bleep;
                 }

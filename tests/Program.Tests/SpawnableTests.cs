@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DravaVia;
+using Gadgets;
+using QuataTor;
+using UnityEngine;
+using Uurnog;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The World's spawnables and tilemaps, in Play mode of the World scene as the start builds it: objects come
+    /// from configurations through SpawnableBase.Spawn, and tilemaps from the tilemap list through TilemapBuilder.
+    /// </summary>
+    public class SpawnableTests : IDisposable
+    {
+        readonly ModeManager modeManager;
+        readonly Zone zone;
+        readonly List<string> problems = new List<string>();
+        readonly Application.LogCallback logged;
+
+        public SpawnableTests()
+        {
+            Host.Reset();
+            Start.Scenes.Register();
+            string data = Path.Combine(Path.GetTempPath(), "SpawnableTests", Guid.NewGuid().ToString());
+            Directory.CreateDirectory(data);
+            Host.SetDataPath(data);
+            logged = (text, trace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                    problems.Add(text + "\n" + trace);
+            };
+            Application.logMessageReceived += logged;
+            Host.LoadScene("World");
+            modeManager = Octopus.GetManager<ModeManager>();
+            Settle();
+            Host.Execute("press F1");
+            Host.RunFrames(1);
+            Settle();
+            Assert.Equal(ModeManager.Mode.Play, modeManager.GetMode());
+            zone = modeManager.currentZone;
+            problems.Clear();
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= logged;
+        }
+
+        void Settle()
+        {
+            for (int frame = 0; frame < 600 && (modeManager.GetMode() == ModeManager.Mode.None || modeManager.IsChangingModeOrExiting()); frame++)
+            {
+                Host.RunFrames(1);
+            }
+            Host.RunFrames(1);
+        }
+
+        SpawnableBase Spawn(string configuration, Vector2 position)
+        {
+            return SpawnableBase.Spawn(Configuration.StringToConfiguration(configuration), zone, position);
+        }
+
+        /// <summary>A strip of solid terrain tiles, painted and remeshed as the painter's Enter does.</summary>
+        TilemapBuilder Ground(Vector2 position, int width, int height)
+        {
+            TilemapBuilder prefab = Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab;
+            TilemapBuilder ground = TilemapBuilder.Create(prefab, zone, position, false);
+            TilemapGenerator generator = ground.GetComponent<TilemapGenerator>();
+            generator.gridSize = new IntVector2(width, height);
+            Uurnog.Tilemap tiles = ground.GetComponent<Uurnog.Tilemap>();
+            tiles.ResizeTilesArrayIfRequired(generator);
+            for (int i = 0; i < tiles.tiles.Length; i++)
+                tiles.tiles[i] = true;
+            ground.GetComponent<MeshSystem>().Remesh();
+            return ground;
+        }
+
+        [Fact]
+        public void AnObjectSpawnsFromAConfigurationThroughTheShortFormOfSpawn()
+        {
+            SpawnableBase coin = Spawn("id=Coin\nv=1", new Vector2(0f, 20f));
+
+            Assert.IsType<Coin>(coin);
+            Assert.Same(zone.spawnablesRoot, coin.transform.parent);
+            Assert.Contains(coin, zone.GetSpawnablesByType(typeof(PickupableBase)));
+            Assert.Equal(1, coin.GetConfiguration().variation);
+            Host.RunFrames(30);
+            Assert.True(coin.transform.position.y < 20f, "the coin falls");
+            Assert.Empty(problems);
+        }
+
+        [Fact]
+        public void PaintedTilesBecomeTheTilemapsMeshAndTheGroundItemsRestOn()
+        {
+            TilemapBuilder ground = Ground(new Vector2(-5f, 0f), 10, 2);
+
+            Mesh mesh = ground.GetComponent<MeshFilter>().sharedMesh;
+            Assert.True(mesh.vertexCount > 0);
+            Assert.Equal(new Vector3(5f, 1f, 0f), mesh.bounds.center);
+            Assert.Equal(1, ground.GetComponent<PolygonCollider2D>().pathCount);
+
+            SpawnableBase coin = Spawn("id=Coin", new Vector2(0f, 4f));
+            Host.RunFrames(120);
+            Assert.True(((Coin)coin).IsGrounded());
+            Assert.InRange(coin.transform.position.y, 2.2f, 2.7f);
+            Assert.Empty(problems);
+        }
+
+        [Fact]
+        public void ARegularDoorLetsOutANonsenseCharacterWhenThePlayerPassesInRange()
+        {
+            Ground(new Vector2(-15f, -2f), 30, 2);
+            if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
+                Spawn("id=Player", new Vector2(-9f, 1f));
+            Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
+            player.transform.position = new Vector2(-9f, 0.7f);
+
+            Spawn("id=Regular Door\nfB=1", new Vector2(0f, 1f));
+            Host.RunFrames(20);
+
+            Assert.Single(zone.GetSpawnablesByType(typeof(NonsenseCharacter)));
+            Assert.Empty(problems);
+        }
+
+        [Fact]
+        public void ASecondPlayerIsRefusedWhileTheFirstLives()
+        {
+            Ground(new Vector2(-10f, -2f), 20, 2);
+            if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
+                Assert.NotNull(Spawn("id=Player", new Vector2(0f, 1f)));
+            Player first = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
+
+            Assert.Null(Spawn("id=Player", new Vector2(3f, 1f)));
+
+            first.Despawn(false);
+            Host.RunFrames(1);
+            Assert.IsType<Player>(Spawn("id=Player", new Vector2(3f, 1f)));
+        }
+
+        [Fact]
+        public void ABlastPushesAwayTheItemsAroundIt()
+        {
+            Ground(new Vector2(-10f, -2f), 20, 2);
+            SpawnableBase coin = Spawn("id=Coin", new Vector2(1f, 0.5f));
+            PickupableBase bomb = (PickupableBase)Spawn("id=Remote Bomb", new Vector2(0f, 0.5f));
+            Host.RunFrames(60);
+
+            bomb.Use();
+            Host.RunFrames(2);
+
+            Assert.False(bomb);
+            Assert.True(coin.rigidbody2D.velocity.x > 1f && coin.rigidbody2D.velocity.y > 1f);
+        }
+    }
+}
