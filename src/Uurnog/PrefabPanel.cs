@@ -92,20 +92,11 @@ namespace Uurnog
         }
 
         /// <summary>
-        /// Same fit as TilemapSelector.GetPreviewScale: the largest reach of the bounds centre
-        /// plus or minus the full size on X and Y is scaled to targetSize.
+        /// The same fit as the tilemap previews.
         /// </summary>
         public static float GetPreviewScale(Mesh mesh, float targetSize)
         {
-            var bounds = mesh.bounds;
-
-            float size = 0f;
-            size = Mathf.Max(size, Mathf.Abs(bounds.center.x + bounds.size.x));
-            size = Mathf.Max(size, Mathf.Abs(bounds.center.x - bounds.size.x));
-            size = Mathf.Max(size, Mathf.Abs(bounds.center.y + bounds.size.y));
-            size = Mathf.Max(size, Mathf.Abs(bounds.center.y - bounds.size.y));
-
-            return targetSize / size;
+            return TilemapSelector.GetPreviewScale(mesh, targetSize);
         }
 
         /// <summary>
