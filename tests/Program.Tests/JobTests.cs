@@ -270,36 +270,48 @@ namespace Program.Tests
         [Fact]
         public void TimedStatesRunTheCannonCycle()
         {
-            // Built as UurnogCannonModule.OnActivate builds it and stepped as its Update steps it (the module
-            // itself needs a whole Uurnog in a zone). The first display finds nothing to fire and retries.
-            var log = new List<string>();
-            var ratios = new List<float>();
-            StateMachine machine = null;
-            machine = new StateMachine(0, false, true,
-                new StateMachine.State(0.5f, 1, () => log.Add("display"), () => { if (log.Count == 1) machine.ChangeState(3); }),
-                new StateMachine.State(1f, 2, updateUpdate: () =>
-                {
-                    float duration, countdown;
-                    Assert.True(machine.TryGetStateDuration(machine.GetCurrentState(), out duration));
-                    machine.TryGetStateCountdown(out countdown);
-                    ratios.Add(countdown / duration);
-                }, exit: () => log.Add("fire")),
-                new StateMachine.State(1f, 0, () => log.Add("wait")),
-                new StateMachine.State(0.3f, 0));
-
-            for (int frame = 0; frame < 175; frame++)
+            // The World in Play mode as the start builds it, with the Uurnog and a cannon module loaded with a coin.
+            Host.Reset();
+            Start.Scenes.Register();
+            Host.SetDataPath(Path.Combine(Path.GetTempPath(), "JobTests", Guid.NewGuid().ToString()));
+            Host.LoadScene("World");
+            var modes = DravaVia.Octopus.GetManager<ModeManager>();
+            Action settle = () =>
             {
-                machine.StateCountdown(1f / 60f);
-                machine.Update();
+                for (int frame = 0; frame < 600 && (modes.GetMode() == ModeManager.Mode.None || modes.IsChangingModeOrExiting()); frame++)
+                    Host.RunFrames(1);
+                Host.RunFrames(1);
+            };
+            settle();
+            Host.Execute("press F1");
+            Host.RunFrames(1);
+            settle();
+            Zone zone = modes.currentZone;
+            if (zone.GetSpawnablesByType(typeof(TheUurnog)).Count == 0)
+                SpawnableBase.Spawn(Configuration.StringToConfiguration("id=The Uurnog"), zone, new Vector2(0f, 20f));
+            var cannon = (UurnogCannonModule)SpawnableBase.Spawn(Configuration.StringToConfiguration(
+                "id=Uurnog Cannon Module\nfA=2\nfB=2\n[\nid=Coin\n]"), zone, new Vector2(0f, 21f));
+            FieldInfo machine = typeof(UurnogCannonModule).GetField("stateMachine", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            // With no modules hanging on it, the cannon wakes after 0.7 s: preview (0.5 s), charge (1 s), wait (1 s), preview.
+            var changes = new List<int[]>();
+            for (int frame = 0; frame < 210; frame++)
+            {
+                Host.RunFrames(1);
+                var stateMachine = (StateMachine)machine.GetValue(cannon);
+                if (stateMachine != null && (changes.Count == 0 || changes.Last()[1] != stateMachine.GetCurrentState()))
+                    changes.Add(new[] { frame, stateMachine.GetCurrentState(), cannon.spawnedItems.Count, cannon.normalDisplay.sharedMesh == null ? 0 : 1 });
             }
 
-            // Retry 0.3 s, display 0.5 s, charge 1 s, wait 1 s: the third display starts at 2.8 s.
-            Assert.Equal(new[] { "display", "display", "fire", "wait", "display" }, log);
-            Assert.InRange(ratios.Count, 59, 61);
-            Assert.True(ratios.First() > 0.95f && ratios.Last() < 0.05f);
-            // A saved state index that names no state (Bird, Morphy, LilAlien) starts in state 0 without entering it.
-            Assert.Equal(0, new StateMachine(9, true, false, new StateMachine.State(() => log.Add("x"))).GetCurrentState());
-            Assert.Equal(5, log.Count);
+            Assert.InRange(changes[0][0], 42, 44);
+            Assert.Equal(new[] { 0, 1, 2, 0 }, changes.Select(c => c[1]));
+            Assert.Equal(new[] { 0, 0, 1, 1 }, changes.Select(c => c[2]));
+            Assert.Equal(new[] { 1, 1, 0, 1 }, changes.Select(c => c[3]));
+            // The preview counts down already in the frame the cannon wakes (Update activates, then counts).
+            Assert.InRange(changes[1][0] - changes[0][0], 29, 30);
+            Assert.InRange(changes[2][0] - changes[1][0], 60, 61);
+            Assert.InRange(changes[3][0] - changes[2][0], 60, 61);
+            Assert.IsType<Coin>(cannon.spawnedItems[0]);
         }
 
         [Fact]

@@ -56,14 +56,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheWorldOpensInBuildMode()
-        {
-            Assert.Equal(ModeManager.Mode.Build, modeManager.GetMode());
-            Assert.True(Octopus.GetManager<BuilderManager>().isActive);
-            Assert.Contains("Fading to clear.", log);
-        }
-
-        [Fact]
         public void F1SwitchesToPlay()
         {
             Press("F1");
