@@ -35,6 +35,9 @@ namespace Start
             Transform canvas = SceneKit.Child("Debug Canvas", parent, typeof(Canvas)).transform;
             debugFeed.feedText = SceneKit.Text("Debug Feed", canvas);
             debugFeed.fpsInfo = SceneKit.Text("Frame Time", canvas);
+            // The minigame (a computer in a level, the loading screen) is placed before this camera.
+            debugFeed.debugCamera = SceneKit.Child<Camera>("Debug Camera", parent);
+            debugFeed.minigamePositioner = SceneKit.Child("Minigame Positioner", debugFeed.debugCamera.transform).transform;
 
             SceneKit.Child<InitializationManager>("Initialization Manager", parent).preferenceSelector = preferences;
             SettingsManager settings = SceneKit.Child<SettingsManager>("Settings Manager", parent);

@@ -261,7 +261,7 @@ namespace Start
             return new Spawnable(id, "Doors", type, cop)
             {
                 body = Body.Door, layer = DoorLayer, size = new Vector2(1f, 2f), rootMesh = true, variations = 2, labels = labels,
-                setup = k => k.EachData("variations", (data, i) => data.GetType().GetField("fitsPickupable")?.SetValue(data, i == 1))
+                setup = k => k.Each<object>("variations", (data, i) => data.GetType().GetField("fitsPickupable").SetValue(data, i == 1))
             };
         }
 
@@ -421,24 +421,12 @@ namespace Start
                 return sensor;
             }
 
-            public void Each<T>(string field, Action<T, int> action) => Each(field, null, action);
-
-            /// <summary>Runs on every entry of the named data arrays (of the root's spawnable component).</summary>
-            public void Each<T>(string field, string otherField, Action<T, int> action)
-            {
-                foreach (string name in new[] { field, otherField }.Where(n => n != null))
-                {
-                    var array = (T[])Field(name).GetValue(Main);
-                    for (int i = 0; i < array.Length; i++)
-                        action(array[i], i);
-                }
-            }
-
-            public void EachData(string field, Action<object, int> action)
+            /// <summary>Runs on every entry of a data array (the variations ...) of the root's spawnable component.</summary>
+            public void Each<T>(string field, Action<T, int> action)
             {
                 var array = (Array)Field(field).GetValue(Main);
                 for (int i = 0; i < array.Length; i++)
-                    action(array.GetValue(i), i);
+                    action((T)array.GetValue(i), i);
             }
 
             Component Main => root.GetComponent(spec.type);
