@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: colour gradient with blended colour and alpha keys (exact math).
+using System.Linq;
 using System;
 
 namespace UnityEngine
@@ -108,36 +109,12 @@ namespace UnityEngine
 
         static GradientColorKey[] SortedColorKeys(GradientColorKey[] keys)
         {
-            GradientColorKey[] copy = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-            for (int i = 1; i < copy.Length; i++)
-            {
-                GradientColorKey key = copy[i];
-                int j = i - 1;
-                while (j >= 0 && copy[j].time > key.time)
-                {
-                    copy[j + 1] = copy[j];
-                    j--;
-                }
-                copy[j + 1] = key;
-            }
-            return copy;
+            return keys == null ? new GradientColorKey[0] : keys.OrderBy(k => k.time).ToArray();
         }
 
         static GradientAlphaKey[] SortedAlphaKeys(GradientAlphaKey[] keys)
         {
-            GradientAlphaKey[] copy = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-            for (int i = 1; i < copy.Length; i++)
-            {
-                GradientAlphaKey key = copy[i];
-                int j = i - 1;
-                while (j >= 0 && copy[j].time > key.time)
-                {
-                    copy[j + 1] = copy[j];
-                    j--;
-                }
-                copy[j + 1] = key;
-            }
-            return copy;
+            return keys == null ? new GradientAlphaKey[0] : keys.OrderBy(k => k.time).ToArray();
         }
     }
 }
