@@ -152,9 +152,9 @@ namespace Start
 
                 // Creatures
                 Item("Bird", typeof(Bird), typeof(GeneralCop), "Creatures").With(2, "dir;spikes"),
-                Item("Blargh", typeof(Blargh), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff"),
-                Item("Hopper", typeof(Hopper), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff"),
-                Item("Plopp", typeof(Plopp), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff"),
+                Item("Blargh", typeof(Blargh), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff", Talker),
+                Item("Hopper", typeof(Hopper), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff", Talker),
+                Item("Plopp", typeof(Plopp), typeof(CubeCop), "Creatures").With(2, "fA=Quiet;fB=Voice;spikes", "Hurt:callback Rail:callback", "puffExplosion=Puff", Talker),
                 Item("Speedy", typeof(Speedy), typeof(GeneralCop), "Creatures").With(2, "fA=Tame;dir", "Heal:callback"),
                 Item("Morphy", typeof(Morphy), typeof(MorphyCop), "Creatures").With(2, "fA=Walk Time;fB=State;fC=Defused;ch=1;dir;spikes", "Heal:callback", "morphExplosion=Blast"),
                 Item("Lil Alien", typeof(LilAlien), typeof(GeneralCop), "Creatures").With(2, "fA=Time;fB=State;dir;spikes").At("gunPoint>0.5,0;shotBlockDetector>0.8,0"),
@@ -549,7 +549,6 @@ namespace Start
             if (t == typeof(Explosion)) return assets.Explosion(Kind(k.spec?.explosions, name, "Effect"));
             if (t == typeof(Bullet)) return assets.Bullet("Zap");
             if (t == typeof(HumanVariations)) return assets.humans;
-            if (t == typeof(AmplitudeTracker[])) return new[] { assets.tracker };
             if (t == typeof(PhysicsMaterial2D)) return assets.physics;
             if (t == typeof(AnimationCurve)) return AnimationCurve.Linear(0f, 1f, 1f, 1f);
             if (t == typeof(Game)) return assets.Game();
@@ -800,6 +799,18 @@ namespace Start
             thrust.thrustSoundGroups[0].thrusters = thrust.leftLiftThrusters.Concat(thrust.rightLiftThrusters).ToArray();
         }
 
+        /// <summary>
+        /// A talking cube: its kind is its talk group, it talks with its own kind, and it has voices of its own
+        /// (a talker is unwilling to talk beside one with the same voice; the configuration's hash picks one).
+        /// </summary>
+        static void Talker(Kit k)
+        {
+            TalkableBase talker = k.Get<TalkableBase>();
+            talker.talkGroup = (TalkableBase.TalkGroup)Enum.Parse(typeof(TalkableBase.TalkGroup), k.spec.id);
+            talker.compatibleTalkGroups = (TalkableBase.TalkGroup)(1 << (int)talker.talkGroup);
+            talker.amplitudeTrackers = Enumerable.Range(1, 4).Select(i => Assets.Tracker(k.spec.id + " Voice " + i)).ToArray();
+        }
+
         static void DoggyParts(Kit k)
         {
             Doggy doggy = k.Get<Doggy>();
@@ -933,7 +944,6 @@ namespace Start
             public readonly Material material = new Material(Shader.Find("Sprites/Default")) { name = "Blank" };
             public readonly PhysicsMaterial2D physics = new PhysicsMaterial2D { name = "Blank" };
             public readonly HumanVariations humans = Common.HumanVariations();
-            public readonly AmplitudeTracker tracker = Tracker();
             readonly Dictionary<string, Bleep> bleeps = new Dictionary<string, Bleep>();
             readonly Dictionary<string, Explosion> explosions = new Dictionary<string, Explosion>();
             readonly Dictionary<string, Bullet> bullets = new Dictionary<string, Bullet>();
@@ -1095,11 +1105,11 @@ namespace Start
                 return mesh;
             }
 
-            /// <summary>The talking cubes' voice: one silent line per category their talk reads, with a flat amplitude.</summary>
-            static AmplitudeTracker Tracker()
+            /// <summary>A talking cube's voice: one silent line per category their talk reads, with a flat amplitude.</summary>
+            public static AmplitudeTracker Tracker(string name)
             {
                 AmplitudeTracker tracker = SceneKit.Asset<AmplitudeTracker>();
-                tracker.name = "Cube Voice";
+                tracker.name = name;
                 foreach (string category in new[] { "Hello", "Goodbye", "Hurt", "Question", "Answer", "Flexible" })
                 {
                     var entry = new AmplitudeTracker.Entry { audioClip = Common.Silence(category), category = category };

@@ -143,6 +143,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TwoBlarghsSideBySideTalkToEachOther()
+        {
+            // A spawner gives each configuration a hash from its place; the hash picks the cube's voice.
+            TalkableBase a = (TalkableBase)Spawn("id=Blargh\nh=1", new Vector2(2f, 1f));
+            TalkableBase b = (TalkableBase)Spawn("id=Blargh\nh=2", new Vector2(3f, 1f));
+            for (int frame = 0; frame < 7200 && a.talkVoice == null && b.talkVoice == null; frame++)
+                Host.RunFrames(1);
+
+            Assert.Contains(b, a.GetConnected());
+            TalkVoice voice = a.talkVoice ?? b.talkVoice;
+            Assert.NotNull(voice);
+            Assert.True(voice.GetComponent<AudioSource>().isPlaying);
+            Assert.Empty(problems);
+        }
+
+        [Fact]
         public void ABlastPushesAwayTheItemsAroundIt()
         {
             Ground(new Vector2(-10f, -2f), 20, 2);
