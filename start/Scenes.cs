@@ -13,6 +13,7 @@ namespace Start
         {
             Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerFirst), -10000);
             Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerLast), 10000);
+            WorldSpawnables.IgnoreLayerCollisions();
             Host.RegisterScene(Boot, FrontScenes.BuildBoot);
             Host.RegisterScene("Launcher", FrontScenes.BuildLauncher);
             Host.RegisterScene("Main Menu", FrontScenes.BuildMainMenu);

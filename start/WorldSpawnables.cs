@@ -34,6 +34,7 @@ namespace Start
         public const int DetectorLayer = 14;
         public const int NoGunTriggerLayer = 15;
         public const int UurnogLayer = 16;
+        public const int LeashLayer = 17;
 
         /// <summary>The LayerManager's masks for the layers the prefabs below put their colliders on.</summary>
         public static void FillLayerMasks(LayerManager layers)
@@ -46,6 +47,17 @@ namespace Start
             layers.doors = 1 << DoorLayer;
             layers.noGunTrigger = 1 << NoGunTriggerLayer;
             layers.uurnog = 1 << UurnogLayer;
+        }
+
+        /// <summary>
+        /// The project's layer collision matrix: the leash links lie on the ground and solid things, but pass
+        /// through the characters and items they hang between (the player, the dog, humans, pickupables), the
+        /// detectors (a link under a foot is no ground) and each other (the links are made in piles).
+        /// </summary>
+        public static void IgnoreLayerCollisions()
+        {
+            foreach (int layer in new[] { PlayerLayer, HumanLayer, PickupableLayer, DetectorLayer, LeashLayer })
+                Physics2D.IgnoreLayerCollision(LeashLayer, layer);
         }
 
         /// <summary>The sort layer ids the prefabs use (play objects, and tilemaps as "name offset"), with their depths.</summary>
@@ -922,7 +934,7 @@ namespace Start
         {
             Rigidbody2D link = SceneKit.Prefab<Rigidbody2D>("Leash Link");
             link.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 0.2f);
-            link.gameObject.layer = DetectorLayer;
+            link.gameObject.layer = LeashLayer;
             link.mass = 0.05f;
 
             Leash leash = SceneKit.Prefab("Leash", typeof(LineRenderer), typeof(Leash)).GetComponent<Leash>();

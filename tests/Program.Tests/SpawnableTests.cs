@@ -159,6 +159,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ALeashedPlayerStandingStillStaysWhereTheyStand()
+        {
+            // The start's level: the player stands on its floor.
+            Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
+            Doggy doggy = (Doggy)Spawn("id=Doggy", (Vector2)player.transform.position + new Vector2(1.5f, 0f));
+            Host.RunFrames(60);
+            Vector2 standing = player.transform.position;
+
+            Leash.Create(Octopus.GetManager<SpawnManager>().leashPrefab, zone, player, doggy, false);
+            Host.RunFrames(180);
+
+            Assert.True(player.IsLeashAttached());
+            Assert.InRange(Vector2.Distance(standing, player.transform.position), 0f, 0.05f);
+            Assert.Empty(problems);
+        }
+
+        [Fact]
         public void ABlastPushesAwayTheItemsAroundIt()
         {
             Ground(new Vector2(-10f, -2f), 20, 2);

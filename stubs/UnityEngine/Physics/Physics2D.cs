@@ -24,11 +24,34 @@ namespace UnityEngine
     /// <summary>
     /// Queries against every live collider (enabled, on an active object) whose object's layer is in
     /// the mask. Triggers are hit too. A query that starts inside a collider's area hits it at
-    /// distance 0; edge colliders have no area.
+    /// distance 0; edge colliders have no area. The layer collision matrix (which layers touch in the
+    /// physics step) does not change what the queries find.
     /// </summary>
     public static class Physics2D
     {
         internal static readonly Vector2 gravityValue = new Vector2(0f, -9.81f);
+
+        /// <summary>The layer collision matrix: bit j of entry i is set when layers i and j ignore each other.</summary>
+        internal static readonly int[] s_IgnoredLayers = new int[32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                s_IgnoredLayers[layer1] |= 1 << layer2;
+                s_IgnoredLayers[layer2] |= 1 << layer1;
+            }
+            else
+            {
+                s_IgnoredLayers[layer1] &= ~(1 << layer2);
+                s_IgnoredLayers[layer2] &= ~(1 << layer1);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return (s_IgnoredLayers[layer1] & (1 << layer2)) != 0;
+        }
 
         /// <summary>Live colliders in creation order.</summary>
         internal static List<Collider2D> LiveColliders()

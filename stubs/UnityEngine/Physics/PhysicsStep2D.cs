@@ -10,6 +10,11 @@ namespace UnityEngine
         {
             PhysicsStep2D.Step(dt);
         }
+
+        static partial void OnReset()
+        {
+            Array.Clear(Physics2D.s_IgnoredLayers, 0, Physics2D.s_IgnoredLayers.Length);
+        }
     }
 
     /// <summary>What a body keeps of one touching contact for the next step: who touched, and the impulses used.</summary>
@@ -26,7 +31,7 @@ namespace UnityEngine
     /// touching pairs lose their approaching velocity, with friction along floors; then OnTriggerStay2D
     /// goes to both sides of every overlapping pair where one is a trigger (and one has a body), and
     /// OnCollisionEnter2D to both sides of solid pairs that did not touch in the step before.
-    /// Every layer collides with every layer.
+    /// Pairs on layers that the layer collision matrix keeps apart neither touch nor trigger.
     /// </summary>
     internal static class PhysicsStep2D
     {
@@ -105,7 +110,7 @@ namespace UnityEngine
                     if (a.isTrigger) continue;
                     foreach (Entry o in entries)
                     {
-                        if (o.isTrigger || (object)o.body == pair.Key || !a.shape.BoundsOverlap(o.shape, 1f)) continue;
+                        if (o.isTrigger || (object)o.body == pair.Key || Ignored(a, o) || !a.shape.BoundsOverlap(o.shape, 1f)) continue;
                         if (o.body == null || !jointPairs.Contains(PairKey(pair.Key, o.body))) list.Add(new KeyValuePair<Entry, Entry>(a, o));
                     }
                 }
@@ -171,7 +176,7 @@ namespace UnityEngine
                 {
                     Entry a = sorted[i], b = sorted[k];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    if ((a.body == null && b.body == null) || (object)a.body == b.body) continue;
+                    if ((a.body == null && b.body == null) || (object)a.body == b.body || Ignored(a, b)) continue;
                     if (a.shape.Overlaps(b.shape)) triggers.Add(entries.IndexOf(a) < entries.IndexOf(b) ? new KeyValuePair<Entry, Entry>(a, b) : new KeyValuePair<Entry, Entry>(b, a));
                 }
 
@@ -185,6 +190,11 @@ namespace UnityEngine
                 Deliver(c.own, "OnCollisionEnter2D", null);
                 Deliver(c.other, "OnCollisionEnter2D", null);
             }
+        }
+
+        static bool Ignored(Entry a, Entry b)
+        {
+            return Physics2D.GetIgnoreLayerCollision(a.collider.gameObject.layer, b.collider.gameObject.layer);
         }
 
         static long PairKey(Rigidbody2D a, Rigidbody2D b)
