@@ -161,13 +161,16 @@ namespace Program.Tests
         [Fact]
         public void ALeashedPlayerStandingStillStaysWhereTheyStand()
         {
-            // The start's level: the player stands on its floor.
+            // The start's level: the player stands on its floor, picks up the dog in front and uses it (the leash).
             Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
-            Doggy doggy = (Doggy)Spawn("id=Doggy", (Vector2)player.transform.position + new Vector2(1.5f, 0f));
+            Doggy doggy = (Doggy)Spawn("id=Doggy", (Vector2)player.transform.position + new Vector2(0.9f, 0f));
             Host.RunFrames(60);
+            player.PickUp();
+            Host.RunFrames(30);
+            doggy.Use();
+            Host.RunFrames(1);
             Vector2 standing = player.transform.position;
 
-            Leash.Create(Octopus.GetManager<SpawnManager>().leashPrefab, zone, player, doggy, false);
             Host.RunFrames(180);
 
             Assert.True(player.IsLeashAttached());
