@@ -3,6 +3,10 @@
 // UI canvas. It calls Build with the Octopus and that canvas after the ModeManager is under the Octopus: Build
 // appends the music editor to ModeManager.activeInMusicmode, so the editor shows in Music mode (F3) only.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gadgets;
+using NeuralSequence;
 using Telravan;
 using Uurnog;
 using UnityEngine;
@@ -32,6 +36,7 @@ namespace Start
 
             var musicManager = SceneKit.Child<MusicManager>("Music Manager", octopus);
             musicManager.brainRoot = SceneKit.Child("Brains", musicManager.transform).transform;
+            BuildBrain(musicManager.brainRoot);
 
             var visualizer = SceneKit.Child<RawImage>("Playmode Visualizer", canvas);
             Place(visualizer.gameObject, 1600f, 760f, 300f, 300f);
@@ -100,6 +105,71 @@ namespace Start
                 Effect<LowpassEffectHandler>(effects, mixer, Pattern.MachineEnum.Lowpass),
                 Effect<ReverbEffectHandler>(effects, mixer, Pattern.MachineEnum.Reverb)
             };
+        }
+
+        /// <summary>
+        /// The one brain, made and trained with the NeuralSequence library itself in its plainest working form: one
+        /// instrument on the silent bank, the notes of a major scale, one input timeline (the step's place in a bar
+        /// of eight), and one example sequence at the map's origin (where a Brain machine's X and Y start) that
+        /// walks up the scale, a short note on every step; a network with one hidden layer of eight neurons is
+        /// trained on it.
+        /// </summary>
+        static void BuildBrain(Transform brainRoot)
+        {
+            const int steps = 8;
+            var brain = new Brain
+            {
+                name = "Scale Walk",
+                description = "Walks up a major scale, a note on every step.",
+                neuralNetwork = new NeuralNetwork(),
+                awkwardSet = new AwkwardSet(),
+                inputTimelines = new List<Timeline>(),
+                memoryBuffers = new List<MemoryBuffer>(),
+                sequences = new List<Sequence>(),
+                instruments = new List<Instrument>()
+            };
+            brain.samplerConfiguration.Initialize();
+
+            // The scale's notes, the same in all four scales, none more awkward than another.
+            int[] pitches = { 0, 2, 4, 5, 7, 9, 11, 12 };
+            brain.awkwardSet.Initialize(pitches.Select(pitch =>
+            {
+                var entry = new AwkwardSet.Entry();
+                entry.Initialize(pitch, pitch, pitch, pitch, 0f);
+                return entry;
+            }).ToList());
+
+            var instrument = new Instrument();
+            instrument.Initialize();
+            instrument.soundbank = "Silent";
+            instrument.variation = "Silent";
+            brain.instruments.Add(instrument);
+
+            var place = new Timeline();
+            place.Initialize(Timeline.Interpolation.Linear, 0f, steps);
+            for (int i = 0; i < steps; i++)
+                place.entries[i].value = i / (steps - 1f);
+            brain.inputTimelines.Add(place);
+
+            var sequence = new Sequence();
+            sequence.Initialize(brain.instruments.Count);
+            Track track = sequence.tracks[0];
+            track.accents.Initialize(Timeline.Interpolation.Linear, 1f, steps);
+            track.octaves.Initialize(Timeline.Interpolation.ZeroOrder, 0.5f, steps);
+            track.approximations.Initialize(Timeline.Interpolation.ZeroOrder, 0f, steps);
+            for (int i = 0; i < steps; i++)
+                track.approximations.entries[i].value = i / (pitches.Length - 1f);
+            track.triggers.Initialize(Timeline.Interpolation.None, 1f, steps);
+            track.durations.Initialize(Timeline.Interpolation.None, 0.25f, steps);
+            brain.sequences.Add(sequence);
+
+            brain.ReinitializeNeuralNetwork(new[] { 8 });
+            brain.ReinitializeReferences();
+            brain.InitializeTraining();
+            for (int i = 0; i < 4000; i++)
+                brain.Train();
+
+            SceneKit.Child<BrainJar>(brain.name, brainRoot).brain = brain;
         }
 
         static MusicPlayer.EffectHandlerSettings Effect<T>(GameObject holder, AudioMixer mixer, Pattern.MachineEnum machine) where T : EffectHandlerBase

@@ -271,5 +271,41 @@ namespace Program.Tests
             ToneVoice voice = Assert.Single(TakenVoices);
             Assert.Equal(2f, voice.leftSource.pitch, 4);
         }
+    
+
+        [Fact]
+        public void BrainMachinesChosenInTheInspectorPlayTheBrainsNotesInPlay()
+        {
+            Host.Execute("press F3");
+            RunUntil(() => modeManager.GetMode() == ModeManager.Mode.Music && !modeManager.IsChangingModeOrExiting());
+
+            // Poly A: the brain's settings, the brain as the first manipulator, and a raw trigger on every step (each
+            // note held for the whole step).
+            MachineWidget[] widgets = musicManager.patternPanel.GetComponentsInChildren<MachineWidget>();
+            foreach (var (slot, type) in new[] { (Pattern.MachineEnum.PolyA, "Brain Settings"), (Pattern.MachineEnum.PolyA + 2, "Brain"), (Pattern.MachineEnum.PolyA + 1, "Raw Trigger") })
+            {
+                widgets[(int)slot].GetComponent<Button>().onClick.Invoke();
+                Host.RunFrames(1);
+                Dropdown dropdown = musicManager.machinePanel.GetComponentInChildren<MachineTypeSelector>().dropdown;
+                Host.Execute("choose Type " + dropdown.options.FindIndex(o => o.text == type));
+                Host.RunFrames(1);
+            }
+            musicManager.machinePanel.GetComponentsInChildren<MachineFloatArrayInput>().Single(a => a.label.text == "Durations")
+                .GetComponentInChildren<FloatArrayFieldItem>().valueField.text = "1";
+            Assert.Equal("Scale Walk", ((BrainSettingsMachine)StartPattern.GetMachine(Pattern.MachineEnum.PolyA)).brain.brainName);
+            Assert.Equal("Scale Walk", ((BrainMachine)StartPattern.GetMachine(Pattern.MachineEnum.PolyA + 2)).inputBrain.brainName);
+
+            // The brain walks up the scale (the default scale goes up an octave per index, the bank plays up to 4).
+            Host.Execute("press F1");
+            RunUntil(() => modeManager.GetMode() == ModeManager.Mode.Play && !modeManager.IsChangingModeOrExiting());
+            var pitches = new HashSet<float>();
+            for (int frame = 0; frame < 60; frame++)
+            {
+                Host.RunFrames(1);
+                foreach (ToneVoice voice in TakenVoices)
+                    pitches.Add(voice.leftSource.pitch);
+            }
+            Assert.Superset(new HashSet<float> { 2f, 4f }, pitches);
+        }
     }
 }
