@@ -125,5 +125,23 @@ namespace Program.Tests
 
             Assert.False(modeManager.playMenuRoot.IsActive());
         }
+
+        [Fact]
+        public void ARightClickOnALayerButtonSetsEveryLayerAndALeftClickOnlyItsOwn()
+        {
+            Host.Execute("click Front 0 Mouse1");
+
+            Assert.False(LayerTogglerButton.GetLayerStatus("Back 0"));
+            Assert.False(LayerTogglerButton.GetLayerStatus("Front 0"));
+
+            Host.Execute("click Back 1");
+
+            Assert.True(LayerTogglerButton.GetLayerStatus("Back 1"));
+            Assert.False(LayerTogglerButton.GetLayerStatus("Back 0"));
+
+            // The layers are shared by every World: all shown again.
+            Host.Execute("click Back 0 Mouse1");
+            Assert.True(LayerTogglerButton.GetLayerStatus("Front 0"));
+        }
     }
 }

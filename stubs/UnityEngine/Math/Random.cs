@@ -8,9 +8,10 @@ namespace UnityEngine
         static readonly object gate = new object();
         static uint s0, s1, s2, s3;
 
+        // Seeded differently at each start, as the engine is.
         static Random()
         {
-            InitState(0);
+            InitState(Guid.NewGuid().GetHashCode());
         }
 
         // Restarts the sequence; the same seed gives the same numbers.

@@ -11,12 +11,12 @@ namespace UnityEngine
     public static partial class Host
     {
         /// <summary>
-        /// `click NAME`: a left click on the named object. The click goes to the first object, from the
+        /// `click NAME [Mouse0|Mouse1|Mouse2]`: a click with that button (left by default) on the named object. The click goes to the first object, from the
         /// named one up through its parents, that has an active and enabled IPointerClickHandler, and to
         /// every such handler on it (a Button fires onClick, a Toggle flips isOn, a script's
         /// OnPointerClick runs). `choose NAME N`: picks option N of the named Dropdown. `type NAME TEXT`:
         /// sets the named InputField's text, then ends the edit (onEndEdit). NAME is the name of an active
-        /// object; the first in `show` order is used. Listeners run as inside a frame, so a scene load
+        /// object; the first in `show` order is used, or the Kth when NAME ends in `#K`. Listeners run as inside a frame, so a scene load
         /// they ask for happens at the end of the next frame.
         /// </summary>
         static partial void ExecuteUICommand(string verb, string rest, ref bool handled)
@@ -55,6 +55,14 @@ namespace UnityEngine
 
         static void UIClick(string name)
         {
+            PointerEventData.InputButton button = PointerEventData.InputButton.Left;
+            int space = name.LastIndexOf(' ');
+            string last = name.Substring(space + 1);
+            if (space > 0 && last.Length == 6 && last.StartsWith("Mouse") && last[5] >= '0' && last[5] <= '2')
+            {
+                button = (PointerEventData.InputButton)(last[5] - '0');
+                name = name.Substring(0, space).TrimEnd();
+            }
             GameObject go = UIFindActiveObject(name);
             if (go == null)
             {
@@ -62,7 +70,7 @@ namespace UnityEngine
                 return;
             }
             PointerEventData eventData = new PointerEventData(EventSystem.current);
-            eventData.button = PointerEventData.InputButton.Left;
+            eventData.button = button;
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 List<IPointerClickHandler> handlers = new List<IPointerClickHandler>();
@@ -177,14 +185,27 @@ namespace UnityEngine
             return !c.m_Destroyed && c.gameObject.activeInHierarchy && (b == null || b.enabled);
         }
 
-        /// <summary>The first active object of that name, roots in creation order, each tree depth first.</summary>
+        /// <summary>
+        /// The first active object of that name, roots in creation order, each tree depth first (the order
+        /// of `show`); with NAME#K, the Kth of them, counted from 1.
+        /// </summary>
         static GameObject UIFindActiveObject(string name)
         {
+            int count = 1;
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out count) && count > 0)
+            {
+                name = name.Substring(0, hash);
+            }
+            else
+            {
+                count = 1;
+            }
             foreach (GameObject go in GameObject.s_All.ToArray())
             {
                 if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_ActiveSelf)
                 {
-                    GameObject found = UIFindActiveObject(go, name);
+                    GameObject found = UIFindActiveObject(go, name, ref count);
                     if (found != null)
                     {
                         return found;
@@ -194,9 +215,9 @@ namespace UnityEngine
             return null;
         }
 
-        static GameObject UIFindActiveObject(GameObject go, string name)
+        static GameObject UIFindActiveObject(GameObject go, string name, ref int count)
         {
-            if (go.name == name)
+            if (go.name == name && --count == 0)
             {
                 return go;
             }
@@ -204,7 +225,7 @@ namespace UnityEngine
             {
                 if (child.m_GameObject.m_ActiveSelf && !child.m_GameObject.m_Destroyed)
                 {
-                    GameObject found = UIFindActiveObject(child.m_GameObject, name);
+                    GameObject found = UIFindActiveObject(child.m_GameObject, name, ref count);
                     if (found != null)
                     {
                         return found;
