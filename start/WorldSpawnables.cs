@@ -107,7 +107,7 @@ namespace Start
             ("Machines", SpawnManager.CategoryContent.NonPickupable),
             ("Decorations", SpawnManager.CategoryContent.NonPickupable),
             ("Uurnog", SpawnManager.CategoryContent.NonPickupable),
-            ("Markers", SpawnManager.CategoryContent.Abstract),
+            ("Markers", SpawnManager.CategoryContent.NonPickupable),
             ("Hidden", SpawnManager.CategoryContent.Hidden)
         };
 
@@ -167,9 +167,9 @@ namespace Start
                 Thing("Audience", "Characters", typeof(Audience), typeof(HumanCop)).With(3, "dir", rootMesh: true),
 
                 // Doors
-                Door("Regular Door", typeof(RegularDoor), typeof(RegularDoorCop), "fA=Visitor;fB=Visit Chance;fC=Visitor Coins;fD=Visitor Direction;ch=1"),
-                Door("Lockable Door", typeof(LockableDoor), typeof(LockableDoorCop), "fA=Locked"),
-                Door("Magical Door", typeof(MagicalDoor), typeof(MagicalDoorCop), "fA=Revealed"),
+                Door("Regular Door", typeof(RegularDoor), typeof(RegularDoorCop), "fA=Visitor;fB=Visit Chance;fC=Visitor Coins;fD=Visitor Direction;sA=Code;ch=1"),
+                Door("Lockable Door", typeof(LockableDoor), typeof(LockableDoorCop), "fA=Locked;sA=Code"),
+                Door("Magical Door", typeof(MagicalDoor), typeof(MagicalDoorCop), "fA=Revealed;sA=Code"),
                 Thing("Key Glyph", "Doors", typeof(KeyGlyph), typeof(GeneralCop)).With(3, "v=Door Group", rootMesh: true),
                 Thing("Home Teleporter In", "Doors", typeof(HomeTeleporterIn), typeof(HomeTeleporterCop)).With(1, "rot", rootMesh: true),
                 Thing("Home Teleporter Out", "Doors", typeof(HomeTeleporterOut), typeof(HomeTeleporterCop)).With(1, "", rootMesh: true).At("extractPoint=0,1;extractPlayerPoint=0,1"),
@@ -181,7 +181,7 @@ namespace Start
                 Thing("Pressure Button", "Machines", typeof(PressureButton), typeof(PressureButtonCop)).With(2, "fA=On;sA=Group", rootMesh: true, setup: k => k.Each<PressureButton.Variation>("variations", (v, i) => v.toggleMode = i == 1)).At("colliderDetector=0,0.3"),
                 Solid("Ray Emitter", typeof(RayEmitter), typeof(RayEmitterCop), 3, "fA=Delay;fB=Inverted;sA=Group", setup: RayVariations),
                 Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(1, "sA=Group", rootMesh: true).At("insertDetector=0,1;humanDetector=0,1;sacrificeExplosionPoint=0,1;sacrificeHumanExplosionPoint=0,1.2"),
-                Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot"),
+                Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot;sA=Group"),
                 Thing("Brick Wall", "Machines", typeof(BrickWall), typeof(GeneralCop)).With(4, "", setup: k =>
                 {
                     BrickWall wall = k.Get<BrickWall>();

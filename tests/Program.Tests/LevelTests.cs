@@ -348,6 +348,98 @@ namespace Program.Tests
             Assert.Equal(0, spawner.GetConfiguration(false).variation);
         }
 
+        /// <summary>
+        /// Makes a spawner at (x, y) and gives it, in the spawner editor, the prefab of a category button and prefab
+        /// button and the typed values ("Value#K TEXT"); then clicks empty space, so nothing stays selected.
+        /// </summary>
+        static void Place(float x, float y, int category, int prefab, params string[] values)
+        {
+            HoldAndClick("Alpha1", x, y);
+            Type("press E", "frames 2", "click Category " + category, "frames 1", "click Prefab " + prefab, "frames 1");
+            Type(values.Select(v => "type " + v).ToArray());
+            Type("click OK", "frames 2");
+            Click(-8f, -4f);
+        }
+
+        /// <summary>Erases the start zone's floor tiles under the player's spawner with the painter.</summary>
+        static void EraseFloorUnderThePlayer()
+        {
+            Click(5f, -3f);
+            Type("press D", "frames 2", "down C", Mouse(-2.5f, -2.5f), "press Mouse0", "frames 1", Mouse(-1.5f, -2.5f), "press Mouse0", "frames 1", "up C", "press Return", "frames 2");
+            Click(-8f, -4f);
+        }
+
+        [Fact]
+        public void ABorderPlacedUnderTheZoneKillsAFallingPlayer()
+        {
+            OpenWorld(ShippedLevel);
+            // Markers (category 7): a Border, of side 0 (bottom).
+            Place(0f, -4f, 7, 0);
+            EraseFloorUnderThePlayer();
+            Play();
+            Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
+
+            Host.RunFrames(120);
+
+            // Fallen two units below the border, the player is destroyed by fall damage and the zone starts again.
+            Assert.True(player == null);
+            Assert.True(modeManager.IsChangingModeOrExiting());
+        }
+
+        [Fact]
+        public void AWinPlaysTheCutsceneOfItsControllerAndReturnsToTheEditor()
+        {
+            OpenWorld(ShippedLevel);
+            // Doors (category 3): a Win Teleporter playing "End" and a Win Computer with an empty win list; Markers
+            // (category 7): a Cutscene Controller of "End" lasting 2 seconds.
+            Place(1f, -1f, 3, 6, "Value#1 End");
+            Place(4f, -1f, 3, 7);
+            Place(0f, 1f, 7, 2, "Value#4 2", "Value#5 End");
+            Play();
+
+            // The player walks into the teleporter, which takes it in and plays the cutscene.
+            Type("down RightArrow", "frames 25", "up RightArrow", "frames 120");
+            for (int frame = 0; frame < 600 && modeManager.GetCameraMode() != ModeManager.CameraMode.Cutscene; frame++)
+            {
+                Host.RunFrames(1);
+            }
+            Assert.Equal("End", modeManager.GetCutscene());
+            Assert.Equal(ModeManager.Mode.Play, modeManager.GetMode());
+
+            for (int frame = 0; frame < 600 && modeManager.GetMode() == ModeManager.Mode.Play; frame++)
+            {
+                Host.RunFrames(1);
+            }
+            Settle();
+            Assert.Equal(ModeManager.Mode.Build, modeManager.GetMode());
+            Assert.DoesNotContain("No appropriate Cutscene Controller found!", log);
+        }
+
+        [Fact]
+        public void TwoDoorsGivenOneCodeLeadToEachOther()
+        {
+            OpenWorld(ShippedLevel);
+            // Doors (category 3): a Regular Door at the player's spawner in the start zone, and one in the prologue
+            // zone (entered with D on its indicator), both with the code "A".
+            Place(-2f, -1f, 3, 0, "Value#6 A");
+            Click(0f, 0f);
+            Type("press D", "frames 2");
+            Click(-8f, -4f);
+            Place(3f, -1f, 3, 0, "Value#6 A");
+            Click(-3f, 3f);
+            Type("press D", "frames 2");
+            Click(-8f, -4f);
+            Play();
+            Host.RunFrames(120);
+
+            Type("press Return");
+            Host.RunFrames(200);
+
+            Assert.Equal("Prologue", modeManager.currentZone.name);
+            Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
+            Assert.Equal(3f, player.transform.position.x, 1);
+        }
+
         // ---- Bodies on the level's tilemap --------------------------------------------------------------------
 
         /// <summary>Play mode in the start zone: the player's spawner stands at (-2, 0), the floor's top at y = -2.</summary>
