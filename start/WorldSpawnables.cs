@@ -1118,7 +1118,8 @@ namespace Start
         {
             public string id, category, sortLayer = "Middle 0";
             public Type type;
-            public Color[] colors;              // one tileset (inner colour) per Tilemap layer
+            public Color[] colors;              // the inner colours of the shape layer (D paints it) and the fill layer (F)
+            public bool fillInShape;            // the fill layer recolours the shape's tiles only and leaves the collider to the shape
             public bool solid;                  // tiles become the polygon collider on the tilemap layer
             public Type[] modifiers = new Type[0];
             public string exposed = "";         // "field=Label:min:max;..."
@@ -1129,19 +1130,19 @@ namespace Start
         {
             return new[]
             {
-                new TilemapKind { id = "Terrain", category = "Terrain", type = typeof(TilemapBuilder), colors = new[] { new Color(0.45f, 0.35f, 0.3f) }, solid = true },
-                new TilemapKind { id = "Railroad", category = "Terrain", type = typeof(Railroad), colors = new[] { new Color(0.5f, 0.5f, 0.55f) }, solid = true, exposed = "xSpeed=Speed:-40:40", setup = RailroadParts },
+                new TilemapKind { id = "Terrain", category = "Terrain", type = typeof(TilemapBuilder), colors = new[] { new Color(0.45f, 0.35f, 0.3f), new Color(0.35f, 0.5f, 0.25f) }, fillInShape = true, solid = true },
+                new TilemapKind { id = "Railroad", category = "Terrain", type = typeof(Railroad), colors = new[] { new Color(0.5f, 0.5f, 0.55f), new Color(0.55f, 0.4f, 0.3f) }, fillInShape = true, solid = true, exposed = "xSpeed=Speed:-40:40", setup = RailroadParts },
                 new TilemapKind { id = "Wind", category = "Effects", type = typeof(Wind), sortLayer = "Front 0", colors = new[] { new Color(1f, 1f, 1f, 0.3f), new Color(1f, 1f, 1f, 0.6f) }, modifiers = new[] { typeof(WindModifier) }, exposed = "weakForce=Weak Force:-50:50;strongForce=Strong Force:-50:50", setup = WindParts },
-                new TilemapKind { id = "Clouds", category = "Decoration", type = typeof(Clouds), sortLayer = "Back 0", colors = new[] { new Color(0.9f, 0.9f, 1f, 0.8f) }, exposed = "xSpeed=Speed X:-5:5;ySpeed=Speed Y:-5:5", setup = b => ((Clouds)b).xSpeed = 0.5f },
-                new TilemapKind { id = "Metal Cover", category = "Decoration", type = typeof(MetalCover), sortLayer = "Front 1", colors = new[] { new Color(0.6f, 0.62f, 0.7f) }, exposed = "blendMinOpacity=Minimum Opacity:0:1" },
+                new TilemapKind { id = "Clouds", category = "Decoration", type = typeof(Clouds), sortLayer = "Back 0", colors = new[] { new Color(0.9f, 0.9f, 1f, 0.8f), new Color(1f, 1f, 1f, 0.9f) }, fillInShape = true, exposed = "xSpeed=Speed X:-5:5;ySpeed=Speed Y:-5:5", setup = b => ((Clouds)b).xSpeed = 0.5f },
+                new TilemapKind { id = "Metal Cover", category = "Decoration", type = typeof(MetalCover), sortLayer = "Front 1", colors = new[] { new Color(0.6f, 0.62f, 0.7f), new Color(0.45f, 0.47f, 0.55f) }, fillInShape = true, exposed = "blendMinOpacity=Minimum Opacity:0:1" },
                 new TilemapKind { id = "AI Guide", category = "Guides", type = typeof(AIGuide), sortLayer = "Front 2", colors = new[] { new Color(0f, 1f, 0f, 0.4f), new Color(1f, 0f, 1f, 0.4f) }, setup = AIGuideParts }
             };
         }
 
         /// <summary>
-        /// One tilemap prefab per builder type: builder, mesh filter and renderer, mesh system, generator, one
-        /// Tilemap per layer (each with a generated tileset), the kind's mesh modifiers, and last the end relay
-        /// that puts the mesh on the filter (and the tile outlines on the polygon collider of a solid kind).
+        /// One tilemap prefab per builder type: builder, mesh filter and renderer, mesh system, generator, two
+        /// Tilemap layers, shape and fill (each with a generated tileset), the kind's mesh modifiers, and last the end
+        /// relay that puts the mesh on the filter (and the tile outlines on the polygon collider of a solid kind).
         /// </summary>
         static void FillTilemaps(TilemapManager tilemapManager)
         {
@@ -1153,6 +1154,12 @@ namespace Start
                 root.GetComponent<MeshRenderer>().sharedMaterial = assets.material;
                 foreach (Color color in kind.colors)
                     root.AddComponent<Uurnog.Tilemap>().innerTileset = Tileset(color);
+                if (kind.fillInShape)
+                {
+                    Uurnog.Tilemap fill = root.GetComponents<Uurnog.Tilemap>()[1];
+                    fill.mask = true;
+                    fill.innerOperator = Uurnog.Tilemap.CollisionOperator.Pass;
+                }
                 foreach (Type modifier in kind.modifiers)
                     root.AddComponent(modifier);
                 TilemapEndRelay relay = root.AddComponent<TilemapEndRelay>();

@@ -440,6 +440,45 @@ namespace Program.Tests
             Assert.Equal(3f, player.transform.position.x, 1);
         }
 
+        // ---- The tilemap tools -------------------------------------------------------------------------------
+
+        static bool[][] Layers(TilemapBuilder tilemap)
+        {
+            return tilemap.GetComponents<Uurnog.Tilemap>().Select(l => l.tiles).ToArray();
+        }
+
+        [Fact]
+        public void FPaintsTheFillLayerOfATerrainAndLeavesItsShapeAndCollider()
+        {
+            OpenWorld(ShippedLevel);
+            TilemapBuilder terrain = modeManager.startZone.GetComponentsInChildren<TilemapBuilder>(true).Single();
+            Vector2[] collider = terrain.GetComponent<TilemapEndRelay>().GetStoredEndProduct().polygonColliders.Single().array;
+            Click(5f, -3f);
+
+            Type("press F", "frames 2", "down X", Mouse(-5.5f, -2.5f), "press Mouse0", "frames 1", "up X", "press Return", "frames 2");
+
+            Assert.Equal("#...........", new string(Layers(terrain)[1].Select(t => t ? '#' : '.').ToArray()));
+            Assert.All(Layers(terrain)[0], Assert.True);
+            Assert.Equal(collider, terrain.GetComponent<TilemapEndRelay>().GetStoredEndProduct().polygonColliders.Single().array);
+            Assert.False(Octopus.GetManager<BuilderManager>().IsExclusiveModeActive());
+        }
+
+        [Fact]
+        public void ATerrainChangedToWindKeepsItsTiles()
+        {
+            OpenWorld(ShippedLevel);
+            bool[][] tiles = Layers(modeManager.startZone.GetComponentsInChildren<TilemapBuilder>(true).Single());
+            Click(5f, -3f);
+
+            // E opens the tilemap type dialog on the Terrain's category; Back shows the categories, Effects is the second.
+            Type("press E", "frames 2", "click Back", "frames 1", "click Category 1", "frames 1", "click Tilemap 0", "frames 1", "click OK", "frames 2");
+
+            TilemapBuilder wind = modeManager.startZone.GetComponentsInChildren<TilemapBuilder>(true).Single();
+            Assert.IsType<Wind>(wind);
+            Assert.Equal(tiles, Layers(wind));
+            Assert.False(Octopus.GetManager<BuilderManager>().IsExclusiveModeActive());
+        }
+
         // ---- Bodies on the level's tilemap --------------------------------------------------------------------
 
         /// <summary>Play mode in the start zone: the player's spawner stands at (-2, 0), the floor's top at y = -2.</summary>

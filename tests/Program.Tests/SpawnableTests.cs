@@ -65,15 +65,16 @@ namespace Program.Tests
             return SpawnableBase.Spawn(Configuration.StringToConfiguration(configuration), zone, position);
         }
 
-        /// <summary>A strip of solid terrain tiles, painted and remeshed as the painter's Enter does.</summary>
+        /// <summary>A strip of solid terrain tiles (the shape layer), painted and remeshed as the painter's Enter does.</summary>
         TilemapBuilder Ground(Vector2 position, int width, int height)
         {
             TilemapBuilder prefab = Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab;
             TilemapBuilder ground = TilemapBuilder.Create(prefab, zone, position, false);
             TilemapGenerator generator = ground.GetComponent<TilemapGenerator>();
             generator.gridSize = new IntVector2(width, height);
+            foreach (Uurnog.Tilemap layer in ground.GetComponents<Uurnog.Tilemap>())
+                layer.ResizeTilesArrayIfRequired(generator);
             Uurnog.Tilemap tiles = ground.GetComponent<Uurnog.Tilemap>();
-            tiles.ResizeTilesArrayIfRequired(generator);
             for (int i = 0; i < tiles.tiles.Length; i++)
                 tiles.tiles[i] = true;
             ground.GetComponent<MeshSystem>().Remesh();
