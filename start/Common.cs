@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using DravaVia;
@@ -13,6 +14,9 @@ namespace Start
     /// </summary>
     public static class Common
     {
+        static AudioMixer mixer;
+        static Dictionary<string, AudioMixerGroup> mixerGroups;
+
         /// <summary>
         /// The Octopus with the managers that live through the whole run. Every scene holds one; the first
         /// persists, and a later scene's copy finds it and destroys itself (killIfCopyExists) before its
@@ -38,11 +42,13 @@ namespace Start
             // The minigame (a computer in a level, the loading screen) is placed before this camera.
             debugFeed.debugCamera = SceneKit.Child<Camera>("Debug Camera", parent);
             debugFeed.minigamePositioner = SceneKit.Child("Minigame Positioner", debugFeed.debugCamera.transform).transform;
+            // The bloom image effect (with its camera) lives as long as the managers that set it.
+            SceneKit.Child<BloomManager>("Bloom Manager", parent);
 
             SceneKit.Child<InitializationManager>("Initialization Manager", parent).preferenceSelector = preferences;
             SettingsManager settings = SceneKit.Child<SettingsManager>("Settings Manager", parent);
             settings.preferenceSelector = preferences;
-            settings.audioMixer = new AudioMixer();
+            settings.audioMixer = Mixer;
             SceneKit.Child<LocalizationManager>("Localization Manager", parent).spreadsheet =
                 new TextAsset(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "Localization.tsv")));
 
@@ -71,17 +77,107 @@ namespace Start
         }
 
         /// <summary>
-        /// The preference selector asset with its default module: the launcher is included, and the
-        /// default settings are the Settings class's own.
+        /// The preference selector asset with its default module (the desktop build's): the launcher is included,
+        /// controls can be customized, the minigame plays while loading, and the default settings are the
+        /// Settings class's own.
         /// </summary>
         public static PreferenceSelector PreferenceSelector()
         {
             PreferencesModule module = SceneKit.Asset<PreferencesModule>();
             module.includeLauncher = true;
+            module.allowControllerCustomization = true;
+            module.minigameDuringLoading = true;
             PreferenceSelector selector = SceneKit.Asset<PreferenceSelector>();
             typeof(PreferenceSelector).GetField("defaultModule", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(selector, module);
             return selector;
+        }
+
+        /// <summary>
+        /// Makes the game's one mixer asset, once per run: Master holds SFX, Speech and Music, and Music holds the
+        /// music system's six groups (Music 0 to Music 5). "SFX Volume", "Speech Volume" and "Music Volume" are
+        /// the volumes of the three groups; the lowpass and the music player's effects sit on Music.
+        /// </summary>
+        public static void MakeMixer()
+        {
+            mixer = new AudioMixer();
+            mixer.name = "Mixer";
+            mixerGroups = new Dictionary<string, AudioMixerGroup>();
+            foreach (string group in new[] { "Master", "SFX", "Speech", "Music", "Music 0", "Music 1", "Music 2", "Music 3", "Music 4", "Music 5" })
+            {
+                mixerGroups[group] = new AudioMixerGroup(mixer, group);
+            }
+        }
+
+        /// <summary>The mixer that every scene's sounds play through.</summary>
+        public static AudioMixer Mixer
+        {
+            get { return mixer; }
+        }
+
+        /// <summary>The mixer's group of that name.</summary>
+        public static AudioMixerGroup MixerGroup(string name)
+        {
+            return mixerGroups[name];
+        }
+
+        /// <summary>
+        /// A voice prefab: an audio source that plays through the mixer group, and the voice script.
+        /// </summary>
+        public static T Voice<T>(string name, string mixerGroup) where T : Component
+        {
+            GameObject voice = SceneKit.Prefab(name, typeof(AudioSource), typeof(T));
+            voice.GetComponent<AudioSource>().outputAudioMixerGroup = MixerGroup(mixerGroup);
+            return voice.GetComponent<T>();
+        }
+
+        /// <summary>
+        /// The loading screen's minigame: an audio source on the SFX group, blank tile and entity templates
+        /// (hidden until the game reveals them), and silent sounds.
+        /// </summary>
+        public static DungeonDangerously.Game Minigame()
+        {
+            GameObject root = SceneKit.Prefab("Loading Minigame", typeof(AudioSource), typeof(DungeonDangerously.Game));
+            root.GetComponent<AudioSource>().outputAudioMixerGroup = MixerGroup("SFX");
+            DungeonDangerously.Game game = root.GetComponent<DungeonDangerously.Game>();
+            Material material = new Material(Shader.Find("Sprites/Default"));
+            game.sourceMaterial = material;
+            GameObject Template(string name)
+            {
+                if (name == null)
+                    return null;
+                GameObject template = SceneKit.Child(name, root.transform, typeof(MeshFilter), typeof(MeshRenderer));
+                template.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+                template.GetComponent<MeshRenderer>().sharedMaterial = material;
+                template.GetComponent<MeshRenderer>().enabled = false;
+                template.SetActive(false);
+                return template;
+            }
+            game.borderTemplate = Template("Border");
+            game.tileTemplates = System.Array.ConvertAll(new[] { null, "Wall 0", "Wall 1", null, "Rock 0", "Rock 1", "Mud", "Solid Wall" }, Template);
+            game.entityTemplates = System.Array.ConvertAll(new[] { "Player", "Gem", "Bone", "Orb", "Alien", "Eyes", "Snake Eyes" }, Template);
+            game.gemSFX = new[] { Silence("Gem") };
+            game.consumeSFX = new[] { Silence("Consume") };
+            game.damageSFX = new[] { Silence("Damage") };
+            game.moveSFX = new[] { Silence("Move") };
+            return game;
+        }
+
+        /// <summary>
+        /// The loading text's colour cycles through the rainbow.
+        /// </summary>
+        public static void LoadRainbow(Text text)
+        {
+            LoadRainbow rainbow = text.gameObject.AddComponent<LoadRainbow>();
+            rainbow.text = text;
+            rainbow.gradient = new Gradient();
+            rainbow.gradient.SetKeys(
+                new[]
+                {
+                    new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.yellow, 0.2f), new GradientColorKey(Color.green, 0.4f),
+                    new GradientColorKey(Color.cyan, 0.6f), new GradientColorKey(Color.blue, 0.8f), new GradientColorKey(Color.red, 1f)
+                },
+                new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
+using System.Reflection;
 using DravaVia;
 using FenraRel;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Uurnog;
 
@@ -13,17 +13,22 @@ namespace Start
     /// </summary>
     public static class FrontScenes
     {
-        /// <summary>The boot scene: Initialization, which loads the launcher or the main menu.</summary>
+        /// <summary>
+        /// The boot scene: the culture initializer (numbers read and written with '.'), and Initialization, which
+        /// loads the launcher or the main menu.
+        /// </summary>
         public static void BuildBoot()
         {
+            SceneKit.Root("Culture Initializer", typeof(CultureInitializer));
             SceneKit.Root("Initialization", typeof(Initialization)).GetComponent<Initialization>().preferenceSelector =
                 Common.PreferenceSelector();
             SceneKit.Open();
         }
 
         /// <summary>
-        /// The launcher: LaunchManager with its six dropdowns, and the launch and website buttons. The global
-        /// Octopus comes last, so that its SettingsManager finds the LaunchManager awake and initializes it.
+        /// The launcher: LaunchManager with its six dropdowns, the launch and website buttons, and the camera with
+        /// the doggy below the settings. The global Octopus comes last, so that its SettingsManager finds the
+        /// LaunchManager awake and initializes it.
         /// </summary>
         public static void BuildLauncher()
         {
@@ -38,6 +43,7 @@ namespace Start
             launch.controllerVibration = SettingDropdown("Controller Vibration", canvas, launch, "Off", "On");
             SceneKit.Button("Launch", canvas, launch.OnLaunch);
             SceneKit.Button("Website", canvas, launch.OpenWebsite);
+            Doggy(SceneKit.Root("Main Camera", typeof(Camera)));
             Common.GlobalOctopus();
             SceneKit.Open();
         }
@@ -64,17 +70,17 @@ namespace Start
 
             Transform octopus = SceneKit.Root("Octopus", typeof(Octopus)).transform;
             BleepManager bleeps = SceneKit.Child<BleepManager>("Bleep Manager", octopus);
-            bleeps.template = SceneKit.Prefab("Bleep Voice", typeof(AudioSource), typeof(BleepVoice)).GetComponent<BleepVoice>();
+            bleeps.template = Common.Voice<BleepVoice>("Bleep Voice", "SFX");
             bleeps.template.evaluateRolloff = false;
             LoopManager loops = SceneKit.Child<LoopManager>("Loop Manager", octopus);
-            loops.template = SceneKit.Prefab("Loop Voice", typeof(AudioSource), typeof(LoopVoice)).GetComponent<LoopVoice>();
+            loops.template = Common.Voice<LoopVoice>("Loop Voice", "SFX");
             loops.template.evaluateRolloff = false;
 
             HumanVariations humans = Common.HumanVariations();
             GameObject musicOctopus = SceneKit.Root("Main Menu Octopus", typeof(Octopus));
             musicOctopus.GetComponent<Octopus>().persist = true;
             MainMenuManager music = SceneKit.Child<MainMenuManager>("Main Menu Manager", musicOctopus.transform);
-            music.audioMixer = new AudioMixer();
+            music.audioMixer = Common.Mixer;
             music.humanVariations = humans;
             music.victoryMusic = Alternator("Victory Music", music.transform);
             music.superVictoryMusic = Alternator("Super Victory Music", music.transform);
@@ -89,6 +95,7 @@ namespace Start
             music.supportLayers = new[] { Alternator("Support", music.transform) };
             music.noiseAudioSource = SceneKit.Child<AudioSource>("Noise", music.transform);
             music.noiseAudioSource.clip = Common.Silence("Noise");
+            music.noiseAudioSource.outputAudioMixerGroup = Common.MixerGroup("Music");
             music.noisePitchCurve = AnimationCurve.Linear(0f, 0.5f, 100f, 1f);
             music.regularBackground = SceneKit.Root("Regular Background");
             music.victoryBackground = SceneKit.Root("Victory Background");
@@ -135,9 +142,45 @@ namespace Start
             selectAnother.gameObject.SetActive(false);
 
             Text loading = LocalizedText("Loading", canvas, "{value:0}", 1);
+            Common.LoadRainbow(loading);
             menu.loadingText = loading.gameObject.AddComponent<LoadText>();
+            menu.loadingText.preferenceSelector = Common.PreferenceSelector();
+            menu.loadingText.loadingCamera = camera.GetComponent<Camera>();
+            menu.loadingText.loadingGame = Common.Minigame();
             loading.gameObject.SetActive(false);
             SceneKit.Open();
+        }
+
+        /// <summary>
+        /// The doggy that wags and turns toward the cursor when it comes near: two wag frames with eyes open and
+        /// closed, seen by the launcher's camera.
+        /// </summary>
+        static void Doggy(GameObject camera)
+        {
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            GameObject doggy = SceneKit.Root("Launch Doggy", typeof(EyeAnimator), typeof(CycleAnimator), typeof(LaunchDoggy));
+            doggy.transform.position = new Vector3(0f, -3f, 0f);
+            GameObject mesh = SceneKit.Child("Doggy", doggy.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            mesh.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            LaunchDoggy launchDoggy = doggy.GetComponent<LaunchDoggy>();
+            Field(launchDoggy, "camera", camera.GetComponent<Camera>());
+            Field(launchDoggy, "meshFilter", mesh.GetComponent<MeshFilter>());
+            Field(launchDoggy, "wagEyesOpen", new[] { Blank("Doggy"), Blank("Doggy Wag") });
+            Field(launchDoggy, "wagEyesClosed", new[] { Blank("Doggy Eyes Closed"), Blank("Doggy Wag Eyes Closed") });
+            Field(launchDoggy, "bark", Blank("Doggy Bark"));
+        }
+
+        static void Field(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        static Mesh Blank(string name)
+        {
+            Mesh mesh = new Mesh();
+            mesh.name = name;
+            return mesh;
         }
 
         static Dropdown SettingDropdown(string name, Transform parent, LaunchManager launch, params string[] options)
@@ -168,6 +211,7 @@ namespace Start
             AudioSourceAlternator alternator = go.GetComponent<AudioSourceAlternator>();
             alternator.a = sources[0];
             alternator.b = sources[1];
+            alternator.a.outputAudioMixerGroup = alternator.b.outputAudioMixerGroup = Common.MixerGroup("Music");
             alternator.audioClip = Common.Silence(name);
             return alternator;
         }

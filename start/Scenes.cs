@@ -11,6 +11,7 @@ namespace Start
 
         public static void Register()
         {
+            Common.MakeMixer();
             Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerFirst), -10000);
             Host.SetExecutionOrder(typeof(Uurnog.UpdateManagerLast), 10000);
             Host.RegisterScene(Boot, FrontScenes.BuildBoot);

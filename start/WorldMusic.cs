@@ -24,11 +24,8 @@ namespace Start
 
         public static void Build(Transform octopus, Transform canvas)
         {
-            var mixer = new AudioMixer();
-            mixer.name = "Music";
-
             BuildToneManager(octopus);
-            BuildMusicPlayer(octopus, mixer);
+            BuildMusicPlayer(octopus, Common.Mixer);
 
             var musicManager = SceneKit.Child<MusicManager>("Music Manager", octopus);
             musicManager.brainRoot = SceneKit.Child("Brains", musicManager.transform).transform;
@@ -56,10 +53,7 @@ namespace Start
             toneManager.numberOfVoices = 64;
             toneManager.mixerGroups = new AudioMixerGroup[6];
             for (int i = 0; i < toneManager.mixerGroups.Length; i++)
-            {
-                toneManager.mixerGroups[i] = new AudioMixerGroup();
-                toneManager.mixerGroups[i].name = "Music " + i;
-            }
+                toneManager.mixerGroups[i] = Common.MixerGroup("Music " + i);
 
             var voice = SceneKit.Prefab<ToneVoice>("Tone Voice");
             voice.evaluateRolloff = false;

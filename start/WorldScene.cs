@@ -51,7 +51,7 @@ namespace Start
             SortManager sortManager = SceneKit.Child<SortManager>("Sort Manager", octopus);
             WorldSpawnables.FillSortLayers(sortManager);
             sortManager.builderObjectDepths = BuilderSortLayers();
-            ModulationSources(SceneKit.Child<ModulationManager>("Modulation Manager", octopus).transform);
+            PlayerModulationSource playerSource = ModulationSources(SceneKit.Child<ModulationManager>("Modulation Manager", octopus).transform);
 
             // The spawnables (with the spawner, stickers and leash) and the tilemaps come from their own builder.
             SpawnManager spawnManager = SceneKit.Child<SpawnManager>("Spawn Manager", octopus);
@@ -67,13 +67,14 @@ namespace Start
             saveManager.preferenceSelector = preferences;
             saveManager.levelSaver = saveManager.gameObject.AddComponent<LevelSaver>();
             saveManager.progressSaver = saveManager.gameObject.AddComponent<ProgressSaver>();
-            saveManager.loadingText = LoadingText(canvas, preferences);
+            saveManager.loadingText = LoadingText(canvas, preferences, camera);
             saveManager.defaultLevelData = DefaultLevelData();
 
             // Play UI (HUD, book, controller display): active in Play mode only.
             GameObject playUI = SceneKit.Child("Play UI", canvas, typeof(RectTransform));
             playUI.SetActive(false);
             Hud(hudManager, playUI.transform);
+            playerSource.coinDisplay = hudManager.coinDisplay;
             Book(bookManager, playUI.transform);
             ControllerDisplay(controllerDisplayManager, playUI.transform, humans);
 
@@ -111,7 +112,7 @@ namespace Start
 
         static Camera MainCamera()
         {
-            GameObject go = SceneKit.Root("Main Camera", typeof(Camera), typeof(MainCameraController), typeof(CameraCapture), typeof(CameraVolumeRolloff), typeof(OrthographicSortMode), typeof(ImageEffectFade), typeof(FadeCamera));
+            GameObject go = SceneKit.Root("Main Camera", typeof(Camera), typeof(MainCameraController), typeof(CameraCapture), typeof(CameraVolumeRolloff), typeof(OrthographicSortMode), typeof(ImageEffectFade), typeof(FadeCamera), typeof(TransparencyCaptureToFile));
             go.tag = "MainCamera";
 
             MainCameraController controller = go.GetComponent<MainCameraController>();
@@ -131,14 +132,15 @@ namespace Start
         }
 
         /// <summary>
-        /// The voice pools. Their voices look for the main camera when they wake, and the camera's scripts look
-        /// for the World's managers when they wake, so the pools have their own Octopus after the camera.
+        /// The voice pools: sound effects and loops play through the SFX group, talk through Speech. Their voices
+        /// look for the main camera when they wake, and the camera's scripts look for the World's managers when they
+        /// wake, so the pools have their own Octopus after the camera.
         /// </summary>
         static void Voices(Transform octopus)
         {
-            SceneKit.Child<BleepManager>("Bleep Manager", octopus).template = SceneKit.Prefab("Bleep Voice", typeof(AudioSource), typeof(BleepVoice)).GetComponent<BleepVoice>();
-            SceneKit.Child<LoopManager>("Loop Manager", octopus).template = SceneKit.Prefab("Loop Voice", typeof(AudioSource), typeof(LoopVoice)).GetComponent<LoopVoice>();
-            SceneKit.Child<TalkManager>("Talk Manager", octopus).template = SceneKit.Prefab("Talk Voice", typeof(AudioSource), typeof(TalkVoice)).GetComponent<TalkVoice>();
+            SceneKit.Child<BleepManager>("Bleep Manager", octopus).template = Common.Voice<BleepVoice>("Bleep Voice", "SFX");
+            SceneKit.Child<LoopManager>("Loop Manager", octopus).template = Common.Voice<LoopVoice>("Loop Voice", "SFX");
+            SceneKit.Child<TalkManager>("Talk Manager", octopus).template = Common.Voice<TalkVoice>("Talk Voice", "Speech");
         }
 
         /// <summary>The sort layers of the builder's indicators, cursors and borders, in front of everything.</summary>
@@ -151,10 +153,10 @@ namespace Start
             return layers;
         }
 
-        /// <summary>One modulation source per child, found by the child's name.</summary>
-        static void ModulationSources(Transform modulationManager)
+        /// <summary>One modulation source per child, found by the child's name; gives the player's source.</summary>
+        static PlayerModulationSource ModulationSources(Transform modulationManager)
         {
-            SceneKit.Child<PlayerModulationSource>("Player", modulationManager);
+            PlayerModulationSource player = SceneKit.Child<PlayerModulationSource>("Player", modulationManager);
             SceneKit.Child<BombModulationSource>("Bomb", modulationManager);
             SceneKit.Child<CubeModulationSource>("Cube", modulationManager);
             SceneKit.Child<GunModulationSource>("Gun", modulationManager);
@@ -168,6 +170,7 @@ namespace Start
             SceneKit.Child<ClockModulationSource>("Clock", modulationManager);
             SceneKit.Child<FalloffDeviceModulationSource>("Falloff Device", modulationManager);
             SceneKit.Child<ZoneModulationSource>("Zone", modulationManager);
+            return player;
         }
 
         static void Credits(CreditsManager creditsManager)
@@ -218,13 +221,17 @@ namespace Start
             return new LevelSaver.LevelData { prologueZone = "Start", startZone = "Start", saveZones = new[] { start } };
         }
 
-        static LoadText LoadingText(Transform canvas, PreferenceSelector preferences)
+        /// <summary>The loading text in rainbow colours, and the minigame it starts before the main camera.</summary>
+        static LoadText LoadingText(Transform canvas, PreferenceSelector preferences, Camera camera)
         {
             LocalizedText text = Label("Loading Text", canvas, "Loading {value:0}");
             text.stringValues = new string[] { "" };
             text.gameObject.SetActive(false);
+            Common.LoadRainbow(text.GetComponent<Text>());
             LoadText loadText = text.gameObject.AddComponent<LoadText>();
             loadText.preferenceSelector = preferences;
+            loadText.loadingCamera = camera;
+            loadText.loadingGame = Common.Minigame();
             return loadText;
         }
 

@@ -1063,6 +1063,7 @@ namespace Start
                 if (game != null)
                     return game;
                 GameObject root = SceneKit.Prefab("Dungeon Dangerously", typeof(AudioSource), typeof(Game));
+                root.GetComponent<AudioSource>().outputAudioMixerGroup = Common.MixerGroup("SFX");
                 game = root.GetComponent<Game>();
                 game.sourceMaterial = material;
                 GameObject Template(string name)

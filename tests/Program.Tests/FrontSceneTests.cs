@@ -126,6 +126,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void BloomOffInTheLauncherStaysOffInTheWorld()
+        {
+            Host.LoadScene("Launcher");
+            Run("choose Bloom 0", "click Launch", "frames 60");
+            Press("Submit", "Submit");
+            Run("frames 60");
+
+            Assert.Equal("World", ActiveScene);
+            BloomManager bloom = Octopus.GetManager<BloomManager>();
+            Assert.False(bloom.applyBloom);
+            Assert.Same(bloom, UnityEngine.Object.FindObjectsOfType<BloomManager>().Single());
+        }
+
+        [Fact]
         public void MainMenuShowsTheThreeFiles()
         {
             SaveFile('B', 0, 2);

@@ -4,6 +4,7 @@ using System.IO;
 using DravaVia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Audio;
 using Uurnog;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace Program.Tests
     public class WorldSceneTests : IDisposable
     {
         readonly ModeManager modeManager;
+        readonly string data;
         readonly List<string> log = new List<string>();
         readonly Application.LogCallback logged;
 
@@ -23,7 +25,7 @@ namespace Program.Tests
         {
             Host.Reset();
             Start.Scenes.Register();
-            string data = Path.Combine(Path.GetTempPath(), "WorldSceneTests", Guid.NewGuid().ToString());
+            data = Path.Combine(Path.GetTempPath(), "WorldSceneTests", Guid.NewGuid().ToString());
             Directory.CreateDirectory(data);
             Host.SetDataPath(data);
             logged = (text, trace, type) => log.Add(text);
@@ -98,15 +100,59 @@ namespace Program.Tests
             Press("Menu");
             Assert.True(modeManager.playMenuRoot.IsActive());
 
-            // The menu ignores input for a few frames after it opens; Exit is the last of its six rows.
+            // The menu ignores input for a few frames after it opens; Exit is the last of its seven rows.
             Host.RunFrames(modeManager.playMenuRoot.blockInteractionFrames);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 6; i++)
                 Press("Down");
             Press("Submit");
             for (int frame = 0; frame < 600 && SceneManager.GetActiveScene().name == "World"; frame++)
                 Host.RunFrames(1);
 
             Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void MusicAtZeroInThePauseMenuSilencesTheMusicGroups()
+        {
+            Press("F1");
+            Settle();
+            Press("Menu");
+            Host.RunFrames(modeManager.playMenuRoot.blockInteractionFrames);
+
+            // Music is the fifth row, at 80%.
+            for (int i = 0; i < 4; i++)
+                Press("Down");
+            for (int i = 0; i < 8; i++)
+                Press("Left");
+
+            foreach (AudioMixerGroup group in Octopus.GetManager<ToneManager>().mixerGroups)
+            {
+                Assert.True(group.audioMixer.GetFloat("Music Volume", out float volume));
+                Assert.Equal(float.MinValue, volume);
+            }
+        }
+
+        [Fact]
+        public void ACustomizedJumpKeyIsSaved()
+        {
+            Press("F1");
+            Settle();
+            Press("Menu");
+            Action wait = () => Host.RunFrames(modeManager.playMenuRoot.blockInteractionFrames);
+            wait();
+
+            // Customize Controls, then Customize Keyboard (Input Device is skipped while controllers are
+            // assigned automatically), then Jump, below Move.
+            for (int i = 0; i < 5; i++)
+                Press("Down");
+            foreach (string key in new[] { "Submit", "Down", "Submit", "Down", "Submit", "K", "Menu", "Menu", "Menu" })
+            {
+                Press(key);
+                wait();
+            }
+
+            Assert.False(modeManager.playMenuRoot.IsActive());
+            Assert.Contains("<jump>K</jump>", File.ReadAllText(Path.Combine(data, "Settings.xml")));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AudioMixer and AudioMixerGroup (exposed parameters kept as values).
+// Stand-in for the Unity engine: AudioMixer and AudioMixerGroup (exposed parameters kept as values; a group knows its mixer).
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -31,5 +31,14 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
+        /// <summary>A group of <paramref name="audioMixer"/>, as the mixer asset holds it.</summary>
+        public AudioMixerGroup(AudioMixer audioMixer, string name)
+        {
+            this.audioMixer = audioMixer;
+            this.name = name;
+        }
+
+        /// <summary>The mixer this group belongs to.</summary>
+        public AudioMixer audioMixer { get; }
     }
 }
