@@ -151,7 +151,7 @@ namespace Toolbox
         /// <param name="inB">Input source range end.</param>
         /// <param name="outA">Output destination range start.</param>
         /// <param name="outB">Output destination range end.</param>
-        public static double Remap(this double value, double inA, double inB, double outA, double outB)
+        public static double Remap(double value, double inA, double inB, double outA, double outB)
         {
             return (value - inA) * (outB - outA) / (inB - inA) + outA;
         }
@@ -175,7 +175,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="m">Range 0-m.</param>
-        public static float Repeat(this float x, float m)
+        public static float Repeat(float x, float m)
         {
             // Float % also keeps the dividend's sign, and an m of 0 gives NaN instead of throwing.
             return (x < 0 ? ((x % m) + m) % m : x % m);
@@ -187,7 +187,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="m">Range 0-m.</param>
-        public static double Repeat(this double x, double m)
+        public static double Repeat(double x, double m)
         {
             return (x < 0 ? ((x % m) + m) % m : x % m);
         }
@@ -198,7 +198,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static int Repeat(this int x, int from, int to)
+        public static int Repeat(int x, int from, int to)
         {
             // Shifts the range to start at 0, wraps, then shifts back: Repeat(190, -180, 180)
             // gives -170.
@@ -211,7 +211,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static float Repeat(this float x, float from, float to)
+        public static float Repeat(float x, float from, float to)
         {
             return Repeat(x - from, to - from) + from;
         }
@@ -222,7 +222,7 @@ namespace Toolbox
         /// <returns>The x.</returns>
         /// <param name="x">Number to repeat within the range.</param>
         /// <param name="from">Range from-to.</param>
-        public static double Repeat(this double x, double from, double to)
+        public static double Repeat(double x, double from, double to)
         {
             return Repeat(x - from, to - from) + from;
         }
