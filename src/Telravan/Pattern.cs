@@ -25,13 +25,12 @@ namespace Telravan
             MonoA = 60,
             MonoB = 65,
             PolyA = 70,
-            PolyB = 75,
-            Spare = 80
+            PolyB = 75
         }
 
         const int modulatorCount = 50;
         const int scaleCount = 4;
-        const int slotCount = 85;
+        const int slotCount = 80;
 
         public static readonly string[] machineNames = new string[slotCount];
         public static readonly string[] suffixes = new string[slotCount];
@@ -70,11 +69,6 @@ namespace Telravan
             SetSamplerGroup(MachineEnum.MonoB, "Mono B", "mono", typeof(NullManipulatorMachine));
             SetSamplerGroup(MachineEnum.PolyA, "Poly A", "poly", typeof(NullPolyManipulatorMachine));
             SetSamplerGroup(MachineEnum.PolyB, "Poly B", "poly", typeof(NullPolyManipulatorMachine));
-
-            // Spare slots hold the plain null machine, so that type can be chosen too.
-            for (int i = 0; i < 5; i++)
-                SetSlot((int)MachineEnum.Spare + i, "Spare " + i, null, typeof(NullMachine));
-            groupHeaders[(int)MachineEnum.Spare / 5] = "Spare";
         }
 
         static void SetSlot(int slot, string machineName, string suffix, Type defaultType)
