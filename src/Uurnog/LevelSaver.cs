@@ -401,22 +401,7 @@ namespace Uurnog
 
                             BinaryReader reader = new BinaryReader(memoryStream, System.Text.Encoding.GetEncoding("utf-8"));
 
-                            // An entry cut off before its end counts as damaged, like one with a
-                            // wrong tag: the read fails and the slot stays null. Left to escape, the
-                            // exception would end this worker thread, and the runtime with it.
-                            bool deserialized;
-                            TilemapEndRelay.TilemapEndProduct tilemapEndProduct;
-                            try
-                            {
-                                deserialized = TilemapEndRelay.TryDeserialize(reader, out tilemapEndProduct);
-                            }
-                            catch (EndOfStreamException)
-                            {
-                                deserialized = false;
-                                tilemapEndProduct = null;
-                            }
-
-                            if (deserialized)
+                            if(TilemapEndRelay.TryDeserialize(reader, out TilemapEndRelay.TilemapEndProduct tilemapEndProduct))
                             {
                                 // The list was pre-sized to the tilemap count so threads only
                                 // assign distinct slots and never resize it; a failed deserialize

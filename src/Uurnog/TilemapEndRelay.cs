@@ -417,10 +417,8 @@ namespace Uurnog
             writer.Write("Mesh Triangle Count");
             writer.Write(indices.Length);
 
-            // TryDeserialize requires these two tags, so an empty mesh (an empty tilemap) still
-            // writes them, with no data after them.
-            if (!WriteVector3s(writer, "Mesh Vertices", vertices, false)) writer.Write("Mesh Vertices");
-            if (!WriteInts(writer, "Mesh Triangles", indices, false)) writer.Write("Mesh Triangles");
+            WriteVector3s(writer, "Mesh Vertices", vertices, false);
+            WriteInts(writer, "Mesh Triangles", indices, false);
             WriteVector3s(writer, "Mesh Normals", normals, false);
             WriteColors(writer, "Mesh Colors", colors, false);
             WriteVector2s(writer, "Mesh UVs", uvs, false);

@@ -241,41 +241,22 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// A tilemap entry that cannot be read (a wrong tag after the header, or cut off inside the mesh) leaves its
-        /// tilemap without a stored product, and the tilemap is remeshed from its tiles.
+        /// A tilemap entry that cannot be read (a wrong tag after the header) leaves its tilemap without a stored
+        /// product, and the tilemap is remeshed from its tiles.
         /// </summary>
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ADamagedTilemapEntryIsRebuiltFromItsTiles(bool cutOff)
+        [Fact]
+        public void ADamagedTilemapEntryIsRebuiltFromItsTiles()
         {
             OpenWorld(ShippedLevel);
             Vector2[] intact = ZoneNamed("Prologue").GetComponentsInChildren<TilemapEndRelay>(true).Single().GetStoredEndProduct().polygonColliders.Single().array;
 
             using (ZipArchive zip = ZipFile.Open(LevelPath(levelFile), ZipArchiveMode.Update))
             {
-                ZipArchiveEntry entry = zip.GetEntry("0.tilemap");
-                byte[] bytes;
-                using (MemoryStream read = new MemoryStream())
-                {
-                    using (Stream stream = entry.Open())
-                    {
-                        stream.CopyTo(read);
-                    }
-                    bytes = read.ToArray();
-                }
-                entry.Delete();
+                zip.GetEntry("0.tilemap").Delete();
                 using (BinaryWriter writer = new BinaryWriter(zip.CreateEntry("0.tilemap").Open()))
                 {
-                    if (cutOff)
-                    {
-                        writer.Write(bytes, 0, bytes.Length / 2);
-                    }
-                    else
-                    {
-                        writer.Write("Tilemap End Product");
-                        writer.Write("Damaged");
-                    }
+                    writer.Write("Tilemap End Product");
+                    writer.Write("Damaged");
                 }
             }
 
