@@ -68,6 +68,14 @@ namespace Uurnog
 
 			if (countdown > 0)
 			{
+				// The dog's jump during the countdown joins the second player; the leash stays.
+				if (DravaVia.Octopus.GetManager<DoggyInputManagerBase>().PressedJump())
+				{
+					doggy.SetPlayer2Mode(true, true);
+					DetachAndDestroy();
+					return;
+				}
+
 				// Text is rebuilt only when the whole-second value changes, e.g. 7.9 to 7.0 shows
 				// 8 until it drops below 7.
 				int newValue = Mathf.CeilToInt(countdown);
