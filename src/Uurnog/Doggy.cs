@@ -105,6 +105,13 @@ namespace Uurnog
 			doggyPlayerController.Initialize();
 		}
 
+		protected override void Update()
+		{
+			base.Update();
+
+			barkCountdown = Mathf.Max(barkCountdown - Time.deltaTime, 0);
+		}
+
 		/// <summary>
 		/// Switches between AI and second-player control. Ground controller, physics material,
 		/// ground velocity contribution and controller components are swapped together so they

@@ -87,5 +87,20 @@ namespace Program.Tests
             Host.RunFrames(20);
             Assert.True(doggy.transform.position.x > x + 0.5f);
         }
+
+        [Fact]
+        public void TheDogBarksAgainAfterTheBarkDuration()
+        {
+            Doggy doggy = Join();
+
+            // Each bark shoots the variation's bullet.
+            Press("K");
+            Bullet first = modeManager.currentZone.GetComponentInChildren<Bullet>();
+            Assert.NotNull(first);
+            Host.RunFrames(Mathf.CeilToInt(doggy.barkDuration / Time.deltaTime) + 1);
+            Press("K");
+
+            Assert.Contains(modeManager.currentZone.GetComponentsInChildren<Bullet>(), bullet => bullet != first);
+        }
     }
 }
