@@ -84,7 +84,7 @@ namespace Uurnog
 
 			// The player distance check is refreshed on the delay machine rather than every frame.
 			delayMachine = new DelayMachine<int>(OnTwiceEverySecond);
-			delayMachine.Delay(0, 0.5f);
+			delayMachine.Delay(0, 0.5f, -1);
 		}
 
 		void Update()

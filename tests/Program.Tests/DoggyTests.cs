@@ -102,5 +102,34 @@ namespace Program.Tests
 
             Assert.Contains(modeManager.currentZone.GetComponentsInChildren<Bullet>(), bullet => bullet != first);
         }
+
+        [Fact]
+        public void ADogAwayFromThePlayerGetsExcitedWhenThePlayerWalksUp()
+        {
+            // A floor wide enough that the dog running about cannot fall off it.
+            TilemapBuilder ground = TilemapBuilder.Create(Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab, modeManager.currentZone, new Vector2(-50f, -4f), false);
+            ground.GetComponent<TilemapGenerator>().gridSize = new IntVector2(100, 2);
+            Uurnog.Tilemap tiles = ground.GetComponent<Uurnog.Tilemap>();
+            tiles.ResizeTilesArrayIfRequired(ground.GetComponent<TilemapGenerator>());
+            for (int i = 0; i < tiles.tiles.Length; i++)
+                tiles.tiles[i] = true;
+            ground.GetComponent<MeshSystem>().Remesh();
+            Doggy doggy = Spawn(8f);
+            StateMachine ai = (StateMachine)typeof(DoggyAIController).GetField("stateMachine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(doggy.GetComponent<DoggyAIController>());
+            const int excited = 3;
+            Host.RunFrames(60);
+            Assert.NotEqual(excited, ai.GetCurrentState());
+
+            // The player walks up to the dog and keeps beside it as it runs about.
+            for (int frame = 0; frame < 900 && ai.GetCurrentState() != excited; frame++)
+            {
+                float dx = doggy.transform.position.x - player.transform.position.x;
+                Host.Execute((dx > 1.5f ? "down" : "up") + " RightArrow");
+                Host.Execute((dx < -1.5f ? "down" : "up") + " LeftArrow");
+                Host.RunFrames(1);
+            }
+
+            Assert.Equal(excited, ai.GetCurrentState());
+        }
     }
 }
