@@ -107,13 +107,7 @@ namespace Program.Tests
         public void ADogAwayFromThePlayerGetsExcitedWhenThePlayerWalksUp()
         {
             // A floor wide enough that the dog running about cannot fall off it.
-            TilemapBuilder ground = TilemapBuilder.Create(Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab, modeManager.currentZone, new Vector2(-50f, -4f), false);
-            ground.GetComponent<TilemapGenerator>().gridSize = new IntVector2(100, 2);
-            Uurnog.Tilemap tiles = ground.GetComponent<Uurnog.Tilemap>();
-            tiles.ResizeTilesArrayIfRequired(ground.GetComponent<TilemapGenerator>());
-            for (int i = 0; i < tiles.tiles.Length; i++)
-                tiles.tiles[i] = true;
-            ground.GetComponent<MeshSystem>().Remesh();
+            SpawnableTests.Ground(modeManager.currentZone, new Vector2(-50f, -4f), 100, 2);
             Doggy doggy = Spawn(8f);
             StateMachine ai = (StateMachine)typeof(DoggyAIController).GetField("stateMachine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(doggy.GetComponent<DoggyAIController>());
             const int excited = 3;

@@ -66,7 +66,7 @@ namespace Program.Tests
         }
 
         /// <summary>A strip of solid terrain tiles (the shape layer), painted and remeshed as the painter's Enter does.</summary>
-        TilemapBuilder Ground(Vector2 position, int width, int height)
+        internal static TilemapBuilder Ground(Zone zone, Vector2 position, int width, int height)
         {
             TilemapBuilder prefab = Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab;
             TilemapBuilder ground = TilemapBuilder.Create(prefab, zone, position, false);
@@ -98,7 +98,7 @@ namespace Program.Tests
         [Fact]
         public void PaintedTilesBecomeTheTilemapsMeshAndTheGroundItemsRestOn()
         {
-            TilemapBuilder ground = Ground(new Vector2(-5f, 0f), 10, 2);
+            TilemapBuilder ground = Ground(zone, new Vector2(-5f, 0f), 10, 2);
 
             Mesh mesh = ground.GetComponent<MeshFilter>().sharedMesh;
             Assert.True(mesh.vertexCount > 0);
@@ -115,7 +115,7 @@ namespace Program.Tests
         [Fact]
         public void ARegularDoorLetsOutANonsenseCharacterWhenThePlayerPassesInRange()
         {
-            Ground(new Vector2(-15f, -2f), 30, 2);
+            Ground(zone, new Vector2(-15f, -2f), 30, 2);
             if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
                 Spawn("id=Player", new Vector2(-9f, 1f));
             Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
@@ -131,7 +131,7 @@ namespace Program.Tests
         [Fact]
         public void ASecondPlayerIsRefusedWhileTheFirstLives()
         {
-            Ground(new Vector2(-10f, -2f), 20, 2);
+            Ground(zone, new Vector2(-10f, -2f), 20, 2);
             if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
                 Assert.NotNull(Spawn("id=Player", new Vector2(0f, 1f)));
             Player first = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
@@ -146,7 +146,7 @@ namespace Program.Tests
         [Fact]
         public void ABlastPushesAwayTheItemsAroundIt()
         {
-            Ground(new Vector2(-10f, -2f), 20, 2);
+            Ground(zone, new Vector2(-10f, -2f), 20, 2);
             SpawnableBase coin = Spawn("id=Coin", new Vector2(1f, 0.5f));
             PickupableBase bomb = (PickupableBase)Spawn("id=Remote Bomb", new Vector2(0f, 0.5f));
             Host.RunFrames(60);
