@@ -338,7 +338,14 @@ namespace Start
             spawnManager.previewStickerPrefab = Sticker<PreviewSticker>("Preview Sticker", false, k => k.Visuals());
             spawnManager.messageStickerPrefab = Sticker<MessageSticker>("Message Sticker", true, null);
             spawnManager.creditsPlayerStickerPrefab = Sticker<CreditsPlayerSticker>("Credits Player Sticker", true, k => k.Get<LocalizedText>().colors = new[] { Color.yellow });
-            spawnManager.doggyJoinSticker = Sticker<DoggyJoinSticker>("Doggy Join Sticker", true, k => k.Get<LocalizedText>().stringValues = new string[3]);
+            spawnManager.doggyJoinSticker = Sticker<DoggyJoinSticker>("Doggy Join Sticker", true, k =>
+            {
+                // The countdown bars point from both sides at the dog's jump key.
+                k.Get<LocalizedText>().text = "{value:0}{value:2}{value:1}";
+                k.Get<LocalizedText>().stringValues = new string[3];
+                k.Get<DoggyJoinSticker>().progressColorA = Color.red;
+                k.Get<DoggyJoinSticker>().progressColorB = Color.green;
+            });
             spawnManager.leashPrefab = LeashPrefab();
 
             FillTilemaps(tilemapManager);
