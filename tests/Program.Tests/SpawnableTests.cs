@@ -157,5 +157,24 @@ namespace Program.Tests
             Assert.False(bomb);
             Assert.True(coin.rigidbody2D.velocity.x > 1f && coin.rigidbody2D.velocity.y > 1f);
         }
+
+        [Fact]
+        public void AnAltarGivenItsSacrificesBreaksTheBlocksOfItsGroup()
+        {
+            // On the start zone's floor (top at y = -2), away from the player at x = -2.
+            SpawnableBase altar = Spawn("id=Sacrificial Altar\nv=1\nsA=A", new Vector2(2f, -1.5f));
+            SpawnableBase linked = Spawn("id=Sacrificial Block\nsA=A", new Vector2(4f, -1.5f));
+            SpawnableBase other = Spawn("id=Sacrificial Block\nsA=B", new Vector2(5f, -1.5f));
+            Spawn("id=Blargh", new Vector2(2f, -0.5f));
+
+            // The creature on the altar is its one sacrifice; the blocks of its group then break on the beats.
+            for (int frame = 0; frame < 1200 && linked != null; frame++)
+                Host.RunFrames(1);
+
+            Assert.Empty(problems);
+            Assert.Equal(0, altar.GetConfiguration().variation);
+            Assert.True(linked == null);
+            Assert.False(other == null);
+        }
     }
 }
