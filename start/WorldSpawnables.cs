@@ -119,7 +119,7 @@ namespace Start
             ("Machines", SpawnManager.CategoryContent.NonPickupable),
             ("Decorations", SpawnManager.CategoryContent.NonPickupable),
             ("Uurnog", SpawnManager.CategoryContent.NonPickupable),
-            ("Markers", SpawnManager.CategoryContent.Abstract),
+            ("Markers", SpawnManager.CategoryContent.NonPickupable),
             ("Hidden", SpawnManager.CategoryContent.Hidden)
         };
 
@@ -179,9 +179,9 @@ namespace Start
                 Thing("Audience", "Characters", typeof(Audience), typeof(HumanCop)).With(3, "dir", rootMesh: true),
 
                 // Doors
-                Door("Regular Door", typeof(RegularDoor), typeof(RegularDoorCop), "fA=Visitor;fB=Visit Chance;fC=Visitor Coins;fD=Visitor Direction;ch=1"),
-                Door("Lockable Door", typeof(LockableDoor), typeof(LockableDoorCop), "fA=Locked"),
-                Door("Magical Door", typeof(MagicalDoor), typeof(MagicalDoorCop), "fA=Revealed"),
+                Door("Regular Door", typeof(RegularDoor), typeof(RegularDoorCop), "fA=Visitor;fB=Visit Chance;fC=Visitor Coins;fD=Visitor Direction;sA=Code;ch=1"),
+                Door("Lockable Door", typeof(LockableDoor), typeof(LockableDoorCop), "fA=Locked;sA=Code"),
+                Door("Magical Door", typeof(MagicalDoor), typeof(MagicalDoorCop), "fA=Revealed;sA=Code"),
                 Thing("Key Glyph", "Doors", typeof(KeyGlyph), typeof(GeneralCop)).With(3, "v=Door Group", rootMesh: true),
                 Thing("Home Teleporter In", "Doors", typeof(HomeTeleporterIn), typeof(HomeTeleporterCop)).With(1, "rot", rootMesh: true),
                 Thing("Home Teleporter Out", "Doors", typeof(HomeTeleporterOut), typeof(HomeTeleporterCop)).With(1, "", rootMesh: true).At("extractPoint=0,1;extractPlayerPoint=0,1"),
@@ -192,8 +192,8 @@ namespace Start
                 Thing("Computer", "Machines", typeof(Computer), typeof(GeneralCop)).With(1, "sA=Buttons", rootMesh: true),
                 Thing("Pressure Button", "Machines", typeof(PressureButton), typeof(PressureButtonCop)).With(2, "fA=On;sA=Group", rootMesh: true, setup: k => k.Each<PressureButton.Variation>("variations", (v, i) => v.toggleMode = i == 1)).At("colliderDetector=0,0.3"),
                 Solid("Ray Emitter", typeof(RayEmitter), typeof(RayEmitterCop), 3, "fA=Delay;fB=Inverted;sA=Group", setup: RayVariations),
-                Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(1, "sA=Group", rootMesh: true).At("insertDetector=0,1;humanDetector=0,1;sacrificeExplosionPoint=0,1;sacrificeHumanExplosionPoint=0,1.2"),
-                Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot"),
+                Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(4, "sA=Group", rootMesh: true, setup: k => k.root.AddComponent<BoxCollider2D>()).At("insertDetector=0,1;humanDetector=0,1;sacrificeExplosionPoint=0,1;sacrificeHumanExplosionPoint=0,1.2"),
+                Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot;sA=Group", setup: k => k.root.AddComponent<Rigidbody2D>().isKinematic = true),
                 Thing("Brick Wall", "Machines", typeof(BrickWall), typeof(GeneralCop)).With(4, "", setup: k =>
                 {
                     BrickWall wall = k.Get<BrickWall>();
@@ -350,7 +350,14 @@ namespace Start
             spawnManager.previewStickerPrefab = Sticker<PreviewSticker>("Preview Sticker", false, k => k.Visuals());
             spawnManager.messageStickerPrefab = Sticker<MessageSticker>("Message Sticker", true, null);
             spawnManager.creditsPlayerStickerPrefab = Sticker<CreditsPlayerSticker>("Credits Player Sticker", true, k => k.Get<LocalizedText>().colors = new[] { Color.yellow });
-            spawnManager.doggyJoinSticker = Sticker<DoggyJoinSticker>("Doggy Join Sticker", true, k => k.Get<LocalizedText>().stringValues = new string[3]);
+            spawnManager.doggyJoinSticker = Sticker<DoggyJoinSticker>("Doggy Join Sticker", true, k =>
+            {
+                // The countdown bars point from both sides at the dog's jump key.
+                k.Get<LocalizedText>().text = "{value:0}{value:2}{value:1}";
+                k.Get<LocalizedText>().stringValues = new string[3];
+                k.Get<DoggyJoinSticker>().progressColorA = Color.red;
+                k.Get<DoggyJoinSticker>().progressColorB = Color.green;
+            });
             spawnManager.leashPrefab = LeashPrefab();
 
             FillTilemaps(tilemapManager);
@@ -1085,6 +1092,7 @@ namespace Start
                 if (game != null)
                     return game;
                 GameObject root = SceneKit.Prefab("Dungeon Dangerously", typeof(AudioSource), typeof(Game));
+                root.GetComponent<AudioSource>().outputAudioMixerGroup = Common.MixerGroup("SFX");
                 game = root.GetComponent<Game>();
                 game.sourceMaterial = material;
                 GameObject Template(string name)
@@ -1140,7 +1148,8 @@ namespace Start
         {
             public string id, category, sortLayer = "Middle 0";
             public Type type;
-            public Color[] colors;              // one tileset (inner colour) per Tilemap layer
+            public Color[] colors;              // the inner colours of the shape layer (D paints it) and the fill layer (F)
+            public bool fillInShape;            // the fill layer recolours the shape's tiles only and leaves the collider to the shape
             public bool solid;                  // tiles become the polygon collider on the tilemap layer
             public Type[] modifiers = new Type[0];
             public string exposed = "";         // "field=Label:min:max;..."
@@ -1151,19 +1160,19 @@ namespace Start
         {
             return new[]
             {
-                new TilemapKind { id = "Terrain", category = "Terrain", type = typeof(TilemapBuilder), colors = new[] { new Color(0.45f, 0.35f, 0.3f) }, solid = true },
-                new TilemapKind { id = "Railroad", category = "Terrain", type = typeof(Railroad), colors = new[] { new Color(0.5f, 0.5f, 0.55f) }, solid = true, exposed = "xSpeed=Speed:-40:40", setup = RailroadParts },
+                new TilemapKind { id = "Terrain", category = "Terrain", type = typeof(TilemapBuilder), colors = new[] { new Color(0.45f, 0.35f, 0.3f), new Color(0.35f, 0.5f, 0.25f) }, fillInShape = true, solid = true },
+                new TilemapKind { id = "Railroad", category = "Terrain", type = typeof(Railroad), colors = new[] { new Color(0.5f, 0.5f, 0.55f), new Color(0.55f, 0.4f, 0.3f) }, fillInShape = true, solid = true, exposed = "xSpeed=Speed:-40:40", setup = RailroadParts },
                 new TilemapKind { id = "Wind", category = "Effects", type = typeof(Wind), sortLayer = "Front 0", colors = new[] { new Color(1f, 1f, 1f, 0.3f), new Color(1f, 1f, 1f, 0.6f) }, modifiers = new[] { typeof(WindModifier) }, exposed = "weakForce=Weak Force:-50:50;strongForce=Strong Force:-50:50", setup = WindParts },
-                new TilemapKind { id = "Clouds", category = "Decoration", type = typeof(Clouds), sortLayer = "Back 0", colors = new[] { new Color(0.9f, 0.9f, 1f, 0.8f) }, exposed = "xSpeed=Speed X:-5:5;ySpeed=Speed Y:-5:5", setup = b => ((Clouds)b).xSpeed = 0.5f },
-                new TilemapKind { id = "Metal Cover", category = "Decoration", type = typeof(MetalCover), sortLayer = "Front 1", colors = new[] { new Color(0.6f, 0.62f, 0.7f) }, exposed = "blendMinOpacity=Minimum Opacity:0:1" },
+                new TilemapKind { id = "Clouds", category = "Decoration", type = typeof(Clouds), sortLayer = "Back 0", colors = new[] { new Color(0.9f, 0.9f, 1f, 0.8f), new Color(1f, 1f, 1f, 0.9f) }, fillInShape = true, exposed = "xSpeed=Speed X:-5:5;ySpeed=Speed Y:-5:5", setup = b => ((Clouds)b).xSpeed = 0.5f },
+                new TilemapKind { id = "Metal Cover", category = "Decoration", type = typeof(MetalCover), sortLayer = "Front 1", colors = new[] { new Color(0.6f, 0.62f, 0.7f), new Color(0.45f, 0.47f, 0.55f) }, fillInShape = true, exposed = "blendMinOpacity=Minimum Opacity:0:1" },
                 new TilemapKind { id = "AI Guide", category = "Guides", type = typeof(AIGuide), sortLayer = "Front 2", colors = new[] { new Color(0f, 1f, 0f, 0.4f), new Color(1f, 0f, 1f, 0.4f) }, setup = AIGuideParts }
             };
         }
 
         /// <summary>
-        /// One tilemap prefab per builder type: builder, mesh filter and renderer, mesh system, generator, one
-        /// Tilemap per layer (each with a generated tileset), the kind's mesh modifiers, and last the end relay
-        /// that puts the mesh on the filter (and the tile outlines on the polygon collider of a solid kind).
+        /// One tilemap prefab per builder type: builder, mesh filter and renderer, mesh system, generator, two
+        /// Tilemap layers, shape and fill (each with a generated tileset), the kind's mesh modifiers, and last the end
+        /// relay that puts the mesh on the filter (and the tile outlines on the polygon collider of a solid kind).
         /// </summary>
         static void FillTilemaps(TilemapManager tilemapManager)
         {
@@ -1175,6 +1184,12 @@ namespace Start
                 root.GetComponent<MeshRenderer>().sharedMaterial = assets.material;
                 foreach (Color color in kind.colors)
                     root.AddComponent<Uurnog.Tilemap>().innerTileset = Tileset(color);
+                if (kind.fillInShape)
+                {
+                    Uurnog.Tilemap fill = root.GetComponents<Uurnog.Tilemap>()[1];
+                    fill.mask = true;
+                    fill.innerOperator = Uurnog.Tilemap.CollisionOperator.Pass;
+                }
                 foreach (Type modifier in kind.modifiers)
                     root.AddComponent(modifier);
                 TilemapEndRelay relay = root.AddComponent<TilemapEndRelay>();

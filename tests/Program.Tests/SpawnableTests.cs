@@ -65,15 +65,16 @@ namespace Program.Tests
             return SpawnableBase.Spawn(Configuration.StringToConfiguration(configuration), zone, position);
         }
 
-        /// <summary>A strip of solid terrain tiles, painted and remeshed as the painter's Enter does.</summary>
-        TilemapBuilder Ground(Vector2 position, int width, int height)
+        /// <summary>A strip of solid terrain tiles (the shape layer), painted and remeshed as the painter's Enter does.</summary>
+        internal static TilemapBuilder Ground(Zone zone, Vector2 position, int width, int height)
         {
             TilemapBuilder prefab = Octopus.GetManager<TilemapManager>().GetTilemapInfoByPrefabID("Terrain").prefab;
             TilemapBuilder ground = TilemapBuilder.Create(prefab, zone, position, false);
             TilemapGenerator generator = ground.GetComponent<TilemapGenerator>();
             generator.gridSize = new IntVector2(width, height);
+            foreach (Uurnog.Tilemap layer in ground.GetComponents<Uurnog.Tilemap>())
+                layer.ResizeTilesArrayIfRequired(generator);
             Uurnog.Tilemap tiles = ground.GetComponent<Uurnog.Tilemap>();
-            tiles.ResizeTilesArrayIfRequired(generator);
             for (int i = 0; i < tiles.tiles.Length; i++)
                 tiles.tiles[i] = true;
             ground.GetComponent<MeshSystem>().Remesh();
@@ -97,7 +98,7 @@ namespace Program.Tests
         [Fact]
         public void PaintedTilesBecomeTheTilemapsMeshAndTheGroundItemsRestOn()
         {
-            TilemapBuilder ground = Ground(new Vector2(-5f, 0f), 10, 2);
+            TilemapBuilder ground = Ground(zone, new Vector2(-5f, 0f), 10, 2);
 
             Mesh mesh = ground.GetComponent<MeshFilter>().sharedMesh;
             Assert.True(mesh.vertexCount > 0);
@@ -114,7 +115,7 @@ namespace Program.Tests
         [Fact]
         public void ARegularDoorLetsOutANonsenseCharacterWhenThePlayerPassesInRange()
         {
-            Ground(new Vector2(-15f, -2f), 30, 2);
+            Ground(zone, new Vector2(-15f, -2f), 30, 2);
             if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
                 Spawn("id=Player", new Vector2(-9f, 1f));
             Player player = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
@@ -130,7 +131,7 @@ namespace Program.Tests
         [Fact]
         public void ASecondPlayerIsRefusedWhileTheFirstLives()
         {
-            Ground(new Vector2(-10f, -2f), 20, 2);
+            Ground(zone, new Vector2(-10f, -2f), 20, 2);
             if (Octopus.GetManager<SingletonManager>().GetSingleton<Player>() == null)
                 Assert.NotNull(Spawn("id=Player", new Vector2(0f, 1f)));
             Player first = Octopus.GetManager<SingletonManager>().GetSingleton<Player>();
@@ -181,7 +182,7 @@ namespace Program.Tests
         [Fact]
         public void ABlastPushesAwayTheItemsAroundIt()
         {
-            Ground(new Vector2(-10f, -2f), 20, 2);
+            Ground(zone, new Vector2(-10f, -2f), 20, 2);
             SpawnableBase coin = Spawn("id=Coin", new Vector2(1f, 0.5f));
             PickupableBase bomb = (PickupableBase)Spawn("id=Remote Bomb", new Vector2(0f, 0.5f));
             Host.RunFrames(60);
@@ -191,6 +192,25 @@ namespace Program.Tests
 
             Assert.False(bomb);
             Assert.True(coin.rigidbody2D.velocity.x > 1f && coin.rigidbody2D.velocity.y > 1f);
+        }
+
+        [Fact]
+        public void AnAltarGivenItsSacrificesBreaksTheBlocksOfItsGroup()
+        {
+            // On the start zone's floor (top at y = -2), away from the player at x = -2.
+            SpawnableBase altar = Spawn("id=Sacrificial Altar\nv=1\nsA=A", new Vector2(2f, -1.5f));
+            SpawnableBase linked = Spawn("id=Sacrificial Block\nsA=A", new Vector2(4f, -1.5f));
+            SpawnableBase other = Spawn("id=Sacrificial Block\nsA=B", new Vector2(5f, -1.5f));
+            Spawn("id=Blargh", new Vector2(2f, -0.5f));
+
+            // The creature on the altar is its one sacrifice; the blocks of its group then break on the beats.
+            for (int frame = 0; frame < 1200 && linked != null; frame++)
+                Host.RunFrames(1);
+
+            Assert.Empty(problems);
+            Assert.Equal(0, altar.GetConfiguration().variation);
+            Assert.True(linked == null);
+            Assert.False(other == null);
         }
     }
 }
