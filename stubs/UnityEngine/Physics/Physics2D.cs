@@ -48,11 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return (s_IgnoredLayers[layer1] & (1 << layer2)) != 0;
-        }
-
         /// <summary>Live colliders in creation order.</summary>
         internal static List<Collider2D> LiveColliders()
         {

@@ -194,7 +194,7 @@ namespace UnityEngine
 
         static bool Ignored(Entry a, Entry b)
         {
-            return Physics2D.GetIgnoreLayerCollision(a.collider.gameObject.layer, b.collider.gameObject.layer);
+            return (Physics2D.s_IgnoredLayers[a.collider.gameObject.layer] & (1 << b.collider.gameObject.layer)) != 0;
         }
 
         static long PairKey(Rigidbody2D a, Rigidbody2D b)
