@@ -132,12 +132,12 @@ namespace Start
         }
 
         /// <summary>
-        /// The loading screen's minigame: an audio source on the SFX group, blank tile and entity templates
-        /// (hidden until the game reveals them), and silent sounds.
+        /// The minigame (a computer's, the loading screen's): an audio source on the SFX group, blank tile and entity
+        /// templates (hidden until the game reveals them), and silent sounds.
         /// </summary>
         public static DungeonDangerously.Game Minigame()
         {
-            GameObject root = SceneKit.Prefab("Loading Minigame", typeof(AudioSource), typeof(DungeonDangerously.Game));
+            GameObject root = SceneKit.Prefab("Minigame", typeof(AudioSource), typeof(DungeonDangerously.Game));
             root.GetComponent<AudioSource>().outputAudioMixerGroup = MixerGroup("SFX");
             DungeonDangerously.Game game = root.GetComponent<DungeonDangerously.Game>();
             Material material = new Material(Shader.Find("Sprites/Default"));

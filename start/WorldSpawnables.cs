@@ -1086,32 +1086,10 @@ namespace Start
                 return settings;
             }
 
-            /// <summary>The computer's mini-game: an audio source, blank tile and entity templates, silent sounds.</summary>
+            /// <summary>The computer's mini-game: the one that the loading screens play too.</summary>
             public Game Game()
             {
-                if (game != null)
-                    return game;
-                GameObject root = SceneKit.Prefab("Dungeon Dangerously", typeof(AudioSource), typeof(Game));
-                root.GetComponent<AudioSource>().outputAudioMixerGroup = Common.MixerGroup("SFX");
-                game = root.GetComponent<Game>();
-                game.sourceMaterial = material;
-                GameObject Template(string name)
-                {
-                    GameObject template = SceneKit.Child(name, root.transform);
-                    Renderable(template);
-                    template.SetActive(false);
-                    return template;
-                }
-                game.borderTemplate = Template("Border");
-                string[] tiles = { null, "Wall 0", "Wall 1", null, "Rock 0", "Rock 1", "Mud", "Solid Wall" };
-                game.tileTemplates = tiles.Select(t => t == null ? null : Template(t)).ToArray();
-                game.entityTemplates = new[] { "Player", "Gem", "Bone", "Orb", "Alien", "Eyes", "Snake Eyes" }.Select(Template).ToArray();
-                AudioClip[] Clips(string name) => Enumerable.Range(0, 3).Select(i => Common.Silence(name + " " + i)).ToArray();
-                game.gemSFX = Clips("Gem");
-                game.consumeSFX = Clips("Consume");
-                game.damageSFX = Clips("Damage");
-                game.moveSFX = Clips("Move");
-                return game;
+                return game ?? (game = Common.Minigame());
             }
 
             /// <summary>A 1x1 quad: blank art with a size, so code that measures a mesh's bounds finds one.</summary>
