@@ -191,7 +191,7 @@ namespace Start
                 // Machines
                 Thing("Computer", "Machines", typeof(Computer), typeof(GeneralCop)).With(1, "sA=Buttons", rootMesh: true),
                 Thing("Pressure Button", "Machines", typeof(PressureButton), typeof(PressureButtonCop)).With(2, "fA=On;sA=Group", rootMesh: true, setup: k => k.Each<PressureButton.Variation>("variations", (v, i) => v.toggleMode = i == 1)).At("colliderDetector=0,0.3"),
-                Solid("Ray Emitter", typeof(RayEmitter), typeof(RayEmitterCop), 3, "fA=Delay;fB=Inverted;sA=Group", setup: RayVariations),
+                Solid("Ray Emitter", typeof(RayEmitter), typeof(RayEmitterCop), 3, "fA=Pressed Buttons;fB=Inverted;sA=Group", setup: RayVariations),
                 Thing("Sacrificial Altar", "Machines", typeof(SacrificialAltar), typeof(GeneralCop)).With(4, "sA=Group", rootMesh: true, setup: k => k.root.AddComponent<BoxCollider2D>()).At("insertDetector=0,1;humanDetector=0,1;sacrificeExplosionPoint=0,1;sacrificeHumanExplosionPoint=0,1.2"),
                 Solid("Sacrificial Block", typeof(SacrificialBlock), typeof(GeneralCop), 1, "rot;sA=Group", setup: k => k.root.AddComponent<Rigidbody2D>().isKinematic = true),
                 Thing("Brick Wall", "Machines", typeof(BrickWall), typeof(GeneralCop)).With(4, "", setup: k =>
@@ -897,7 +897,12 @@ namespace Start
             if (cop is RayEmitterCop ray)
                 ray.proximityDangerStatuses = Enumerable.Range(0, s.variations).Select(i => i != 1).ToArray();
             if (cop is UurnogModuleCop module)
+            {
                 module.floatAMax = module.floatBMax = module.floatCMax = module.floatDMax = 10f;
+                // The gun module's D is the bullet's toLerp, which Bullet divides by.
+                if (s.type == typeof(UurnogGunModule))
+                    module.floatDMin = 0.1f;
+            }
             return cop;
         }
 

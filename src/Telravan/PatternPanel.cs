@@ -168,7 +168,7 @@ namespace Telravan
 				if (count == 0) continue;
 
 				MachineBase logMachine = openPattern.machines[i];
-				debugFeedManager.LogSpecial("Machine \"" + logMachine.customName + "\" type (" + logMachine.GetType().ToString() + ") Index " + i + ": " + count + " references.");
+				debugFeedManager.LogSpecial("Machine \"" + logMachine.customName.Evaluate() + "\" type (" + logMachine.GetType().ToString() + ") Index " + i + ": " + count + " references.");
 			}
 		}
 	}

@@ -212,5 +212,48 @@ namespace Program.Tests
             Assert.True(linked == null);
             Assert.False(other == null);
         }
+
+        [Fact]
+        public void ARayEmitterLinkedToAButtonIsOnOnlyWhileThePlayerStandsOnIt()
+        {
+            // On the start zone's floor, right of the player at x = -2: a button of group A, and a ray emitter of
+            // that group needing one pressed button, inverted (fB 1: on only while pressed).
+            PressureButton button = (PressureButton)Spawn("id=Pressure Button\nsA=A", new Vector2(0f, -1.5f));
+            RayEmitter ray = (RayEmitter)Spawn("id=Ray Emitter\nfA=1\nfB=1\nsA=A", new Vector2(5f, -1.5f));
+            var rayIsEnabled = typeof(RayEmitter).GetField("rayIsEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Host.RunFrames(10);
+            Assert.False((bool)rayIsEnabled.GetValue(ray));
+
+            Host.Execute("down RightArrow");
+            for (int frame = 0; frame < 120 && button.GetConfiguration().floatA != 1f; frame++)
+                Host.RunFrames(1);
+            Host.Execute("up RightArrow");
+            Host.RunFrames(2);
+
+            Assert.True((bool)rayIsEnabled.GetValue(ray));
+            Assert.Empty(problems);
+        }
+
+        [Fact]
+        public void AGunModuleRefusesADOfZeroAndFiresBulletsThatFly()
+        {
+            Spawn("id=The Uurnog", new Vector2(6f, -1f));
+            SpawnableBase gun = Spawn("id=Uurnog Gun Module\nfA=3\nfD=0.5", new Vector2(3f, -1.5f));
+            // D is the bullet's toLerp, which the bullet divides by.
+            Assert.False(gun.GetConfiguration().spawnableInfo.configurationCop.IsValidFloatD(0f));
+
+            Bullet bullet = null;
+            for (int frame = 0; frame < 300 && bullet == null; frame++)
+            {
+                Host.RunFrames(1);
+                bullet = UnityEngine.Object.FindObjectOfType<Bullet>();
+            }
+            Vector2 start = bullet.transform.position;
+            Host.RunFrames(2);
+
+            Assert.False(float.IsNaN(start.x) || float.IsNaN(start.y));
+            Assert.True(bullet == null || (Vector2)bullet.transform.position != start, "the bullet flies");
+            Assert.Empty(problems);
+        }
     }
 }
