@@ -56,9 +56,15 @@ namespace FenraRel
 			// The start callback runs only while playing backwards, and the end callback only
 			// while playing forwards.
 			if (this.onReachStart != null && !this.hasReachedStart && this.speed < 0f && this.time <= this.startTime)
+			{
+				this.hasReachedStart = true;
 				this.onReachStart(this);
+			}
 			if (this.onReachEnd != null && !this.hasReachedEnd && this.speed > 0f && this.time >= this.endTime)
+			{
+				this.hasReachedEnd = true;
 				this.onReachEnd(this);
+			}
 			// The colour returned is sampled before time advances, so the first step shows time 0.
 			this.time += deltaTime * this.speed;
 			if (this.clampTime)
