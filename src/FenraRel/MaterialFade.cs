@@ -15,10 +15,13 @@ namespace FenraRel
 		{
 			if (this.material == null)
 				return;
-			// baseColor is only read from the material once isInitialized is set, and this class
-			// never sets it.
-			if (this.isInitialized)
+			// baseColor is read from the material once, on the first frame, and isInitialized
+			// is then set.
+			if (!this.isInitialized)
+			{
 				this.baseColor = this.material.GetColor(property);
+				this.isInitialized = true;
+			}
 			this.material.SetColor(this.property, CombineStep(Time.deltaTime, this.baseColor));
 		} // LateUpdate()
 	} // class
