@@ -145,7 +145,7 @@ namespace Gadgets
 
                 System.Collections.Generic.Dictionary<T, V> otherInnerDictionary = other.OuterDictionary[outerPair.Key];
 
-                result = CheckInnerDictionary(outerPair, otherInnerDictionary);
+                result = outerPair.Value.Count == otherInnerDictionary.Count && CheckInnerDictionary(outerPair, otherInnerDictionary);
 
                 if (!result)
                 {
@@ -162,7 +162,7 @@ namespace Gadgets
             bool result = true;
             foreach (System.Collections.Generic.KeyValuePair<T, V> innerKeyValPair in innerItems.Value)
             {
-                if (!otherInnerDictionary.ContainsValue(innerKeyValPair.Value))
+                if (!otherInnerDictionary.TryGetValue(innerKeyValPair.Key, out V otherValue) || !System.Collections.Generic.EqualityComparer<V>.Default.Equals(otherValue, innerKeyValPair.Value))
                 {
                     result = false;
                 }
