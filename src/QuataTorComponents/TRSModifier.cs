@@ -26,11 +26,13 @@ namespace QuataTorComponents
 				vertices[i] = matrix.MultiplyPoint3x4(vertices[i]);
 			}
 
+			Matrix4x4 normalMatrix = matrix.inverse.transpose;
+
 			for (int i = 0; i < normals.Length; i++)
 			{
-				// Direction transform is not renormalised, so non-uniform or non-unit scale skews
-				// normal lengths.
-				normals[i] = matrix.MultiplyVector(normals[i]);
+				// Normals use the inverse transpose and are renormalised, so non-uniform or non-unit
+				// scale keeps them perpendicular and of unit length.
+				normals[i] = normalMatrix.MultiplyVector(normals[i]).normalized;
 			}
 
 			mesh.vertices = vertices;

@@ -47,6 +47,36 @@ namespace UnityEngine
             return m;
         }
 
+        // Inverse and transpose hand on to System.Numerics; a matrix with no inverse gives NaNs.
+        public Matrix4x4 inverse
+        {
+            get
+            {
+                System.Numerics.Matrix4x4.Invert(ToNumerics(), out System.Numerics.Matrix4x4 result);
+                return FromNumerics(result);
+            }
+        }
+
+        public Matrix4x4 transpose
+        {
+            get { return FromNumerics(System.Numerics.Matrix4x4.Transpose(ToNumerics())); }
+        }
+
+        System.Numerics.Matrix4x4 ToNumerics()
+        {
+            return new System.Numerics.Matrix4x4(m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
+        }
+
+        static Matrix4x4 FromNumerics(System.Numerics.Matrix4x4 n)
+        {
+            Matrix4x4 m = new Matrix4x4();
+            m.m00 = n.M11; m.m01 = n.M12; m.m02 = n.M13; m.m03 = n.M14;
+            m.m10 = n.M21; m.m11 = n.M22; m.m12 = n.M23; m.m13 = n.M24;
+            m.m20 = n.M31; m.m21 = n.M32; m.m22 = n.M33; m.m23 = n.M34;
+            m.m30 = n.M41; m.m31 = n.M42; m.m32 = n.M43; m.m33 = n.M44;
+            return m;
+        }
+
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
             return new Vector3(
