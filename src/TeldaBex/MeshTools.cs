@@ -104,9 +104,9 @@ namespace TeldaBex
 					// 270, and the midpoint of the 270 gap is 225.
 					if (i == angles.Count - 1) to += 360;
 
-					// DeltaAngle folds gaps over 180 into the range ±180, so a 270 gap is measured
-					// as 90.
-					float delta = Mathf.Abs(Mathf.DeltaAngle(from, to));
+					// Angles are sorted and the last gap is wrapped, so the plain difference
+					// measures a 270 gap as 270.
+					float delta = to - from;
 					if (delta > bestAngleAmount)
 					{
 						bestAngle = (from + to) / 2;
