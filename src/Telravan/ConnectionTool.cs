@@ -76,13 +76,13 @@ namespace Telravan
 
             uiLine.gameObject.SetActive(false);
 
-            if (currentMode == Mode.Connect)
+            if (currentMode == Mode.Connect && selectedNode != null)
             {
                 NodeBase hoverNode = layoutPanel.GetHoverNode();
                 int hoverNodeIndex = hoverNode==null ? -1 : layout.GetNodeIndex(hoverNode);
 
-                // Connect mode dereferences selectedNode, so a node must be selected while D is
-                // held. Already connected or self targets fall through to the free-mouse preview.
+                // Connect mode needs a selected node while D is held. Already connected or self
+                // targets fall through to the free-mouse preview.
                 if (hoverNode!=null && hoverNode!=selectedNode && !selectedNode.connections.Contains(hoverNodeIndex))
                 {
                     Vector2 from = selectedNode.position;
