@@ -170,7 +170,11 @@ namespace Telravan
 
 		private void Update()
 		{
-			// Throws each frame until a machine has been opened.
+			// Nothing to update until a machine has been opened.
+			if (openMachine == null)
+			{
+				return;
+			}
 			openMachine.Update(uiChanged);
 			uiChanged = false;
 		}
