@@ -44,6 +44,10 @@ namespace Telravan
                     // The maximum is cleared on the first step after a quantize step, not on the
                     // quantize step itself, so the emitted value still includes that step's own
                     // input.
+                    if (resetSampledNext)
+                    {
+                        sampledValue = 0f;
+                    }
                     resetSampledNext = true;
                 }
                 else if (resetSampledNext)
