@@ -140,7 +140,7 @@ namespace Telravan
 			// the indices given are the old positions.
 			for (int i = 0; i < openPattern.machines.Length; i++)
 			{
-				openPattern.machines[i].SwapModulators(aIndex, bIndex);
+				if (openPattern.machines[i] != null) openPattern.machines[i].SwapModulators(aIndex, bIndex);
 			}
 
 			openPattern.machines[bIndex] = a;
@@ -163,6 +163,7 @@ namespace Telravan
 			int index = System.Array.FindIndex(openPattern.machines, m => m == machine);
 			for (int i = 0; i < openPattern.machines.Length; i++)
 			{
+				if (openPattern.machines[i] == null) continue;
 				int count = openPattern.machines[i].CountModulator(index);
 				// Machines with no references are left out of the log.
 				if (count == 0) continue;
