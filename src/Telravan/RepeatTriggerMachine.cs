@@ -35,10 +35,9 @@ namespace Telravan
         protected override MonoData OnEvaluate(bool isNewPattern)
         {
             var output = new MonoData();
-            // The evaluated playSteps value is used as the step argument when evaluating both
-            // lengths, not the current step itself.
-            int playAmount = playSteps.Evaluate(playSteps.Evaluate(step, true), true);
-            int pauseAmount = pauseSteps.Evaluate(playSteps.Evaluate(step, true), true);
+            // Both lengths are evaluated at the current step.
+            int playAmount = playSteps.Evaluate(step, true);
+            int pauseAmount = pauseSteps.Evaluate(step, true);
             // playSteps is at least 1, so loopSteps is at least 1 and the modulo below is defined.
             int loopSteps = playAmount + pauseAmount;
             // Example: play 3, pause 2 gives a 5-step loop; steps 0 to 2 fire and steps 3 and 4
