@@ -42,9 +42,9 @@ namespace Uurnog
             {
                 humanInputManager = DravaVia.Octopus.GetManager<HumanInputManagerBase>();
             }
-            // The doggy manager is fetched under the human manager's check, so it can be null even
+            // The doggy manager is fetched only when registered, so it can be null even
             // when rumble goes ahead.
-            if(DravaVia.Octopus.HasManager<HumanInputManagerBase>())
+            if(DravaVia.Octopus.HasManager<DoggyInputManagerBase>())
             {
                 doggyInputManager = DravaVia.Octopus.GetManager<DoggyInputManagerBase>();
             }
@@ -87,21 +87,21 @@ namespace Uurnog
                         float doggyRumbleStrength = hasTarget 
                             ? cameraVolumeRolloff.Evaluate(target.transform.position, bleep.rumbleStrength, bleep.rumbleUseCenterRolloff, false, true) 
                             : 1;
-                        if(doggyRumbleStrength >= bleep.rumbleThreshold)
+                        if(doggyRumbleStrength >= bleep.rumbleThreshold && doggyInputManager != null)
                         {
-                            // doggyInputManager is never checked for null here.
+                            // doggyInputManager may be null when no doggy manager is registered.
                             doggyInputManager.Rumble(doggyRumbleStrength * bleep.rumbleAmount, bleep.rumbleTime);
                         }
                     }
                     if(bleep.screenShake)
                     {
-                        // With no main camera controller, hasTarget is false and strength 1, but
-                        // ScreenShake is still called on the null controller.
+                        // With no main camera controller, hasTarget is false and strength 1, and
+                        // no shake is applied.
                         bool hasTarget = target != null && mainCameraController != null && cameraVolumeRolloff != null;
                         float screenShakeStrength = hasTarget 
                             ? cameraVolumeRolloff.Evaluate(target.transform.position, bleep.screenShakeStrength, bleep.screenShakeUseCenterRolloff) 
                             : 1;
-                        if(screenShakeStrength >= bleep.screenShakeThreshold)
+                        if(screenShakeStrength >= bleep.screenShakeThreshold && mainCameraController != null)
                         {
                             mainCameraController.ScreenShake(screenShakeStrength * bleep.screenShakeAmount, bleep.screenShakeTime);
                         }
