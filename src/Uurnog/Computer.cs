@@ -164,7 +164,7 @@ namespace Uurnog
             }
             if (this.game != null)
             {
-                Destroy(this.game);
+                Destroy(this.game.gameObject);
             }
         }
 

@@ -235,6 +235,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AComputerWithNoButtonsPlaysItsMinigameAndRemovesItWhenTurnedOff()
+        {
+            SpawnableBase computer = Spawn("id=Computer", new Vector2(2f, -1.5f));
+            Host.RunFrames(2);
+            GameObject game = computer.GetComponentInChildren<DungeonDangerously.Game>().gameObject;
+
+            computer.gameObject.SetActive(false);
+            Host.RunFrames(1);
+
+            Assert.True(game == null, "the minigame is gone with its terminal off");
+            Assert.Empty(problems);
+        }
+
+        [Fact]
         public void AGunModuleRefusesADOfZeroAndFiresBulletsThatFly()
         {
             Spawn("id=The Uurnog", new Vector2(6f, -1f));
