@@ -100,6 +100,8 @@ namespace Uurnog
             var controller = GetCurrentCutsceneController();
             if (controller == null)
             {
+                playing = false;
+                modeManager.CutsceneEnded();
                 return;
             }
             // If the next controller sits in another zone, the camera follows it there before the

@@ -397,6 +397,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AWinWhoseCutsceneHasNoControllerReturnsToTheEditor()
+        {
+            OpenWorld(ShippedLevel);
+            // The teleporter plays "End", and no Cutscene Controller of "End" is placed.
+            Place(1f, -1f, 3, 6, "Value#1 End");
+            Place(4f, -1f, 3, 7);
+            Play();
+
+            Type("down RightArrow", "frames 25", "up RightArrow", "frames 120");
+            for (int frame = 0; frame < 1200 && modeManager.GetMode() != ModeManager.Mode.Build; frame++)
+            {
+                Host.RunFrames(1);
+            }
+            Assert.Contains("No appropriate Cutscene Controller found!", log);
+            Assert.Equal(ModeManager.Mode.Build, modeManager.GetMode());
+        }
+
+        [Fact]
         public void TwoDoorsGivenOneCodeLeadToEachOther()
         {
             OpenWorld(ShippedLevel);
