@@ -63,8 +63,8 @@ namespace Uurnog
 				LockableDoor[] lockedDoors = zones[i].GetComponentsInChildren<LockableDoor>(true);
 				for (int j = 0; j < lockedDoors.Length; j++)
 				{
-					// Only doors that report themselves not locked are passed to Unlock here.
-					if (!lockedDoors[j].IsLocked())
+					// Only doors that report themselves locked are passed to Unlock here.
+					if (lockedDoors[j].IsLocked())
 					{
 						lockedDoors[j].Unlock(false);
 					}

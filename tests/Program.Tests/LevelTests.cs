@@ -439,6 +439,23 @@ namespace Program.Tests
             Assert.Equal(3f, player.transform.position.x, 1);
         }
 
+        [Fact]
+        public void ALockedDoorInASaveRoomIsUnlockedInPlay()
+        {
+            OpenWorld(ShippedLevel);
+            // Doors (category 3): a Lockable Door, locked, in the start zone, made a save room in the zone editor.
+            Place(1f, -1f, 3, 1, "Value#2 1");
+            Click(-3f, 3f);
+            Type("press E", "frames 2", "click Save Room", "frames 1", "click OK", "frames 2");
+            Click(-8f, -4f);
+            Assert.True(modeManager.currentZone.isSaveRoom);
+            Play();
+            Host.RunFrames(5);
+
+            LockableDoor door = UnityEngine.Object.FindObjectsOfType<LockableDoor>().Single();
+            Assert.False(door.IsLocked());
+        }
+
         // ---- The tilemap tools -------------------------------------------------------------------------------
 
         static bool[][] Layers(TilemapBuilder tilemap)
