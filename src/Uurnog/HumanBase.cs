@@ -580,8 +580,14 @@ namespace Uurnog
             hilightedPickupable = null;
 
             carriedPickupable.Pickup(this);
-            // Pickup may clear carriedPickupable through callbacks. The transform lines after this
-            // block still assume it is set.
+            // Pickup may clear carriedPickupable through callbacks. In that case nothing is carried,
+            // so only the sound and the exclusive-action reservation remain.
+            if (carriedPickupable == null)
+            {
+                bleepManager.AllocateAndPlay(variation.pickUpSFX, transform, 1, -1);
+                ReserveFrameExclusiveAction();
+                return;
+            }
             if (carriedPickupable != null)
             {
                 Configuration carriedConfiguration = carriedPickupable.GetConfiguration(false);
