@@ -46,7 +46,7 @@ namespace Uurnog
 				return;
 			}
 
-			source.Absorb(false, false);
+			sourceConfiguration = source.Absorb(false, false);
 			if (sourceConfiguration == null)
 			{
 				return;
