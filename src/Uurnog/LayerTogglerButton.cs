@@ -27,10 +27,11 @@ namespace Uurnog
 
         void Awake()
         {
-            // Only the first button to wake builds the shared map. It collects all buttons under
-            // its root, including inactive ones, and starts every layer visible. Two buttons with
-            // the same sortLayer would throw on Add.
-            if(layerStatuses == null)
+            // The first button to wake builds the shared map, and it is built again once the
+            // buttons it holds have been destroyed (e.g. after the scene is reloaded). It collects
+            // all buttons under its root, including inactive ones, and starts every layer visible.
+            // Two buttons with the same sortLayer would throw on Add.
+            if(layerStatuses == null || Array.Exists(layerToggleButtons, b => b == null))
             {
                 layerStatuses = new Dictionary<string, bool>();
                 layerToggleButtons = toggleButtonRoot.GetComponentsInChildren<LayerTogglerButton>(true);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DravaVia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -188,6 +189,17 @@ namespace Program.Tests
             // The layers are shared by every World: all shown again.
             Host.Execute("click Back 0 Mouse1");
             Assert.True(LayerTogglerButton.GetLayerStatus("Front 0"));
+
+            // In a World loaded again, a right-click refreshes that World's own buttons.
+            Host.LoadScene("World");
+            ModeManager reloaded = Octopus.GetManager<ModeManager>();
+            for (int frame = 0; frame < 600 && (reloaded.GetMode() != ModeManager.Mode.Build || reloaded.IsChangingModeOrExiting()); frame++)
+            {
+                Host.RunFrames(1);
+            }
+            Host.Execute("click Front 0 Mouse1");
+            LayerTogglerButton back = UnityEngine.Object.FindObjectsOfType<LayerTogglerButton>().First(b => b.sortLayer == "Back 0");
+            Assert.Same(back.inactiveSprite, back.GetComponent<UnityEngine.UI.Image>().sprite);
         }
     }
 }
