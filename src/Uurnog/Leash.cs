@@ -60,9 +60,8 @@ namespace Uurnog
 			leash.doggy = doggy;
 			leash.zone = zone;
 			leash.Initialize(useColor, color);
-			// The instance is set up here, but this method returns null, so callers get no
-			// reference back from it.
-			return null;
+			// The instance is set up here and returned to the caller.
+			return leash;
 		}
 
 		public void Initialize(bool useColor, Color color)
