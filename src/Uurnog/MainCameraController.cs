@@ -304,9 +304,9 @@ namespace Uurnog
 			this.shakeVector = Vector2.zero;
 			if (this.modeManager.GetCameraMode() == ModeManager.CameraMode.Play)
 			{
-				// This reads currentZone without a null check, unlike the check at the top of
+				// Without a current zone there is no zone shake, as with the check at the top of
 				// Update.
-				float cameraShake = this.modeManager.currentZone.cameraShake;
+				float cameraShake = (!this.modeManager.currentZone) ? 0f : this.modeManager.currentZone.cameraShake;
 				if (cameraShake != 0f)
 				{
 					float time3 = this.zoneShakeX.Evaluate(this.modeManager.currentZone.localTime);
