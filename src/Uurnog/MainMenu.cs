@@ -658,7 +658,7 @@ namespace Uurnog
 					}
 					else
 					{
-						if (generalInputManager.HoldingSubmit())
+						if (generalInputManager.HoldingSubmit() && filePanel.eraseCountdown > 0f)
 						{
 							filePanel.eraseCountdown = Mathf.Max(filePanel.eraseCountdown - Time.deltaTime, 0f);
 

@@ -185,7 +185,12 @@ namespace Program.Tests
         {
             string path = SaveFile('A', 0);
             OpenMainMenu();
-            Press("Submit", "Down", "Down");
+            // Submit still held from opening the file, the cursor moved onto Erase: no countdown ran.
+            Run("down Submit", "frames 1");
+            Press("Down", "Down");
+            Run("frames 70", "up Submit", "frames 1");
+            Assert.True(File.Exists(path));
+
             Run("down Submit", "frames 70", "up Submit", "frames 1");
 
             Assert.False(File.Exists(path));
