@@ -63,9 +63,9 @@ namespace Uurnog
 			singletonManager = Octopus.GetManager<SingletonManager>();
 			spawnManager = Octopus.GetManager<SpawnManager>();
 
-			// A starting item is spawned and picked up only when exactly one child is configured.
+			// A starting item, picked at random among the configured children, is spawned and picked up.
 			// The list is then cleared, so the item is not spawned again.
-			if (configuration.children.Count == 1)
+			if (configuration.children.Count >= 1)
 			{
 				SpawnAndPickUp(configuration.children[UnityEngine.Random.Range(0, configuration.children.Count)], false);
 				configuration.children.Clear();
