@@ -176,6 +176,9 @@ namespace Uurnog {
 			// Backpack exploration is cleared whenever the backpack is locked or joint mode is
 			// off, so it cannot stay on after the mode changes.
 			if (!progressManager.backpackUnlocked || !inputManager.JointBackpackMode()) {
+				if (exploreBackpack && stateMachine.GetCurrentState() == (int)StateEnum.Normal) {
+					controlledByInputManager = true;
+				}
 				exploreBackpack = false;
 			}
 		}
