@@ -198,9 +198,9 @@ namespace Uurnog
             if (!rayIsEnabled)
             {
                 lastHitDestructArea = null;
-                // A missed ray reports distance 0, so when only one ray hits, this minimum is 0
-                // and the result is clamped to 0.01 by the caller.
-                return Mathf.Min(hitA.distance, hitB.distance);
+                // A missed ray reports distance 0, so when only one ray hits, its own distance
+                // is used.
+                return hitA.collider == null ? hitB.distance : hitB.collider == null ? hitA.distance : Mathf.Min(hitA.distance, hitB.distance);
             }
 
             // Check destructable
@@ -215,7 +215,7 @@ namespace Uurnog
                 lastHitDestructArea = null;
                 // Nothing hit is destructable, so the beam stops at the nearest hit without
                 // dealing damage.
-                return Mathf.Min(hitA.distance, hitB.distance);
+                return hitA.collider == null ? hitB.distance : hitB.collider == null ? hitA.distance : Mathf.Min(hitA.distance, hitB.distance);
             }
 
             // Pick and damage destructable component
