@@ -94,6 +94,8 @@ namespace Uurnog {
 			}
 		}
 		void Update() {
+			if (modeManager == null)
+				return;
 			// Checks if the game should not be saved.
 			if (modeManager.IsChangingModeOrExiting() || modeManager.GetMode() != ModeManager.Mode.Play) {
 				// -1 marks no pending save; leaving gameplay cancels a delayed save rather than
