@@ -43,8 +43,8 @@ namespace Uurnog
 
 		protected virtual void Update()
 		{
-			// Once the target is destroyed the sticker removes itself, so LateUpdate never runs
-			// without a target.
+			// Once the target is destroyed the sticker removes itself; LateUpdate skips following
+			// while the target is gone.
 			if (target == null)
 			{
 				DetachAndDestroy();
@@ -54,6 +54,10 @@ namespace Uurnog
 
 		protected virtual void LateUpdate()
 		{
+			if (target == null)
+			{
+				return;
+			}
 			transform.SetPositionXY(target.transform.position + (Vector3)positionOffset);
 		}
 
