@@ -343,7 +343,9 @@ namespace Uurnog
             Tilemap[] tilemaps = GetComponents<Tilemap>();
             Color[] blended = new Color[tileSize * tileSize];
 
-            for (int i = 0; i < tilemaps.Length; i++)
+            int layerCount = usePreviewData ? Mathf.Min(tilemaps.Length, previewData.Length) : tilemaps.Length;
+
+            for (int i = 0; i < layerCount; i++)
             {
                 Tilemap originalTilemap = tilemaps[i];
                 int tilemapIndex = i;
