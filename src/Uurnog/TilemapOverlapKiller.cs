@@ -46,6 +46,8 @@ namespace Uurnog {
             // delay restarts and brief contacts never damage.
             if(lastCountdown == countdown){
                 countdown = lastCountdown = delayFixedUpdates;
+            } else {
+                lastCountdown = countdown;
             }
         }
     }
