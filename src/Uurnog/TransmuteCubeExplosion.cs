@@ -43,8 +43,9 @@ namespace Uurnog
 				true,
 				true,
 				1f);
-			// Spawn can return null, for example under a singleton limit; the lines below assume
-			// it does not.
+			// Spawn can return null, for example under a singleton limit.
+			if (newCube == null)
+				return;
 			newCube.rigidbody2D.velocity = velocity;
 			newCube.rigidbody2D.angularVelocity = angVelocity;
 		}
