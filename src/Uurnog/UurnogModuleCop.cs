@@ -40,8 +40,8 @@ namespace Uurnog
 
 		public override bool IsValidVariation (int variation)
 		{
-			// Only the upper bound is checked, so a negative variation passes this test.
-			return variation < prefab.variations.Length;
+			// Both bounds are checked, so only indices into the variations array pass this test.
+			return variation >= 0 && variation < prefab.variations.Length;
 		}
 
 		public override bool IsValidFloatA (float value)
