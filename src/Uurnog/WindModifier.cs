@@ -35,6 +35,7 @@ namespace Uurnog
 				// between about 0.71 and 1.41.
 				float slowSpeed = slowCycleSpeed * Mathf.Pow(2f, Random.Range(-spreadCycleSpeed, spreadCycleSpeed));
 				float fastSpeed = fastCycleSpeed * Mathf.Pow(2f, Random.Range(-spreadCycleSpeed, spreadCycleSpeed));
+				float phase = Random.Range(0f, Mathf.PI);
 
 				foreach (int index in connectedGroup)
 				{
@@ -43,8 +44,8 @@ namespace Uurnog
 					// fast speed.
 					uvs[index].x += colors[index].r * slowSpeed;
 					uvs[index].x += colors[index].g * fastSpeed;
-					// Unlike the other values, this phase is drawn per vertex, not per group.
-					uvs[index].y = Random.Range(0f, Mathf.PI);
+					// Like the other values, this phase is drawn per group.
+					uvs[index].y = phase;
 					uvs2[index].x = cycleDistance;
 				}
 			}
