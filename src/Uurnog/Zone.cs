@@ -182,6 +182,7 @@ namespace Uurnog
             Vector2 relativeChildrenPosition = position - (Vector2) source.transform.position;
 
             result.isSaveRoom = source.isSaveRoom;
+            result.cameraShake = source.cameraShake;
             result.isCursed = source.isCursed;
             result.backgroundColor = source.backgroundColor;
             result.pattern = source.pattern;
