@@ -61,7 +61,7 @@ namespace ZenriLin
 
 		private static Color BlendAdvanced(Color blended, Color bottom, Color top, bool mask)
 		{
-			float newAlpha = Mathf.Min(top.a + bottom.a, 1f);
+			float newAlpha = top.a + bottom.a * (1f - top.a);
 			if (newAlpha <= 0f)
 				return bottom;
 			// Each part is weighted by where it shows: bottom alone, top alone, and the overlap
