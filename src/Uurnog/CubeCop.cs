@@ -27,8 +27,7 @@ namespace Uurnog
 
 	    public override bool IsValidVariation (int variation)
 		{
-			// Only the upper bound is checked, so a negative variation passes this test.
-			return variation < prefab.GetVariationCount ();
+			return 0 <= variation && variation < prefab.GetVariationCount ();
 		}
 
 		public override bool IsValidFloatA (float value)
