@@ -176,7 +176,7 @@ namespace Uurnog
                 SaveData saveData = new SaveData();
 
                 byte[] zip;
-                using (Timekeeper timekeeper = new Timekeeper("Dump zip into memory"))
+                using (new Timekeeper("Dump zip into memory"))
                 {
                     using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
@@ -197,7 +197,7 @@ namespace Uurnog
                 List<List<int>> tilemapGroups = new List<List<int>>();
                 tilemapGroups.Add(new List<int>());
 
-                using (Timekeeper timekeeper = new Timekeeper("Count Entries"))
+                using (new Timekeeper("Count Entries"))
                 {
                     using (var zipStream = new MemoryStream(zip))
                     {
@@ -249,7 +249,7 @@ namespace Uurnog
                 }
 
                 List<Thread> threads = new List<Thread>();
-                using (Timekeeper timekeeper = new Timekeeper("Creating threads"))
+                using (new Timekeeper("Creating threads"))
                 {
                     // The level and layout each get their own thread; every thread shares the same
                     // read-only zip bytes but builds its own streams.
@@ -272,7 +272,7 @@ namespace Uurnog
                     }
                 }
 
-                using (Timekeeper timekeeper = new Timekeeper("Waiting for threads to finish"))
+                using (new Timekeeper("Waiting for threads to finish"))
                 {
                     while (threads.Count != 0)
                     {

@@ -115,7 +115,7 @@ namespace Uurnog {
 
 		public SaveData GenerateSaveDataFromFile(string path) {
 			Debug.Log("Generating progress save data from file.", this);
-			using (Timekeeper steven = new Timekeeper("Generate progress save data from file")) {
+			using (new Timekeeper("Generate progress save data from file")) {
 				// If the saving process is not finished yet...
 				while (saveInProgress)
 					Thread.Sleep(50); // 20 times per sec
@@ -137,7 +137,7 @@ namespace Uurnog {
 
 		public IEnumerator CreatePlayObjectsFromData(SaveData saveData) {
 			Debug.Log("Creating PlayObjects from save data.", this);
-			using (Timekeeper bob = new Timekeeper("Create PlayObjects from save data")) {
+			using (new Timekeeper("Create PlayObjects from save data")) {
 				progressManager.backpackUnlocked = saveData.backpackUnlocked;
 				progressManager.startZoneDiscovered = saveData.startZoneDiscovered;
 				// Indexes backpackContent by the saved array's length, so the saved array must not
@@ -175,7 +175,7 @@ namespace Uurnog {
 						continue;
 
 					// In theory, this is the part where we'll create them.
-					using (Timekeeper timo = new Timekeeper("Spawnables")) {
+					using (new Timekeeper("Spawnables")) {
 						for (int j = 0; j < currentSaveZone.saveSpawnables.Count; j++) {
 							SaveSpawnable currentSaveSpawnable = currentSaveZone.saveSpawnables[j];
 							SpawnableBase spawnable = SpawnableBase.Spawn(Configuration.StringToConfiguration(currentSaveSpawnable.configurationString), zone, currentSaveSpawnable.position, triggerPostSpawnNow: false);
@@ -198,7 +198,7 @@ namespace Uurnog {
 
 		public SaveData GenerateDataFromScene() {
 			Debug.Log("Generating progress save data from scene.", this);
-			using (Timekeeper shine = new Timekeeper("Generate progress save data from scene")) {
+			using (new Timekeeper("Generate progress save data from scene")) {
 				SaveData saveData = new SaveData();
 
 				saveData.selectedPlayerVariation = initializationManager.selectedCharacter;
@@ -269,7 +269,7 @@ namespace Uurnog {
 
 		public void SaveToFile(string path, SaveData saveData, string context) {
 			Debug.Log("Saving progress data to file. (" + context + ")", this);
-			using (Timekeeper casper = new Timekeeper("Save progress data to file")) {
+			using (new Timekeeper("Save progress data to file")) {
 				using (MemoryStream mem = new MemoryStream()) {
 					using (StreamWriter writer = new StreamWriter(mem, Encoding.GetEncoding("utf-8"))) {
 						serializer.Serialize(writer, saveData);

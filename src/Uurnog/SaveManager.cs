@@ -42,7 +42,7 @@ namespace Uurnog {
 		#endregion
 		#region LOADING AND CREATION!
 		public IEnumerator LoadLevel() {
-			using (Timekeeper steven = new Timekeeper("Load Level")) {			
+			using (new Timekeeper("Load Level")) {			
 				loadingText.gameObject.SetActive(true);
 
 
@@ -122,7 +122,7 @@ namespace Uurnog {
 		#endregion
 		#region SAVING PROGRESS AND LEVEL!
 		public void SaveLevel() {
-			using (Timekeeper steven = new Timekeeper("Save Level")) {
+			using (new Timekeeper("Save Level")) {
 				LevelSaver.LevelData data;
 				Telravan.Layout layout;
 				List<TilemapEndRelay.TilemapEndProduct> tileNumbers;
@@ -179,7 +179,7 @@ namespace Uurnog {
 			if (onlyIfInSaveroom && !modeManager.currentZone.isSaveRoom)
 				return;
 
-			using (Timekeeper steven = new Timekeeper("Save Progress")) {
+			using (new Timekeeper("Save Progress")) {
 				ProgressSaver.SaveData data = progressSaver.GenerateDataFromScene(); // Saving data...
 				progressSaver.SaveToFile(progressPath, data, context); // Saving... also data o.o
 
