@@ -30,8 +30,8 @@ namespace BelroTix
 					for (int j = 0; j < 2; j++)
 						for (int i = 0; i < 2; i++)
 						{
-							int importantNameForPixelIndex = GetPixelIndex(x + i, y + j);
-							colors [importantNameForPixelIndex] = Blender.Blend(blendMode, colors [importantNameForPixelIndex], newColor, mask);
+							int pixelIndex = GetPixelIndex(x + i, y + j);
+							colors [pixelIndex] = Blender.Blend(blendMode, colors [pixelIndex], newColor, mask);
 						} // for for
 				} // for for
 		} // OnColorize()

@@ -101,10 +101,10 @@ namespace Uurnog
 		{
 			base.OnPostSpawn();
 
-			List<SpawnableBase> teaWithDouglas = zone.GetSpawnablesByType(typeof(TheUurnog));
+			List<SpawnableBase> uurnogs = zone.GetSpawnablesByType(typeof(TheUurnog));
 			// Without exactly one Uurnog there is no body to joint to, so the module removes
 			// itself.
-			if (teaWithDouglas.Count != 1)
+			if (uurnogs.Count != 1)
 			{
 				Debug.Log("A Uurnog Module Base requires a single Uurnog to be present in the zone.");
 				gameObject.SetActive(false);
@@ -112,7 +112,7 @@ namespace Uurnog
 				return;
 			}
 
-			uurnog = (TheUurnog)teaWithDouglas[0];
+			uurnog = (TheUurnog)uurnogs[0];
 			uurnogJoint = gameObject.AddComponent<FixedJoint2D>();
 			uurnogJoint.connectedBody = uurnog.rigidbody2D;
 		}
