@@ -152,18 +152,18 @@ namespace Uurnog
 				return;
 			}
 			Rigidbody2D rigidbody2D = singleton.rigidbody2D;
-			Vector2 vector = rigidbody2D.position;
+			Vector2 target = rigidbody2D.position;
 			this.sampledX = rigidbody2D.position.x;
 			// Keeps the current look direction, so the player sits lookDistance behind the screen
 			// centre just as during play.
-			vector.x += this.lookDistance * (float)this.lookDirection;
+			target.x += this.lookDistance * (float)this.lookDirection;
 			// Passes the point as its own extender search centre.
-			this.ClampPoint(ref vector, vector);
-			this.pointA = vector;
+			this.ClampPoint(ref target, target);
+			this.pointA = target;
 			if (!softJump)
 			{
-				this.pointB = vector;
-				base.transform.SetPositionXY(vector);
+				this.pointB = target;
+				base.transform.SetPositionXY(target);
 			}
 		}
 
@@ -180,11 +180,11 @@ namespace Uurnog
 			{
 				return;
 			}
-			Vector2 vector = currentCutsceneController.transform.position;
-			this.ClampPoint(ref vector, vector);
-			this.pointA = vector;
-			this.pointB = vector;
-			base.transform.SetPositionXY(vector);
+			Vector2 target = currentCutsceneController.transform.position;
+			this.ClampPoint(ref target, target);
+			this.pointA = target;
+			this.pointB = target;
+			base.transform.SetPositionXY(target);
 		}
 
 		public void EnableTrackInAir()
@@ -223,8 +223,8 @@ namespace Uurnog
 					// X is recomputed every frame from velocity, before the turn logic below adds
 					// lookDistance.
 					this.pointA.x = rigidbody2D.position.x + Mathf.Sign(rigidbody2D.velocity.x) * this.velocityToLookAheadX.Evaluate(Mathf.Abs(rigidbody2D.velocity.x));
-					bool flag = singleton.groundController.IsGrounded();
-					if (flag)
+					bool isGrounded = singleton.groundController.IsGrounded();
+					if (isGrounded)
 					{
 						this.trackInAir = false;
 						this.fallLookAhead = false;
@@ -242,7 +242,7 @@ namespace Uurnog
 					}
 					// Y only follows when grounded or tracking in air, so ordinary jumps do not
 					// move the camera vertically.
-					if (flag || this.trackInAir)
+					if (isGrounded || this.trackInAir)
 					{
 						this.pointA.y = rigidbody2D.position.y;
 					}
@@ -309,13 +309,13 @@ namespace Uurnog
 				float cameraShake = (!this.modeManager.currentZone) ? 0f : this.modeManager.currentZone.cameraShake;
 				if (cameraShake != 0f)
 				{
-					float time3 = this.zoneShakeX.Evaluate(this.modeManager.currentZone.localTime);
-					float time4 = this.zoneShakeY0.Evaluate(this.modeManager.currentZone.localTime);
-					float time5 = this.zoneShakeY1.Evaluate(this.modeManager.currentZone.localTime);
-					this.shakeVector.x = this.shakeVector.x + time3 * this.shakeMaxDistance * cameraShake;
+					float shakeX = this.zoneShakeX.Evaluate(this.modeManager.currentZone.localTime);
+					float shakeY0 = this.zoneShakeY0.Evaluate(this.modeManager.currentZone.localTime);
+					float shakeY1 = this.zoneShakeY1.Evaluate(this.modeManager.currentZone.localTime);
+					this.shakeVector.x = this.shakeVector.x + shakeX * this.shakeMaxDistance * cameraShake;
 					// Y sums two curves so two waves can be layered; the result is scaled by the
 					// zone's cameraShake strength.
-					this.shakeVector.y = this.shakeVector.y + (time4 + time5) * this.shakeMaxDistance * cameraShake;
+					this.shakeVector.y = this.shakeVector.y + (shakeY0 + shakeY1) * this.shakeMaxDistance * cameraShake;
 				}
 				if (this.impactShake)
 				{
@@ -325,8 +325,8 @@ namespace Uurnog
 					{
 						// Normalised progress 0..1 for shakeCurve; with the default curve the
 						// shake fades out linearly.
-						float time6 = this.shakeTime / this.shakeDuration;
-						this.shakeVector += UnityEngine.Random.insideUnitCircle * this.shakeAmount * this.shakeMaxDistance * this.shakeCurve.Evaluate(time6);
+						float shakeProgress = this.shakeTime / this.shakeDuration;
+						this.shakeVector += UnityEngine.Random.insideUnitCircle * this.shakeAmount * this.shakeMaxDistance * this.shakeCurve.Evaluate(shakeProgress);
 						this.shakeVectorCountdown += this.shakeVectorInterval;
 					}
 					this.shakeVectorCountdown -= Time.deltaTime;
@@ -346,7 +346,7 @@ namespace Uurnog
 			{
 				// World units per screen pixel: the view is 2 * orthographicSize units tall. For
 				// example, size 5 over 1000 px gives 0.01.
-				float num = this.camera.orthographicSize * 2f / (float)this.camera.pixelHeight;
+				float worldUnitsPerPixel = this.camera.orthographicSize * 2f / (float)this.camera.pixelHeight;
 				if (Input.GetMouseButtonDown(1))
 				{
 					this.lastMousePosition = Input.mousePosition;
@@ -356,10 +356,10 @@ namespace Uurnog
 				{
 					// Dragging moves all points alike, so smoothing does not pull the camera back
 					// after a drag.
-					Vector2 vector = (this.lastMousePosition - Input.mousePosition) * num;
-					this.pointA += vector;
-					point += vector;
-					this.pointB += vector;
+					Vector2 dragDelta = (this.lastMousePosition - Input.mousePosition) * worldUnitsPerPixel;
+					this.pointA += dragDelta;
+					point += dragDelta;
+					this.pointB += dragDelta;
 					this.lastMousePosition = Input.mousePosition;
 					if (Input.GetMouseButtonUp(1))
 					{
@@ -379,11 +379,11 @@ namespace Uurnog
 			}
 			else if (this.modeManager.GetCameraMode() == ModeManager.CameraMode.Free)
 			{
-				float num2 = -Input.mouseScrollDelta.y * this.scrollSpeed;
+				float sizeDelta = -Input.mouseScrollDelta.y * this.scrollSpeed;
 				// Scroll steps scale with the current zoom level through sizeToDeltaMultiplier:
 				// 0.8x when fully zoomed in and 1.4x when fully out by default.
-				num2 *= this.sizeToDeltaMultiplier.Evaluate(this.GetCameraTargetSizeNormalized());
-				this.targetSize = Mathf.Clamp(this.targetSize + num2, this.minSize, this.maxSize);
+				sizeDelta *= this.sizeToDeltaMultiplier.Evaluate(this.GetCameraTargetSizeNormalized());
+				this.targetSize = Mathf.Clamp(this.targetSize + sizeDelta, this.minSize, this.maxSize);
 				this.camera.orthographicSize = Mathf.SmoothDamp(this.camera.orthographicSize, this.targetSize, ref this.sizeVelocity, this.freeSmoothTime);
 				this.lastSmoothTimeSize = this.freeSmoothTime;
 			}
@@ -429,10 +429,10 @@ namespace Uurnog
 				return;
 			}
 			// A missing border means that side is unbounded.
-			float num = (!currentZone.bottomBorder) ? float.MinValue : currentZone.bottomBorder.transform.position.y;
-			float num2 = (!currentZone.topBorder) ? float.MaxValue : currentZone.topBorder.transform.position.y;
-			float num3 = (!currentZone.leftBorder) ? float.MinValue : currentZone.leftBorder.transform.position.x;
-			float num4 = (!currentZone.rightBorder) ? float.MaxValue : currentZone.rightBorder.transform.position.x;
+			float bottom = (!currentZone.bottomBorder) ? float.MinValue : currentZone.bottomBorder.transform.position.y;
+			float top = (!currentZone.topBorder) ? float.MaxValue : currentZone.topBorder.transform.position.y;
+			float left = (!currentZone.leftBorder) ? float.MinValue : currentZone.leftBorder.transform.position.x;
+			float right = (!currentZone.rightBorder) ? float.MaxValue : currentZone.rightBorder.transform.position.x;
 			if (extendSearch)
 			{
 				List<SpawnableBase> spawnablesByType = currentZone.GetSpawnablesByType(typeof(CameraExtender));
@@ -442,49 +442,49 @@ namespace Uurnog
 					switch (cameraExtender.GetSide())
 					{
 					case CameraExtender.Side.Right:
-						this.ApplyCameraExtender(cameraExtender, ref num4, extendSearchCenter, this.extendCameraSize);
+						this.ApplyCameraExtender(cameraExtender, ref right, extendSearchCenter, this.extendCameraSize);
 						break;
 					case CameraExtender.Side.Top:
-						this.ApplyCameraExtender(cameraExtender, ref num2, extendSearchCenter, this.extendCameraSize);
+						this.ApplyCameraExtender(cameraExtender, ref top, extendSearchCenter, this.extendCameraSize);
 						break;
 					case CameraExtender.Side.Left:
-						this.ApplyCameraExtender(cameraExtender, ref num3, extendSearchCenter, this.extendCameraSize);
+						this.ApplyCameraExtender(cameraExtender, ref left, extendSearchCenter, this.extendCameraSize);
 						break;
 					case CameraExtender.Side.Bottom:
-						this.ApplyCameraExtender(cameraExtender, ref num, extendSearchCenter, this.extendCameraSize);
+						this.ApplyCameraExtender(cameraExtender, ref bottom, extendSearchCenter, this.extendCameraSize);
 						break;
 					}
 				}
 			}
 			// Each border is pulled inward by half the view plus the shake margin, so neither the
 			// view nor the shake shows past the border.
-			num += this.shakeMaxDistance;
-			num += viewSize.y;
-			num2 -= this.shakeMaxDistance;
-			num2 -= viewSize.y;
-			num3 += this.shakeMaxDistance;
-			num3 += viewSize.x;
-			num4 -= this.shakeMaxDistance;
-			num4 -= viewSize.x;
+			bottom += this.shakeMaxDistance;
+			bottom += viewSize.y;
+			top -= this.shakeMaxDistance;
+			top -= viewSize.y;
+			left += this.shakeMaxDistance;
+			left += viewSize.x;
+			right -= this.shakeMaxDistance;
+			right -= viewSize.x;
 			// If the zone is narrower than the view on an axis, the point is centred between the
 			// borders instead.
-			if (num < num2)
+			if (bottom < top)
 			{
-				point.y = Mathf.Max(point.y, num);
-				point.y = Mathf.Min(point.y, num2);
+				point.y = Mathf.Max(point.y, bottom);
+				point.y = Mathf.Min(point.y, top);
 			}
 			else
 			{
-				point.y = (num2 + num) / 2f;
+				point.y = (top + bottom) / 2f;
 			}
-			if (num3 < num4)
+			if (left < right)
 			{
-				point.x = Mathf.Max(point.x, num3);
-				point.x = Mathf.Min(point.x, num4);
+				point.x = Mathf.Max(point.x, left);
+				point.x = Mathf.Min(point.x, right);
 			}
 			else
 			{
-				point.x = (num3 + num4) / 2f;
+				point.x = (left + right) / 2f;
 			}
 		}
 
@@ -494,23 +494,23 @@ namespace Uurnog
 			// is minus the overlap of the search box with the extender, so it is negative while
 			// the extender lies inside the box.
 			Vector2 a = extendSearchCenter - (Vector2)cameraExtender.transform.position;
-			float num;
+			float offset;
 			if (cameraExtender.IsHorizontal())
 			{
-				num = -Mathf.Min(viewSize.y - a.y, viewSize.y + a.y);
+				offset = -Mathf.Min(viewSize.y - a.y, viewSize.y + a.y);
 			}
 			else
 			{
-				num = -Mathf.Min(viewSize.x - a.x, viewSize.x + a.x);
+				offset = -Mathf.Min(viewSize.x - a.x, viewSize.x + a.x);
 			}
-			if (num > this.extendCurveMaxValue)
+			if (offset > this.extendCurveMaxValue)
 			{
 				return;
 			}
 			// Blends the border towards the extended position by the curve's weight. With the
 			// default curve the weight is 1 when the extender is well inside the box and 0 near
 			// the curve's last key.
-			value = Mathf.Lerp(value, cameraExtender.Extend(value), this.extendCurve.Evaluate(num));
+			value = Mathf.Lerp(value, cameraExtender.Extend(value), this.extendCurve.Evaluate(offset));
 		}
 
 		public void ScreenShake(float amount, float duration)
