@@ -114,101 +114,101 @@ namespace Uurnog
 			SettingsManager.Settings settings = this.settingsManager.settings;
 			List<string> list = new List<string>();
 			// Throws if the instruction's int value is outside the table's rows.
-			object obj = this.actionMap[(int)instruction, 0];
-			object obj2 = this.actionMap[(int)instruction, 1];
-			Type type = obj.GetType();
+			object action = this.actionMap[(int)instruction, 0];
+			object actionDetail = this.actionMap[(int)instruction, 1];
+			Type type = action.GetType();
 			if (type == typeof(HumanButtonAction) || type == typeof(DoggyButtonAction))
 			{
-				bool flag = type == typeof(HumanButtonAction);
+				bool isHuman = type == typeof(HumanButtonAction);
 				// The actor's mode picks keyboard or gamepad. A mode that is neither adds nothing.
-				if ((flag && this.playerInputManager.humanMode == ControllerMode.Keyboard) || (!flag && this.playerInputManager.doggyMode == ControllerMode.Keyboard))
+				if ((isHuman && this.playerInputManager.humanMode == ControllerMode.Keyboard) || (!isHuman && this.playerInputManager.doggyMode == ControllerMode.Keyboard))
 				{
 					KeyCode key;
-					if (flag)
+					if (isHuman)
 					{
-						key = settings.humanKeyboardLayout.GetInputButton((HumanButtonAction)obj);
+						key = settings.humanKeyboardLayout.GetInputButton((HumanButtonAction)action);
 					}
 					else
 					{
-						key = settings.doggyKeyboardLayout.GetInputButton((DoggyButtonAction)obj);
+						key = settings.doggyKeyboardLayout.GetInputButton((DoggyButtonAction)action);
 					}
 					if (this.playerInputManager.keycodeTable.ContainsKey((int)key))
 					{
 						list.Add(this.playerInputManager.keycodeTable[(int)key].name);
 					}
 				}
-				if ((flag && this.playerInputManager.humanMode == ControllerMode.Joystick) || (!flag && this.playerInputManager.doggyMode == ControllerMode.Joystick))
+				if ((isHuman && this.playerInputManager.humanMode == ControllerMode.Joystick) || (!isHuman && this.playerInputManager.doggyMode == ControllerMode.Joystick))
 				{
-					if (flag)
+					if (isHuman)
 					{
-						list.Add("{gamepad:Button," + (int)settings.humanControllerLayout.GetInputButton((HumanButtonAction)obj) + "}");
+						list.Add("{gamepad:Button," + (int)settings.humanControllerLayout.GetInputButton((HumanButtonAction)action) + "}");
 					}
 					else
 					{
-						list.Add("{gamepad:Button," + (int)settings.doggyControllerLayout.GetInputButton((DoggyButtonAction)obj) + "}");
+						list.Add("{gamepad:Button," + (int)settings.doggyControllerLayout.GetInputButton((DoggyButtonAction)action) + "}");
 					}
 				}
 			}
-			if (obj.GetType() == typeof(HumanDirectionalAction) || obj.GetType() == typeof(DoggyDirectionalAction))
+			if (action.GetType() == typeof(HumanDirectionalAction) || action.GetType() == typeof(DoggyDirectionalAction))
 			{
-				bool flag2 = type == typeof(HumanDirectionalAction);
-				if ((flag2 && this.playerInputManager.humanMode == ControllerMode.Keyboard) || (!flag2 && this.playerInputManager.doggyMode == ControllerMode.Keyboard))
+				bool isHuman = type == typeof(HumanDirectionalAction);
+				if ((isHuman && this.playerInputManager.humanMode == ControllerMode.Keyboard) || (!isHuman && this.playerInputManager.doggyMode == ControllerMode.Keyboard))
 				{
-					KeyCode key2;
-					KeyCode key3;
-					KeyCode key4;
-					KeyCode key5;
-					if (flag2)
+					KeyCode left;
+					KeyCode right;
+					KeyCode up;
+					KeyCode down;
+					if (isHuman)
 					{
-						settings.humanKeyboardLayout.GetInputDirectional((HumanDirectionalAction)obj, out key2, out key3, out key4, out key5);
+						settings.humanKeyboardLayout.GetInputDirectional((HumanDirectionalAction)action, out left, out right, out up, out down);
 					}
 					else
 					{
-						settings.doggyKeyboardLayout.GetInputDirectional((DoggyDirectionalAction)obj, out key2, out key3, out key4, out key5);
+						settings.doggyKeyboardLayout.GetInputDirectional((DoggyDirectionalAction)action, out left, out right, out up, out down);
 					}
 					// Unboxing throws if a directional row's second column is not an Axis.
-					TutorialManagerDefault.Axis axis = (TutorialManagerDefault.Axis)obj2;
-					bool flag3 = axis == TutorialManagerDefault.Axis.Horizontal || axis == TutorialManagerDefault.Axis.Both;
-					bool flag4 = axis == TutorialManagerDefault.Axis.Vertical || axis == TutorialManagerDefault.Axis.Both;
-					// Order is key4, key2, key5, key3, with vertical keys first. For Both, up to
+					TutorialManagerDefault.Axis axis = (TutorialManagerDefault.Axis)actionDetail;
+					bool showHorizontal = axis == TutorialManagerDefault.Axis.Horizontal || axis == TutorialManagerDefault.Axis.Both;
+					bool showVertical = axis == TutorialManagerDefault.Axis.Vertical || axis == TutorialManagerDefault.Axis.Both;
+					// Order is up, left, down, right, with vertical keys first. For Both, up to
 					// four names are added in that order.
-					if (flag4 && this.playerInputManager.keycodeTable.ContainsKey((int)key4))
+					if (showVertical && this.playerInputManager.keycodeTable.ContainsKey((int)up))
 					{
-						list.Add(this.playerInputManager.keycodeTable[(int)key4].name);
+						list.Add(this.playerInputManager.keycodeTable[(int)up].name);
 					}
-					if (flag3 && this.playerInputManager.keycodeTable.ContainsKey((int)key2))
+					if (showHorizontal && this.playerInputManager.keycodeTable.ContainsKey((int)left))
 					{
-						list.Add(this.playerInputManager.keycodeTable[(int)key2].name);
+						list.Add(this.playerInputManager.keycodeTable[(int)left].name);
 					}
-					if (flag4 && this.playerInputManager.keycodeTable.ContainsKey((int)key5))
+					if (showVertical && this.playerInputManager.keycodeTable.ContainsKey((int)down))
 					{
-						list.Add(this.playerInputManager.keycodeTable[(int)key5].name);
+						list.Add(this.playerInputManager.keycodeTable[(int)down].name);
 					}
-					if (flag3 && this.playerInputManager.keycodeTable.ContainsKey((int)key3))
+					if (showHorizontal && this.playerInputManager.keycodeTable.ContainsKey((int)right))
 					{
-						list.Add(this.playerInputManager.keycodeTable[(int)key3].name);
+						list.Add(this.playerInputManager.keycodeTable[(int)right].name);
 					}
 				}
-				if ((flag2 && this.playerInputManager.humanMode == ControllerMode.Joystick) || (!flag2 && this.playerInputManager.doggyMode == ControllerMode.Joystick))
+				if ((isHuman && this.playerInputManager.humanMode == ControllerMode.Joystick) || (!isHuman && this.playerInputManager.doggyMode == ControllerMode.Joystick))
 				{
-					if (flag2)
+					if (isHuman)
 					{
-						list.Add("{gamepad:Directional," + (int)settings.humanControllerLayout.GetInputDirectional((HumanDirectionalAction)obj) + "}");
+						list.Add("{gamepad:Directional," + (int)settings.humanControllerLayout.GetInputDirectional((HumanDirectionalAction)action) + "}");
 					}
 					else
 					{
-						list.Add("{gamepad:Directional," + (int)settings.doggyControllerLayout.GetInputDirectional((DoggyDirectionalAction)obj) + "}");
+						list.Add("{gamepad:Directional," + (int)settings.doggyControllerLayout.GetInputDirectional((DoggyDirectionalAction)action) + "}");
 					}
 				}
 			}
 			// Plain string rows read only the human controller mode, even for shared prompts like
 			// Escape.
-			if (obj.GetType() == typeof(string))
+			if (action.GetType() == typeof(string))
 			{
 				if (this.playerInputManager.humanMode == ControllerMode.Joystick)
 				{
 					// With the table as given this yields "{gamepad:Button,1}".
-					KeyValuePair<string, int> keyValuePair = (KeyValuePair<string, int>)obj2;
+					KeyValuePair<string, int> keyValuePair = (KeyValuePair<string, int>)actionDetail;
 					list.Add(string.Concat(new object[]
 					{
 						"{gamepad:",
@@ -221,7 +221,7 @@ namespace Uurnog
 				else
 				{
 					// In keyboard mode the label itself is shown, e.g. "Escape".
-					list.Add((string)obj);
+					list.Add((string)action);
 				}
 			}
 			return list;
