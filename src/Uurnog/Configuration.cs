@@ -118,30 +118,30 @@ namespace Uurnog
 
 		public static Configuration Clone(Configuration configuration)
 		{
-			Configuration configuration2 = new Configuration();
-			configuration2.prefabID = configuration.prefabID;
-			configuration2.price = configuration.price;
-			configuration2.spikes = configuration.spikes;
-			configuration2.preview = configuration.preview;
-			configuration2.direction = configuration.direction;
-			configuration2.rotation = configuration.rotation;
-			configuration2.floatA = configuration.floatA;
-			configuration2.floatB = configuration.floatB;
-			configuration2.floatC = configuration.floatC;
-			configuration2.floatD = configuration.floatD;
-			configuration2.stringA = configuration.stringA;
-			configuration2.cutscene = configuration.cutscene;
-			configuration2.onlyDuringCutscene = configuration.onlyDuringCutscene;
-			configuration2.variation = configuration.variation;
-			configuration2.hash = configuration.hash;
+			Configuration clone = new Configuration();
+			clone.prefabID = configuration.prefabID;
+			clone.price = configuration.price;
+			clone.spikes = configuration.spikes;
+			clone.preview = configuration.preview;
+			clone.direction = configuration.direction;
+			clone.rotation = configuration.rotation;
+			clone.floatA = configuration.floatA;
+			clone.floatB = configuration.floatB;
+			clone.floatC = configuration.floatC;
+			clone.floatD = configuration.floatD;
+			clone.stringA = configuration.stringA;
+			clone.cutscene = configuration.cutscene;
+			clone.onlyDuringCutscene = configuration.onlyDuringCutscene;
+			clone.variation = configuration.variation;
+			clone.hash = configuration.hash;
 			// Deep copy: the children are cloned recursively, so edits to the clone never reach
 			// the source.
-			configuration2.children = new List<Configuration>(configuration.children.Count);
+			clone.children = new List<Configuration>(configuration.children.Count);
 			for (int i = 0; i < configuration.children.Count; i++)
 			{
-				configuration2.children.Add(Configuration.Clone(configuration.children[i]));
+				clone.children.Add(Configuration.Clone(configuration.children[i]));
 			}
-			return configuration2;
+			return clone;
 		}
 
 		public override string ToString()
@@ -158,71 +158,71 @@ namespace Uurnog
 		/// </summary>
 		private static void ConfigurationToStringRecursively(Configuration configuration, StringBuilder sb, int level)
 		{
-			string value = new string('\t', level);
-			sb.AppendLine(value + "id=" + configuration.prefabID);
+			string indent = new string('\t', level);
+			sb.AppendLine(indent + "id=" + configuration.prefabID);
 			if (configuration.price != 0)
 			{
-				sb.AppendLine(value + "pr=" + configuration.price.ToString());
+				sb.AppendLine(indent + "pr=" + configuration.price.ToString());
 			}
 			if (configuration.spikes)
 			{
-				sb.AppendLine(value + "s=" + ((!configuration.spikes) ? "f" : "t"));
+				sb.AppendLine(indent + "s=" + ((!configuration.spikes) ? "f" : "t"));
 			}
 			if (configuration.preview)
 			{
-				sb.AppendLine(value + "p=" + ((!configuration.preview) ? "f" : "t"));
+				sb.AppendLine(indent + "p=" + ((!configuration.preview) ? "f" : "t"));
 			}
 			if (configuration.direction != 1)
 			{
-				sb.AppendLine(value + "d=" + configuration.direction.ToString());
+				sb.AppendLine(indent + "d=" + configuration.direction.ToString());
 			}
 			if (configuration.rotation != 0)
 			{
-				sb.AppendLine(value + "r=" + configuration.rotation.ToString());
+				sb.AppendLine(indent + "r=" + configuration.rotation.ToString());
 			}
 			if (configuration.floatA != 0f)
 			{
 				// Floats use the current culture's format, and the parser reads them back the same
 				// way.
-				sb.AppendLine(value + "fA=" + configuration.floatA.ToString());
+				sb.AppendLine(indent + "fA=" + configuration.floatA.ToString());
 			}
 			if (configuration.floatB != 0f)
 			{
-				sb.AppendLine(value + "fB=" + configuration.floatB.ToString());
+				sb.AppendLine(indent + "fB=" + configuration.floatB.ToString());
 			}
 			if (configuration.floatC != 0f)
 			{
-				sb.AppendLine(value + "fC=" + configuration.floatC.ToString());
+				sb.AppendLine(indent + "fC=" + configuration.floatC.ToString());
 			}
 			if (configuration.floatD != 0f)
 			{
-				sb.AppendLine(value + "fD=" + configuration.floatD.ToString());
+				sb.AppendLine(indent + "fD=" + configuration.floatD.ToString());
 			}
 			if (configuration.stringA != string.Empty)
 			{
-				sb.AppendLine(value + "sA=" + configuration.stringA);
+				sb.AppendLine(indent + "sA=" + configuration.stringA);
 			}
 			if (configuration.cutscene != string.Empty)
 			{
-				sb.AppendLine(value + "c=" + configuration.cutscene);
+				sb.AppendLine(indent + "c=" + configuration.cutscene);
 			}
 			if (configuration.onlyDuringCutscene)
 			{
-				sb.AppendLine(value + "oC=" + ((!configuration.onlyDuringCutscene) ? "f" : "t"));
+				sb.AppendLine(indent + "oC=" + ((!configuration.onlyDuringCutscene) ? "f" : "t"));
 			}
 			if (configuration.variation != 0)
 			{
-				sb.AppendLine(value + "v=" + configuration.variation.ToString());
+				sb.AppendLine(indent + "v=" + configuration.variation.ToString());
 			}
 			if (configuration.hash != 0)
 			{
-				sb.AppendLine(value + "h=" + configuration.hash.ToString());
+				sb.AppendLine(indent + "h=" + configuration.hash.ToString());
 			}
 			for (int i = 0; i < configuration.children.Count; i++)
 			{
-				sb.AppendLine(value + "[");
+				sb.AppendLine(indent + "[");
 				Configuration.ConfigurationToStringRecursively(configuration.children[i], sb, level + 1);
-				sb.AppendLine(value + "]");
+				sb.AppendLine(indent + "]");
 			}
 		}
 
@@ -245,41 +245,41 @@ namespace Uurnog
 				{
 					if (text.Contains('='))
 					{
-						string[] array = text.Split(new char[]
+						string[] parts = text.Split(new char[]
 						{
 							'='
 						});
-						if (array.Length != 2)
+						if (parts.Length != 2)
 						{
 							return null;
 						}
-						string text2 = array[0];
-						string text3 = array[1];
+						string key = parts[0];
+						string value = parts[1];
 						// An empty value is rejected, which is why empty strings are simply left
 						// out when saving.
-						if (text2.Length == 0 || text3.Length == 0)
+						if (key.Length == 0 || value.Length == 0)
 						{
 							return null;
 						}
-						switch (text2)
+						switch (key)
 						{
 						case "id":
-							configuration.prefabID = text3;
+							configuration.prefabID = value;
 							continue;
 						case "pr":
-							if (!int.TryParse(text3, out configuration.price))
+							if (!int.TryParse(value, out configuration.price))
 							{
 								return null;
 							}
 							continue;
 						case "s":
-							if (text3 == "f")
+							if (value == "f")
 							{
 								configuration.spikes = false;
 							}
 							else
 							{
-								if (!(text3 == "t"))
+								if (!(value == "t"))
 								{
 									return null;
 								}
@@ -287,13 +287,13 @@ namespace Uurnog
 							}
 							continue;
 						case "p":
-							if (text3 == "f")
+							if (value == "f")
 							{
 								configuration.preview = false;
 							}
 							else
 							{
-								if (!(text3 == "t"))
+								if (!(value == "t"))
 								{
 									return null;
 								}
@@ -301,55 +301,55 @@ namespace Uurnog
 							}
 							continue;
 						case "d":
-							if (!int.TryParse(text3, out configuration.direction))
+							if (!int.TryParse(value, out configuration.direction))
 							{
 								return null;
 							}
 							continue;
 						case "r":
-							if (!int.TryParse(text3, out configuration.rotation))
+							if (!int.TryParse(value, out configuration.rotation))
 							{
 								return null;
 							}
 							continue;
 						case "fA":
-							if (!float.TryParse(text3, out configuration.floatA))
+							if (!float.TryParse(value, out configuration.floatA))
 							{
 								return null;
 							}
 							continue;
 						case "fB":
-							if (!float.TryParse(text3, out configuration.floatB))
+							if (!float.TryParse(value, out configuration.floatB))
 							{
 								return null;
 							}
 							continue;
 						case "fC":
-							if (!float.TryParse(text3, out configuration.floatC))
+							if (!float.TryParse(value, out configuration.floatC))
 							{
 								return null;
 							}
 							continue;
 						case "fD":
-							if (!float.TryParse(text3, out configuration.floatD))
+							if (!float.TryParse(value, out configuration.floatD))
 							{
 								return null;
 							}
 							continue;
 						case "sA":
-							configuration.stringA = text3;
+							configuration.stringA = value;
 							continue;
 						case "c":
-							configuration.cutscene = text3;
+							configuration.cutscene = value;
 							continue;
 						case "oC":
-							if (text3 == "f")
+							if (value == "f")
 							{
 								configuration.onlyDuringCutscene = false;
 							}
 							else
 							{
-								if (!(text3 == "t"))
+								if (!(value == "t"))
 								{
 									return null;
 								}
@@ -357,13 +357,13 @@ namespace Uurnog
 							}
 							continue;
 						case "v":
-							if (!int.TryParse(text3, out configuration.variation))
+							if (!int.TryParse(value, out configuration.variation))
 							{
 								return null;
 							}
 							continue;
 						case "h":
-							if (!int.TryParse(text3, out configuration.hash))
+							if (!int.TryParse(value, out configuration.hash))
 							{
 								return null;
 							}
@@ -374,13 +374,13 @@ namespace Uurnog
 					}
 					else if (text == "[")
 					{
-						Configuration configuration2 = new Configuration();
-						configuration2 = Configuration.StringToConfigurationRecursively(sr, configuration2, false);
-						if (configuration2 == null)
+						Configuration child = new Configuration();
+						child = Configuration.StringToConfigurationRecursively(sr, child, false);
+						if (child == null)
 						{
 							return null;
 						}
-						configuration.children.Add(configuration2);
+						configuration.children.Add(child);
 						continue;
 					}
 					if (text == "]")
