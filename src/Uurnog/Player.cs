@@ -373,36 +373,35 @@ namespace Uurnog {
 					Vector2 point = spawnTransforms[i].position;
 					// Spawn point children must be named with integers; int.Parse throws
 					// otherwise. The name is the base score, so lower-named points win ties.
-					int tieBreaker = int.Parse(spawnTransforms[i].name);
+					int score = int.Parse(spawnTransforms[i].name);
 					float xDist = point.x - transform.position.x;
 					// Scores are penalties: +32 inside tilemap, +16 overlapping pickupables or
 					// player colliders, +1 behind the facing direction. E.g. name 2 blocked by a
 					// pickupable scores 18 and loses to name 5 in the open at 5.
 					if (Physics2D.OverlapBox(point, Vector2.one * 0.4f, 0f, layerManager.tilemaps)) {
-						tieBreaker += 32;
+						score += 32;
 					}
 					if (Physics2D.OverlapBox(point, Vector2.one * 0.4f, 0f, layerManager.pickupables | layerManager.playerColliders)) {
-						tieBreaker += 16;
+						score += 16;
 					}
 					// Points within half a unit horizontally are not penalised for being behind.
 					if (Mathf.Abs(xDist) > 0.5f) {
 						if (Mathf.RoundToInt(Mathf.Sign(point.x - transform.position.x)) != configuration.direction) {
-							++tieBreaker;
+							++score;
 						}
 					}
-					scores[i] = tieBreaker;
+					scores[i] = score;
 				}
 				List<Vector2> tiedPoints = new List<Vector2>();
-				// Despite its name this tracks the lowest score; all points sharing that minimum
-				// are collected and one is picked at random.
-				int maxScore = int.MaxValue;
+				// All points sharing the lowest score are collected and one is picked at random.
+				int lowestScore = int.MaxValue;
 				for (int i = 0; i < scores.Length; ++i) {
-					if (scores[i] == maxScore) {
+					if (scores[i] == lowestScore) {
 						tiedPoints.Add(spawnTransforms[i].transform.position);
-					} else if (scores[i] < maxScore) {
+					} else if (scores[i] < lowestScore) {
 						tiedPoints.Clear();
 						tiedPoints.Add(spawnTransforms[i].transform.position);
-						maxScore = scores[i];
+						lowestScore = scores[i];
 					}
 				}
 				// Throws if recreateDoggyRoot has no children, because tiedPoints would be empty.
