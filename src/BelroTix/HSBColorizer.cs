@@ -12,13 +12,13 @@ namespace BelroTix
 		{
 			for (int i = 0; i < colors.Length; i++)
 			{
-				HSBColor hbsColor = new HSBColor(colors [i]);
+				HSBColor hsbColor = new HSBColor(colors [i]);
 				// Hue is shifted while saturation and brightness are scaled; the defaults of 0, 1
 				// and 1 leave colours unchanged.
-				hbsColor.h += this.hue;
-				hbsColor.s *= this.saturation;
-				hbsColor.b *= this.brightness;
-				colors [i] = hbsColor.ToColor();
+				hsbColor.h += this.hue;
+				hsbColor.s *= this.saturation;
+				hsbColor.b *= this.brightness;
+				colors [i] = hsbColor.ToColor();
 			} // for
 		} // OnColorize()
 	} // class

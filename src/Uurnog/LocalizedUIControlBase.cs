@@ -40,9 +40,9 @@ namespace Uurnog
             {
                 var localizedObjects = go.GetComponentsInChildren<LocalizedUIControlBase>(true);
 
-                foreach (var localziedObject in localizedObjects)
+                foreach (var localizedObject in localizedObjects)
                 {
-                    localziedObject.Refresh();
+                    localizedObject.Refresh();
                 }
             }
         }

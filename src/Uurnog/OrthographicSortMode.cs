@@ -9,8 +9,8 @@ namespace Uurnog
 		/// </summary>
 		private void Awake()
 		{
-			Camera component = base.GetComponent<Camera>();
-			component.transparencySortMode = TransparencySortMode.Orthographic;
+			Camera camera = base.GetComponent<Camera>();
+			camera.transparencySortMode = TransparencySortMode.Orthographic;
 		}
 	}
 }
