@@ -403,7 +403,7 @@ namespace Telravan
                 {
                     // Cell j is lit when desire is above j/25. A desire of 0.5 lights cells 0 to
                     // 12, which is 13 cells.
-                    float t = ((float)j) / 25f;
+                    float t = j / 25f;
 
                     if (desireModules[i].desire > t)
                     {

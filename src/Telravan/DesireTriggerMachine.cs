@@ -378,7 +378,7 @@ namespace Telravan {
 			var index = 0;
 			for (int i = 0; i < desireModules.Length; i++) {
 				for (int j = 0; j < 25; j++) {
-					var ratio = j / (float)25;
+					var ratio = j / 25f;
 					pixels[index] = desireModules[i].desire > ratio ? visualizerColors[i] : new Color32(0, 0, 0, 0);
 					index++;
 				}

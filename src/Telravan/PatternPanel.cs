@@ -41,7 +41,7 @@ namespace Telravan
 			{
 				// For index 7: column 1, row 2, so x = 10 + 170 = 180 and y = -(10 + 20 + 5 + 2 *
 				// 30) = -95.
-				float x = margin + ((int)(i / machinesPerColumn) * (widgetSize.x + margin));
+				float x = margin + ((i / machinesPerColumn) * (widgetSize.x + margin));
 				float y = margin + headerHeight + ySeparation + (i % machinesPerColumn) * (widgetSize.y + ySeparation);
 				y = -y;
 
@@ -51,7 +51,7 @@ namespace Telravan
 					headerInstance.transform.SetParent(this.transform, false);
 					var rTransform = headerInstance.GetComponent<RectTransform>();
 					rTransform.anchoredPosition = new Vector2(x, -margin);
-					headerInstance.text = Pattern.groupHeaders[(int)(i / machinesPerColumn)];
+					headerInstance.text = Pattern.groupHeaders[i / machinesPerColumn];
 				}
 
 				if (!string.IsNullOrEmpty(Pattern.machineNames[i]))
@@ -79,7 +79,7 @@ namespace Telravan
 		private void OpenMachine()
 		{
 			// For index 7 the label reads "[7] " then the header of group 1 and the machine name.
-			string label = $"[{inspectedMachineIndex}] {Pattern.groupHeaders[(int)(inspectedMachineIndex / machinesPerColumn)]}: {Pattern.machineNames[inspectedMachineIndex]}";
+			string label = $"[{inspectedMachineIndex}] {Pattern.groupHeaders[inspectedMachineIndex / machinesPerColumn]}: {Pattern.machineNames[inspectedMachineIndex]}";
 			musicManager.machinePanel.OpenMachine(openPattern.machines[inspectedMachineIndex], label);
 		}
 

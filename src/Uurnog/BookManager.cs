@@ -127,7 +127,7 @@ namespace Uurnog
 				Vector3 filterScale = previewFilterScale;
 				// When mirrored, the direction is cast to int and multiplies x, so a negative
 				// value flips the preview.
-				previewFilter.transform.localScale = new Vector3(filterScale.x * (mirror ? (int)previewConfiguration.direction : 1), filterScale.y, filterScale.z);
+				previewFilter.transform.localScale = new Vector3(filterScale.x * (mirror ? previewConfiguration.direction : 1), filterScale.y, filterScale.z);
 				previewFilter.sharedMesh = previewMesh;
 				Vector3 detailScale;
 				bool detailMirror;
@@ -135,7 +135,7 @@ namespace Uurnog
 				previewDetailFilter.sharedMesh = configurationCop.GetDetailMesh(previewConfiguration, out detailScale, out detailMirror, out detailConfiguration);
 				if (previewDetailFilter.sharedMesh != null)
 				{
-					int mirrorScale = detailMirror ? (int)detailConfiguration.direction : 1;
+					int mirrorScale = detailMirror ? detailConfiguration.direction : 1;
 					previewDetailFilter.transform.localScale = Vector3.Scale(previewDetailFilterScale, new Vector3(detailScale.x * mirrorScale, detailScale.y, detailScale.z));
 				}
 

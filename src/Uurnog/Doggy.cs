@@ -248,7 +248,7 @@ namespace Uurnog
 			if (barkType == BarkType.Bark)
 			{
 				// Bark destructables
-				Vector2 barkCenter = new Vector2(transform.position.x + (int)configuration.direction * variation.barkArea.x / 2, transform.position.y);
+				Vector2 barkCenter = new Vector2(transform.position.x + configuration.direction * variation.barkArea.x / 2, transform.position.y);
 				// barkColliders holds 4 entries, so at most four destruct areas are hit per bark.
 				int barkCollidersLength = Physics2D.OverlapBoxNonAlloc(barkCenter, variation.barkArea, 0, barkColliders, layerManager.destructAreas);
 
@@ -272,9 +272,9 @@ namespace Uurnog
 				}
 
 				sfx = barkSFX;
-				barkParticleSystem.transform.localPosition = new Vector2((int)configuration.direction * 0.5f, 0);
+				barkParticleSystem.transform.localPosition = new Vector2(configuration.direction * 0.5f, 0);
 				// Mirrors the emission angle for left facing: -40 becomes 140.
-				barkParticleSystem.transform.localRotation = Quaternion.Euler(0, 0, barkParticleSystemAngle + ((int)configuration.direction == 1 ? 0 : 180));
+				barkParticleSystem.transform.localRotation = Quaternion.Euler(0, 0, barkParticleSystemAngle + (configuration.direction == 1 ? 0 : 180));
 				barkParticleSystem.Play();
 
 				if (variation.bullet != null)
@@ -408,7 +408,7 @@ namespace Uurnog
 			HumanBase human = GetCarryingHuman();	
 			// Inherits part of the shooter's velocity. With bulletSpeed 15, inheritVelocity 0.6
 			// and a carrier moving at 10, the result is 15 + 6 = 21.
-			Vector2 force = (Vector2)(transform.right * (int)configuration.direction * bulletSpeed);
+			Vector2 force = (Vector2)(transform.right * configuration.direction * bulletSpeed);
 			Vector2 originalForce = force;
 			
 			if (IsCarried())

@@ -70,7 +70,7 @@ namespace Uurnog
 			base.OnSpawn();
 			// Variation is stored numerically and rounded to pick an index, e.g. 1.0 selects
 			// variations[1].
-			variation = variations[Mathf.RoundToInt((float)configuration.variation)];
+			variation = variations[configuration.variation];
 			meshFilter.sharedMesh = variation.sprite;
 			damageEffectColor = variation.color;
 			singletonManager = Octopus.GetManager<SingletonManager>();

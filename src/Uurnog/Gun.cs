@@ -164,7 +164,7 @@ namespace Uurnog
 		protected override void OnSpawn()
 		{
 			base.OnSpawn();
-			variation = variations[Mathf.RoundToInt((float)configuration.variation)];
+			variation = variations[configuration.variation];
 			damageEffectColor = variation.color;
 			stackRelayManager = Octopus.GetManager<StackRelayManager>();
 			layerManager = Octopus.GetManager<LayerManager>();
@@ -175,7 +175,7 @@ namespace Uurnog
 		{
 			base.Update();
 			// Scale x mirrors the mesh by direction, e.g. -1 flips it to face left.
-			meshFilter.transform.localScale = new Vector3(Mathf.RoundToInt((float)configuration.direction), 1.0f, 1.0f);
+			meshFilter.transform.localScale = new Vector3(configuration.direction, 1.0f, 1.0f);
 		}
 
 		protected override void FixedUpdate()

@@ -258,7 +258,7 @@ namespace Uurnog
 			groundController = GetComponent<GroundController>();
 			eyeAnimator = GetComponent<EyeAnimator>();
 			cycleAnimator = GetComponent<CycleAnimator>();
-			variation = variations[Mathf.RoundToInt((float)configuration.variation)];
+			variation = variations[configuration.variation];
 			meshCollection = configuration.spikes ? variation.spikyMeshCollection : variation.meshCollection;
 			if (configuration.spikes)
 				spikes.SetActive(true);
@@ -304,7 +304,7 @@ namespace Uurnog
 		{
 			base.Update();
 			//flip the mesh when it's pointing the other way
-			meshFilter.transform.localScale = new Vector3(Mathf.RoundToInt((float)configuration.direction), 1.0f, 1.0f);
+			meshFilter.transform.localScale = new Vector3(configuration.direction, 1.0f, 1.0f);
 			tripleShotReactivationCountdown = Mathf.Max(tripleShotReactivationCountdown - Time.deltaTime, 0.0f);
 			stateMachine.Update();
 		}

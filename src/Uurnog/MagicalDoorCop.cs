@@ -30,7 +30,7 @@ namespace Uurnog
 		{
 			useDirection = false;
 			// The preview always shows the closed sprite of the chosen variation.
-			return doorPrefab.variations [(int)configuration.variation].closedSprite;
+			return doorPrefab.variations [configuration.variation].closedSprite;
 		}
 	}
 }

@@ -156,7 +156,7 @@ namespace Uurnog
 			this.sampledX = rigidbody2D.position.x;
 			// Keeps the current look direction, so the player sits lookDistance behind the screen
 			// centre just as during play.
-			target.x += this.lookDistance * (float)this.lookDirection;
+			target.x += this.lookDistance * this.lookDirection;
 			// Passes the point as its own extender search centre.
 			this.ClampPoint(ref target, target);
 			this.pointA = target;
@@ -273,7 +273,7 @@ namespace Uurnog
 							this.sampledX = rigidbody2D.position.x;
 						}
 					}
-					this.pointA.x = this.pointA.x + this.lookDistance * (float)this.lookDirection;
+					this.pointA.x = this.pointA.x + this.lookDistance * this.lookDirection;
 				}
 				this.ClampPoint(ref this.pointA, this.pointA);
 			}
@@ -346,7 +346,7 @@ namespace Uurnog
 			{
 				// World units per screen pixel: the view is 2 * orthographicSize units tall. For
 				// example, size 5 over 1000 px gives 0.01.
-				float worldUnitsPerPixel = this.camera.orthographicSize * 2f / (float)this.camera.pixelHeight;
+				float worldUnitsPerPixel = this.camera.orthographicSize * 2f / this.camera.pixelHeight;
 				if (Input.GetMouseButtonDown(1))
 				{
 					this.lastMousePosition = Input.mousePosition;

@@ -182,10 +182,10 @@ namespace Uurnog
         private float Raycast()
         {
             // Primary raycast A
-            var hitA = Physics2D.Raycast(raySourceA.position, raySourceA.up, raycastDistance, (int)layerManager.tilemaps | (int)layerManager.destructAreas);
+            var hitA = Physics2D.Raycast(raySourceA.position, raySourceA.up, raycastDistance, layerManager.tilemaps | layerManager.destructAreas);
 
             // Secundary raycast B
-            var hitB = Physics2D.Raycast(raySourceB.position, raySourceB.up, raycastDistance, (int)layerManager.tilemaps | (int)layerManager.destructAreas);
+            var hitB = Physics2D.Raycast(raySourceB.position, raySourceB.up, raycastDistance, layerManager.tilemaps | layerManager.destructAreas);
 
             // Check no hit
             if (hitA.collider == null && hitB.collider == null)

@@ -50,7 +50,7 @@ namespace Uurnog
 		public override Mesh GetPreviewMesh (Configuration configuration, out bool useDirection)
 		{
 			useDirection = false;
-			return doorPrefab.variations [(int)configuration.variation].closedSprite;
+			return doorPrefab.variations [configuration.variation].closedSprite;
 		}
 	}
 }
