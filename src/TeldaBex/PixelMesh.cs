@@ -15,16 +15,14 @@ namespace TeldaBex
 			var contours = ContourGenerator.Generate(segments, shrinkAmount, shrinkThreshold);
 			// Rounding is on only when shrinkAmount is zero, because shrunk outlines lie between
 			// grid points.
-			var mesh = MeshGenerator.Generate(contours, offset, scale, shrinkAmount == 0);
-			return mesh;
+			return MeshGenerator.Generate(contours, offset, scale, shrinkAmount == 0);
 		}
 
 		static public ListMesh Generate(Color32[] pixels, int width, int height, Vector2 offset, Vector2 scale, float shrinkAmount = 0f, int shrinkThreshold = 250)
 		{
 			var segments = SegmentGenerator.Generate(pixels, width, height);
 			var contours = ContourGenerator.Generate(segments, shrinkAmount, shrinkThreshold);
-			var mesh = MeshGenerator.Generate(contours, offset, scale, shrinkAmount == 0);
-			return mesh;
+			return MeshGenerator.Generate(contours, offset, scale, shrinkAmount == 0);
 		}
 	}
 }

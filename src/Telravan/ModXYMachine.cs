@@ -95,8 +95,7 @@ namespace Telravan
                 yTriggers = yTriggers && yChance.Evaluate(step, useModulators);
             // X and Y are both computed before combining, so both chance rolls happen even when
             // the operator could decide from one side alone.
-            bool output = xyOperation.Evaluate(xTriggers, yTriggers);
-            return output;
+            return xyOperation.Evaluate(xTriggers, yTriggers);
         }
 
         public override void Update(bool uiChanged)

@@ -111,8 +111,7 @@ namespace Telravan
             bool zTriggers = Toolbox.MathTools.Repeat(modStep - zOffset.Evaluate(step, useModulators), zMod.Evaluate(step, useModulators)) == 0;
             if (zTriggers)
                 zTriggers = zTriggers && zChance.Evaluate(step, useModulators);
-            bool output = xyzOperation.Evaluate(xyTriggers, zTriggers);
-            return output;
+            return xyzOperation.Evaluate(xyTriggers, zTriggers);
         }
 
         public override void Update(bool uiChanged)

@@ -34,8 +34,7 @@ namespace Toolbox
 				return end;
 
 			Vector3 lineVector = lineDirection * dot;
-			var closestPoint = start + lineVector;
-			return closestPoint;
+			return start + lineVector;
 		}
 
 		/// <summary>

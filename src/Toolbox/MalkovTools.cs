@@ -14,8 +14,7 @@ namespace Toolbox
 		/// <param name="chain">Chain.</param>
 		public static void GenerateChain(float[,] chain)
 		{
-			Func<float> rf = RandomFunction;
-			GenerateChain(chain, rf);
+			GenerateChain(chain, RandomFunction);
 		}
 
         /// <summary>
@@ -57,8 +56,7 @@ namespace Toolbox
 		/// <param name="column">Column.</param>
 		public static int Next(float[,] chain, int column)
 		{
-			Func<float> rf = RandomFunction;
-			return Next(chain, column, rf);
+			return Next(chain, column, RandomFunction);
 		}
 
         /// <summary>

@@ -105,8 +105,7 @@ namespace Uurnog
         public void SetProgressPathFromLevelPath(int fileIndex)
         {
             this.progressFile = Path.GetFileNameWithoutExtension(this.preferenceSelector.GetPreferences().levelFile);
-            string tail = this.progressFile;
-            this.progressFile = tail + " (File " + alphabet[fileIndex] + ").json";
+            this.progressFile += " (File " + alphabet[fileIndex] + ").json";
         }
 
         public enum VictoryMode

@@ -15,8 +15,7 @@ namespace Uurnog
 
 		public static PreviewSticker Attach(SpawnableBase target, Vector2 positionOffset = default(Vector2))
 		{
-			PreviewSticker sticker = (PreviewSticker) StickerBase.Attach(DravaVia.Octopus.GetManager<SpawnManager>().previewStickerPrefab, target, positionOffset);
-			return sticker;
+			return (PreviewSticker) StickerBase.Attach(DravaVia.Octopus.GetManager<SpawnManager>().previewStickerPrefab, target, positionOffset);
 		}
 	}
 }

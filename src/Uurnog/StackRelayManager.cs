@@ -50,8 +50,7 @@ namespace Uurnog
             // Stack.ToArray returns the top first, so index 0 of the result is the most recently
             // pushed configuration.
             var stackArray = stack.ToArray();
-            var configStringStack = stackArray.Select(c => c.ToString()).ToArray();
-            return configStringStack;
+            return stackArray.Select(c => c.ToString()).ToArray();
         }
         public void SetStackFromConfigurationStrings(string[] newStack)
         {
