@@ -9,7 +9,7 @@ namespace Telravan
         [Header("Settings")]
         [FloatField(from = 0f, to = 1f, defaultValue = 1f)]
         public FloatField volume;
-        [IntField(from = -1000000, to = 1000000, defaultValue = 0)]
+        [IntField(from = -seedOffsetRange, to = seedOffsetRange, defaultValue = 0)]
         public IntField seedOffset;
         [FloatField(from = -48f, to = 48f, defaultValue = -10f)]
         public FloatField minIndexOffset;

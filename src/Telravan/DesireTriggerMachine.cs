@@ -13,7 +13,7 @@ namespace Telravan {
 		[Header("Settings")]
 		[FloatField(defaultValue = 1.0f, from = 0.0f, to = 1.0f)]
 		public FloatField volume;
-		[IntField(defaultValue = 0, from = -1000000, to = 1000000)]
+		[IntField(defaultValue = 0, from = -seedOffsetRange, to = seedOffsetRange)]
 		public IntField seedOffset;
 		[FloatField(defaultValue = -10.0f, from = -48.0f, to = 48.0f)]
 		public FloatField minIndexOffset;

@@ -51,7 +51,7 @@ namespace Uurnog
         public override void GetParameterRange(int parameterIndex, out float from, out float to)
         {
             from = 0;
-            to = 1024;
+            to = maxItems;
         }
     }
 }
