@@ -53,7 +53,7 @@ namespace Uurnog
 
 		public const int directionDefault = 1;
 
-		public int direction = 1;
+		public int direction = directionDefault;
 
 		public const int rotationDefault = 0;
 
@@ -99,20 +99,20 @@ namespace Uurnog
 
 		public void ResetToDefault()
 		{
-			this.price = 0;
+			this.price = priceDefault;
 			this.spikes = false;
 			this.preview = false;
-			this.direction = 1;
-			this.rotation = 0;
-			this.floatA = 0f;
-			this.floatB = 0f;
-			this.floatC = 0f;
-			this.floatD = 0f;
+			this.direction = directionDefault;
+			this.rotation = rotationDefault;
+			this.floatA = floatADefault;
+			this.floatB = floatBDefault;
+			this.floatC = floatCDefault;
+			this.floatD = floatDDefault;
 			this.stringA = string.Empty;
 			this.cutscene = string.Empty;
 			this.onlyDuringCutscene = false;
-			this.variation = 0;
-			this.hash = 0;
+			this.variation = variationDefault;
+			this.hash = hashDefault;
 			this.children.Clear();
 		}
 
@@ -160,7 +160,7 @@ namespace Uurnog
 		{
 			string indent = new string('\t', level);
 			sb.AppendLine(indent + "id=" + configuration.prefabID);
-			if (configuration.price != 0)
+			if (configuration.price != priceDefault)
 			{
 				sb.AppendLine(indent + "pr=" + configuration.price.ToString());
 			}
@@ -172,29 +172,29 @@ namespace Uurnog
 			{
 				sb.AppendLine(indent + "p=" + ((!configuration.preview) ? "f" : "t"));
 			}
-			if (configuration.direction != 1)
+			if (configuration.direction != directionDefault)
 			{
 				sb.AppendLine(indent + "d=" + configuration.direction.ToString());
 			}
-			if (configuration.rotation != 0)
+			if (configuration.rotation != rotationDefault)
 			{
 				sb.AppendLine(indent + "r=" + configuration.rotation.ToString());
 			}
-			if (configuration.floatA != 0f)
+			if (configuration.floatA != floatADefault)
 			{
 				// Floats use the current culture's format, and the parser reads them back the same
 				// way.
 				sb.AppendLine(indent + "fA=" + configuration.floatA.ToString());
 			}
-			if (configuration.floatB != 0f)
+			if (configuration.floatB != floatBDefault)
 			{
 				sb.AppendLine(indent + "fB=" + configuration.floatB.ToString());
 			}
-			if (configuration.floatC != 0f)
+			if (configuration.floatC != floatCDefault)
 			{
 				sb.AppendLine(indent + "fC=" + configuration.floatC.ToString());
 			}
-			if (configuration.floatD != 0f)
+			if (configuration.floatD != floatDDefault)
 			{
 				sb.AppendLine(indent + "fD=" + configuration.floatD.ToString());
 			}
@@ -210,11 +210,11 @@ namespace Uurnog
 			{
 				sb.AppendLine(indent + "oC=" + ((!configuration.onlyDuringCutscene) ? "f" : "t"));
 			}
-			if (configuration.variation != 0)
+			if (configuration.variation != variationDefault)
 			{
 				sb.AppendLine(indent + "v=" + configuration.variation.ToString());
 			}
-			if (configuration.hash != 0)
+			if (configuration.hash != hashDefault)
 			{
 				sb.AppendLine(indent + "h=" + configuration.hash.ToString());
 			}
