@@ -8,7 +8,7 @@ namespace Telravan
     public class LowpassSettingsMachine : EffectSettingsMachineBase
     {
         [HeaderAttribute("Settings")]
-        [FloatFieldAttribute(defaultValue = 11000f, from = 10f, to = 22000f)]   public FloatField   frequency;
+        [FloatFieldAttribute(defaultValue = LowpassEffectHandler.defaultFrequency, from = LowpassEffectHandler.minFrequency, to = LowpassEffectHandler.maxFrequency)]   public FloatField   frequency;
         [FloatFieldAttribute(defaultValue = 0f, from = 0f, to = 20f)]           public FloatField   smoothTime;
         /// <summary>
         /// Resonance starts at 1, so the minimum and the default are the same.
