@@ -51,7 +51,7 @@ namespace Uurnog {
         }
 
         public BleepInfo GetBleepInfo(float pitch, bool pitchIsNote, int bleepIndex) {
-            var num = GetNumberOfClipsPerBasePitch();
+            var clipsPerBasePitch = GetNumberOfClipsPerBasePitch();
 			var basePitch = (basePitches - 1) / 2;
 
             var bleepInfo = new BleepInfo();
@@ -71,7 +71,7 @@ namespace Uurnog {
 			bleepInfo.pitch -= (pitchI - basePitch) * 6;
 			// Converts the remaining semitones into a playback rate, where 12 semitones double it.
 			bleepInfo.pitch = Mathf.Pow(2f, bleepInfo.pitch / 12f);
-			bleepInfo.clip = audioClips[num * pitchI + bleepIndex];
+			bleepInfo.clip = audioClips[clipsPerBasePitch * pitchI + bleepIndex];
             
             // This IF should remain AFTER other things relating to the pitch have been computed.
             if(pitchSelectsGroupOnly){
