@@ -128,10 +128,10 @@ namespace Uurnog
 						// Vertical moves step by 2 to stay in the same column, wrap around the
 						// list, and skip Blank items. If a whole column is Blank, this loop never
 						// ends.
-						int a = generalinputmanager.PressedUp() ? -2 : +2;
+						int step = generalinputmanager.PressedUp() ? -2 : +2;
 						do
 						{
-							cursor = MathTools.Repeat(cursor + a, items.Length);
+							cursor = MathTools.Repeat(cursor + step, items.Length);
 						}
 						while(items[cursor].itemType == ItemType.Blank);
 						RefreshIndicators(true, false);

@@ -429,15 +429,15 @@ namespace Uurnog
                 // Index 39 takes all remaining items so float truncation never drops the tail.
                 int endIndex = rotaryUpdateIndex == 39 ? totalIterations : (int)(iterationsPerFrame * (rotaryUpdateIndex + 1));
 
-                List<SpawnableBase> beingIteratedOpon = isOrb ? zone.GetSpawnablesByType(typeof(MagicalDoor)) : zone.spawnables;
+                List<SpawnableBase> beingIteratedUpon = isOrb ? zone.GetSpawnablesByType(typeof(MagicalDoor)) : zone.spawnables;
 
                 for (int i = startIndex; i < endIndex; i++)
                 {
                     // Guards against the list shrinking between the sweep being planned and this
                     // slice.
-                    if (i >= beingIteratedOpon.Count) { break; }
+                    if (i >= beingIteratedUpon.Count) { break; }
 
-                    SpawnableBase s = beingIteratedOpon[i];
+                    SpawnableBase s = beingIteratedUpon[i];
 
                     if (s == null) { continue; }
 
