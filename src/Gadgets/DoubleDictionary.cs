@@ -166,11 +166,6 @@ namespace Gadgets
                 {
                     result = false;
                 }
-
-                if (!otherInnerDictionary.ContainsKey(innerKeyValPair.Key))
-                {
-                    result = false;
-                }
             }
 
             return result;

@@ -588,13 +588,10 @@ namespace Uurnog
                 ReserveFrameExclusiveAction();
                 return;
             }
-            if (carriedPickupable != null)
+            Configuration carriedConfiguration = carriedPickupable.GetConfiguration(false);
+            if (carriedConfiguration.direction == -configuration.direction)
             {
-                Configuration carriedConfiguration = carriedPickupable.GetConfiguration(false);
-                if (carriedConfiguration.direction == -configuration.direction)
-                {
-                    carriedConfiguration.direction = configuration.direction;
-                }
+                carriedConfiguration.direction = configuration.direction;
             }
 
             carriedPickupable.transform.parent = transform;
