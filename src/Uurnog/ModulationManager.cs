@@ -75,15 +75,11 @@ namespace Uurnog
 			}
 		}
 
-		/// <summary>
-		/// This forwards OnPlay to every source, not a stop call, so sources see a stop the same
-		/// way they see a start.
-		/// </summary>
 		public void OnStop()
         {
 			for (int i = 0; i < modulationSources.Length; i++)
 			{
-				modulationSources[i].OnPlay();
+				modulationSources[i].OnStop();
 			}
 		}
 
