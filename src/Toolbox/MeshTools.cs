@@ -183,6 +183,7 @@ namespace Toolbox
 			List<Vector2> uv4 = new List<Vector2>(mesh.uv4);
 			List<Vector3> normals = new List<Vector3>(mesh.normals);
 			List<Vector4> tangents = new List<Vector4>(mesh.tangents);
+			List<Color> colors = new List<Color>(mesh.colors);
 			List<Matrix4x4> bindposes = new List<Matrix4x4>(mesh.bindposes);
 			List<BoneWeight> boneWeights = new List<BoneWeight>(mesh.boneWeights);
 
@@ -235,9 +236,7 @@ namespace Toolbox
 				if (uv4.Count != 0) uv4.RemoveAt(i);
 				if (normals.Count != 0) normals.RemoveAt(i);
 				if (tangents.Count != 0) tangents.RemoveAt(i);
-				// Bindposes are per bone, not per vertex, yet they are removed here by vertex
-				// position whenever the list is not empty.
-				if (bindposes.Count != 0) bindposes.RemoveAt(i);
+				if (colors.Count != 0) colors.RemoveAt(i);
 				if (boneWeights.Count != 0) boneWeights.RemoveAt(i);
 			}
 
@@ -248,6 +247,7 @@ namespace Toolbox
 			mesh.uv4 = uv4.ToArray();
 			mesh.normals = normals.ToArray();
 			mesh.tangents = tangents.ToArray();
+			mesh.colors = colors.ToArray();
 			mesh.bindposes = bindposes.ToArray();
 			mesh.boneWeights = boneWeights.ToArray();
 		}
@@ -269,6 +269,8 @@ namespace Toolbox
 			List<Vector2> uv2 = mesh.uv2.Length == mesh.vertices.Length ? new List<Vector2>(mesh.uv2) : null;
 			List<Vector2> uv3 = mesh.uv3.Length == mesh.vertices.Length ? new List<Vector2>(mesh.uv3) : null;
 			List<Vector2> uv4 = mesh.uv4.Length == mesh.vertices.Length ? new List<Vector2>(mesh.uv4) : null;
+			List<BoneWeight> boneWeights = mesh.boneWeights.Length == mesh.vertices.Length ? new List<BoneWeight>(mesh.boneWeights) : null;
+			Matrix4x4[] bindposes = mesh.bindposes;
 
 			int subMeshCount = mesh.subMeshCount;
 			Submesh[] submeshes = new Submesh[subMeshCount];
@@ -386,6 +388,7 @@ namespace Toolbox
 					if (uv2 != null) uv2.RemoveAt(e);
 					if (uv3 != null) uv3.RemoveAt(e);
 					if (uv4 != null) uv4.RemoveAt(e);
+					if (boneWeights != null) boneWeights.RemoveAt(e);
 				}
 				else
 				{
@@ -396,6 +399,7 @@ namespace Toolbox
 			// Clearing drops index buffers and any channels not reassigned below, such as colors
 			// when their length mismatched.
 			mesh.Clear();
+			mesh.subMeshCount = subMeshCount;
 
 			mesh.vertices = vertices.ToArray();
 			if (normals != null) mesh.normals = normals.ToArray();
@@ -405,6 +409,8 @@ namespace Toolbox
 			if (uv2 != null) mesh.uv2 = uv2.ToArray();
 			if (uv3 != null) mesh.uv3 = uv3.ToArray();
 			if (uv4 != null) mesh.uv4 = uv4.ToArray();
+			if (boneWeights != null) mesh.boneWeights = boneWeights.ToArray();
+			mesh.bindposes = bindposes;
 
 			for (int i = 0; i < subMeshCount; i++)
 			{

@@ -100,5 +100,38 @@ namespace Program.Tests
             Assert.Equal(2f, dijkstra.dist[2]);
             Assert.Equal(1, dijkstra.path[2]);
         }
+
+        [Fact]
+        public void RemovingVerticesKeepsEveryChannelAndSubmeshInStep()
+        {
+            Host.Reset();
+            // Seven vertices, one bone, and a triangle in each of two submeshes; vertex 2 is unused.
+            var mesh = new Mesh();
+            mesh.vertices = Enumerable.Range(0, 7).Select(i => new Vector3(i, 0, 0)).ToArray();
+            mesh.colors = Enumerable.Range(0, 7).Select(i => new Color(i / 10f, 0, 0, 1)).ToArray();
+            mesh.boneWeights = new BoneWeight[7];
+            mesh.bindposes = new[] { Matrix4x4.identity };
+            mesh.subMeshCount = 2;
+            mesh.SetTriangles(new[] { 0, 1, 3 }, 0);
+            mesh.SetTriangles(new[] { 4, 5, 6 }, 1);
+
+            Toolbox.MeshTools.RemoveUnusedVertices(mesh);
+
+            Assert.Equal(new[] { 0f, 1f, 3f, 4f, 5f, 6f }, mesh.vertices.Select(v => v.x));
+            Assert.Equal(mesh.vertices.Select(v => v.x / 10f), mesh.colors.Select(c => c.r));
+            Assert.Single(mesh.bindposes);
+
+            // Removing vertex 0 takes the first submesh's triangle and its other vertices with it.
+            var flags = new bool[6];
+            flags[0] = true;
+            Toolbox.MeshTools.RemoveVertices(mesh, flags, true);
+
+            Assert.Equal(new[] { 4f, 5f, 6f }, mesh.vertices.Select(v => v.x));
+            Assert.Equal(2, mesh.subMeshCount);
+            Assert.Empty(mesh.GetIndices(0));
+            Assert.Equal(new[] { 0, 1, 2 }, mesh.GetIndices(1));
+            Assert.Equal(3, mesh.boneWeights.Length);
+            Assert.Single(mesh.bindposes);
+        }
     }
 }
